@@ -1,0 +1,787 @@
+using System;
+using System.Collections.Generic;
+using ColossalFramework.Globalization;
+using UnityEngine;
+
+namespace ColossalFramework.UI
+{
+	[ExecuteInEditMode]
+	[UIComponentMenu("Sprites/Graph")]
+	public class UIGraph : UISprite
+	{
+		[Serializable]
+		public class CurveSettings
+		{
+			private UIGraph m_Graph;
+
+			[SerializeField]
+			protected float m_MinVisibleValue;
+
+			[SerializeField]
+			protected float[] m_Data;
+
+			[SerializeField]
+			protected float m_Min;
+
+			[SerializeField]
+			protected float m_Max;
+
+			[SerializeField]
+			protected float m_Width;
+
+			[SerializeField]
+			protected Color32 m_Color;
+
+			[SerializeField]
+			protected string m_Name;
+
+			[SerializeField]
+			protected string m_LocaleID;
+
+			public void Setter(UIGraph graph)
+			{
+				m_Graph = graph;
+			}
+
+			public float[] data
+			{
+				get
+				{
+					return m_Data;
+				}
+				set
+				{
+					m_Data = value;
+					// An empty array yields a default 0..1 range so the graph still has a usable
+					// scale; a null array throws here.
+					if (m_Data.Length > 0)
+					{
+						m_Min = value[0];
+						m_Max = value[0];
+						for (int i = 1; i < value.Length; i++)
+						{
+							m_Min = Mathf.Min(m_Min, value[i]);
+							m_Max = Mathf.Max(m_Max, value[i]);
+						}
+					}
+					else
+					{
+						m_Min = 0f;
+						m_Max = 1f;
+					}
+				}
+			}
+
+			public float min => m_Min;
+
+			/// <summary>
+			/// minVisibleValue raises the reported maximum so a near-flat curve is not stretched
+			/// across the whole height.
+			/// </summary>
+			public float max => Mathf.Max(m_MinVisibleValue, m_Max);
+
+			public float width
+			{
+				get
+				{
+					return m_Width;
+				}
+				set
+				{
+					if (m_Width != value)
+					{
+						m_Width = value;
+					}
+				}
+			}
+
+			public Color32 color
+			{
+				get
+				{
+					return m_Color;
+				}
+				set
+				{
+					if (!m_Color.Equals(value))
+					{
+						m_Color = value;
+					}
+				}
+			}
+
+			public string name
+			{
+				get
+				{
+					return m_Name;
+				}
+				set
+				{
+					if (m_Name == null || !m_Name.Equals(value))
+					{
+						m_Name = value;
+					}
+				}
+			}
+
+			public string localeID
+			{
+				get
+				{
+					return m_LocaleID;
+				}
+				set
+				{
+					if (m_LocaleID == null || m_LocaleID != value)
+					{
+						m_LocaleID = value;
+					}
+				}
+			}
+
+			public float minVisibleValue
+			{
+				get
+				{
+					return m_MinVisibleValue;
+				}
+				set
+				{
+					m_MinVisibleValue = value;
+				}
+			}
+		}
+
+		private static readonly int MIN_DATA = 64;
+
+		private static readonly int MIN_YEARS = 2;
+
+		private static readonly int MIN_MONTHS = 6;
+
+		private static readonly float MIN_TOOLTIP_DISTANCE = 0.1f;
+
+		public Color32 TextColor = new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+
+		public Color32 AxesColor = new Color32(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue);
+
+		public float AxesWidth = 1f;
+
+		public Color32 HelpAxesColor = new Color32(128, 128, 128, byte.MaxValue);
+
+		public float HelpAxesWidth = 0.5f;
+
+		public int MaxLabels;
+
+		public float MinDelta;
+
+		[SerializeField]
+		protected List<CurveSettings> m_Curves = new List<CurveSettings>();
+
+		[SerializeField]
+		protected UIFont m_Font;
+
+		[SerializeField]
+		protected Rect m_GraphRect = new Rect(0.1f, 0.1f, 0.8f, 0.8f);
+
+		[SerializeField]
+		protected DateTime m_StartTime;
+
+		[SerializeField]
+		protected DateTime m_EndTime;
+
+		[SerializeField]
+		protected float m_Min;
+
+		[SerializeField]
+		protected float m_Max;
+
+		public float min
+		{
+			get
+			{
+				if (m_Curves.Count == 0)
+				{
+					return 0f;
+				}
+				float num = m_Curves[0].min;
+				for (int i = 1; i < m_Curves.Count; i++)
+				{
+					num = Mathf.Min(num, m_Curves[i].min);
+				}
+				return num;
+			}
+		}
+
+		public float max
+		{
+			get
+			{
+				if (m_Curves.Count == 0)
+				{
+					return 0f;
+				}
+				float num = m_Curves[0].max;
+				for (int i = 1; i < m_Curves.Count; i++)
+				{
+					num = Mathf.Max(num, m_Curves[i].max);
+				}
+				return num;
+			}
+		}
+
+		public DateTime StartTime
+		{
+			get
+			{
+				return m_StartTime;
+			}
+			set
+			{
+				m_StartTime = value;
+				Invalidate();
+			}
+		}
+
+		public DateTime EndTime
+		{
+			get
+			{
+				return m_EndTime;
+			}
+			set
+			{
+				m_EndTime = value;
+				Invalidate();
+			}
+		}
+
+		public UIFont font
+		{
+			get
+			{
+				return m_Font;
+			}
+			set
+			{
+				if (m_Font != value)
+				{
+					m_Font = value;
+					Invalidate();
+				}
+			}
+		}
+
+		public Rect graphRect
+		{
+			get
+			{
+				return m_GraphRect;
+			}
+			set
+			{
+				if (value != m_GraphRect)
+				{
+					m_GraphRect = value;
+					Invalidate();
+				}
+			}
+		}
+
+		public int curveCount => m_Curves.Count;
+
+		protected UIRenderData textRenderData
+		{
+			get
+			{
+				if (m_RenderData.Count > 1)
+				{
+					return m_RenderData[1];
+				}
+				return null;
+			}
+		}
+
+		public CurveSettings GetCurve(int idx)
+		{
+			if (idx >= 0 && idx < curveCount)
+			{
+				// Rebinds the owning graph on access, since that reference is not serialized.
+				m_Curves[idx].Setter(this);
+				return m_Curves[idx];
+			}
+			return null;
+		}
+
+		public void AddCurve(string name, string localeID, float[] data, float width, Color32 color)
+		{
+			AddCurve(name, localeID, data, width, color, float.NegativeInfinity);
+		}
+
+		public void AddCurve(string name, string localeID, float[] data, float width, Color32 color, float minVisibleValue)
+		{
+			CurveSettings curveSettings = new CurveSettings();
+			curveSettings.name = name;
+			curveSettings.localeID = localeID;
+			curveSettings.data = data;
+			curveSettings.width = width;
+			curveSettings.color = color;
+			curveSettings.minVisibleValue = minVisibleValue;
+			m_Curves.Add(curveSettings);
+			Invalidate();
+		}
+
+		public bool RemoveCurve(string name)
+		{
+			for (int i = 0; i < m_Curves.Count; i++)
+			{
+				// Only the first curve with a matching name is removed.
+				if (m_Curves[i].name.Equals(name))
+				{
+					m_Curves.RemoveAt(i);
+					Invalidate();
+					return true;
+				}
+			}
+			return false;
+		}
+
+		public void Clear()
+		{
+			m_Curves.Clear();
+			Invalidate();
+		}
+
+		public override void Start()
+		{
+			base.Start();
+			bool flag = font != null && font.isValid;
+			if (Application.isPlaying && !flag)
+			{
+				font = GetUIView().defaultFont;
+			}
+		}
+
+		protected internal override void OnTooltipHover(UIMouseEventParameter p)
+		{
+			if (m_Curves.Count > 0)
+			{
+				Vector2 position = p.position;
+				Vector2 vector = Vector2.zero;
+				UIView uIView = GetUIView();
+				Vector2 screenResolution = uIView.GetScreenResolution();
+				position /= uIView.inputScale;
+				// Keeps the tooltip box inside the screen after placing it at the cursor.
+				Vector3 vector2 = tooltipBox.pivot.UpperLeftToTransform(tooltipBox.size, tooltipBox.arbitraryPivotOffset);
+				Vector2 b = uIView.ScreenPointToGUI(position);
+				vector = b + new Vector2(vector2.x, vector2.y);
+				if (vector.x < 0f)
+				{
+					vector.x = 0f;
+				}
+				if (vector.y < 0f)
+				{
+					vector.y = 0f;
+				}
+				if (vector.x + tooltipBox.width > screenResolution.x)
+				{
+					vector.x = screenResolution.x - tooltipBox.width;
+				}
+				if (vector.y + tooltipBox.height > screenResolution.y)
+				{
+					vector.y = screenResolution.y - tooltipBox.height;
+				}
+				tooltipBox.relativePosition = vector;
+				PixelsToUnits();
+				Vector2 hitPosition = GetHitPosition(p);
+				hitPosition.x /= size.x;
+				hitPosition.y /= size.y;
+				hitPosition.x = (hitPosition.x - m_GraphRect.xMin) / m_GraphRect.width;
+				hitPosition.y = 1f - hitPosition.y;
+				int num = -1;
+				int num2 = 0;
+				if (hitPosition.x >= 0f && hitPosition.x <= 1f && hitPosition.y >= 0f && hitPosition.y <= 1f)
+				{
+					// The column is chosen from the same padded sample count used when drawing, so
+					// hover lines up with the drawn points.
+					int val = Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
+					Vector3 vector3 = CalculateViewRange(min, max);
+					num2 = Mathf.FloorToInt(hitPosition.x * (float)val);
+					// Only a curve within a tenth of the graph height is reported; the closest one
+					// wins.
+					float num3 = MIN_TOOLTIP_DISTANCE;
+					for (int i = 0; i < m_Curves.Count; i++)
+					{
+						if (num2 < m_Curves[i].data.Length)
+						{
+							// NormalizeY is centred on zero, so 0.5 is added to compare with the
+							// 0..1 hit position.
+							float num4 = 0.5f + NormalizeY(m_Curves[i].data[num2], vector3.x, vector3.y);
+							float num5 = Mathf.Abs(num4 - hitPosition.y);
+							if (num5 < num3)
+							{
+								num = i;
+								num3 = num5;
+							}
+						}
+					}
+				}
+				if (num >= 0)
+				{
+					m_Tooltip = Locale.Get(m_Curves[num].localeID) + "(" + m_Curves[num].data[num2] + ")";
+				}
+				else
+				{
+					OnTooltipLeave(p);
+				}
+			}
+			else
+			{
+				OnTooltipLeave(p);
+			}
+			base.OnTooltipHover(p);
+			RefreshTooltip();
+		}
+
+		protected override void OnRebuildRenderData()
+		{
+			bool flag = font != null && font.isValid;
+			if (!flag)
+			{
+				font = GetUIView().defaultFont;
+			}
+			bool flag2 = atlas != null && atlas.material != null && font != null && font.isValid && isVisible;
+			if (!flag2)
+			{
+				return;
+			}
+			if (spriteInfo == null)
+			{
+				return;
+			}
+			// Labels and grid lines share the main render data, while text goes into a second
+			// render data created on first use.
+			if (textRenderData != null)
+			{
+				textRenderData.Clear();
+			}
+			else
+			{
+				UIRenderData item = UIRenderData.Obtain();
+				m_RenderData.Add(item);
+			}
+			renderData.material = atlas.material;
+			textRenderData.material = atlas.material;
+			PoolList<Vector3> vertices = renderData.vertices;
+			PoolList<int> triangles = renderData.triangles;
+			PoolList<Vector2> uvs = renderData.uvs;
+			PoolList<Color32> colors = renderData.colors;
+			BuildLabels(vertices, triangles, uvs, colors);
+			for (int i = 0; i < m_Curves.Count; i++)
+			{
+				BuildMeshData(vertices, triangles, uvs, colors, m_Curves[i]);
+			}
+		}
+
+		/// <summary>
+		/// Maps a value to graph space, where -0.5..0.5 spans the component and m_GraphRect picks
+		/// the plotted band inside it.
+		/// </summary>
+		private float NormalizeY(float y, float min, float max)
+		{
+			return -0.5f + m_GraphRect.yMin + m_GraphRect.height * (y - min) / (max - min);
+		}
+
+		private Vector3 CalculateViewRange(float themin, float themax)
+		{
+			// A non-negative minimum below half the maximum is snapped to zero so the axis starts
+			// at the origin.
+			if (themin >= 0f && themin < 0.5f * themax)
+			{
+				themin = 0f;
+			}
+			// A flat or empty range is widened to one unit so the step logarithm and later
+			// divisions by (max - min) stay finite.
+			if (themax - themin < float.Epsilon)
+			{
+				themax = themin + 1f;
+			}
+			// The tick step is a power of ten no larger than half the span. Example: span 0..730
+			// gives log10(365) = 2.56, floored to 2, so a step of 100 and bounds 0..800.
+			float num = Mathf.Pow(10f, Mathf.FloorToInt(Mathf.Log10(0.5f * (themax - themin))));
+			if (MinDelta > 0f && MinDelta > num)
+			{
+				num = MinDelta;
+			}
+			float num2 = num * Mathf.FloorToInt(themin / num);
+			float num3 = num * Mathf.CeilToInt(themax / num);
+			// When the step would give more than MaxLabels - 1 intervals, it is multiplied up and
+			// the bounds recomputed. Example: 9 intervals with MaxLabels 4 gives a step three
+			// times larger.
+			if (MaxLabels >= 2)
+			{
+				int num4 = Mathf.CeilToInt((num3 - num2) / num);
+				if (num4 > MaxLabels - 1)
+				{
+					num *= Mathf.CeilToInt((float)num4 / (MaxLabels - 1));
+					num2 = num * Mathf.FloorToInt(themin / num);
+					num3 = num * Mathf.CeilToInt(themax / num);
+				}
+			}
+			// Packs the lower bound, upper bound and step into x, y and z.
+			return new Vector3(num2, num3, num);
+		}
+
+		/// <summary>
+		/// The x axis always spans at least MIN_DATA samples, or enough samples for two and a half
+		/// years at the last curve's sampling interval, so short series fill only the left part of
+		/// the graph.
+		/// </summary>
+		private int GetMinDataPoints()
+		{
+			// Without curves, a time span or two samples of the last curve there is no interval to
+			// divide by, so the fixed minimum is used.
+			if (m_Curves.Count < 1 || m_StartTime == m_EndTime || m_Curves[m_Curves.Count - 1].data.Length < 2)
+			{
+				return MIN_DATA;
+			}
+			DateTime dateTime = m_StartTime.AddYears(MIN_YEARS).AddMonths(MIN_MONTHS);
+			long num = dateTime.Ticks - m_StartTime.Ticks;
+			// The last curve defines the sampling interval; other curves are assumed to share it.
+			long num2 = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
+			int val = Mathf.CeilToInt((float)num / (float)num2);
+			return Math.Max(MIN_DATA, val);
+		}
+
+		/// <summary>
+		/// The time at the right edge of the plot, which is later than EndTime when the x axis is
+		/// padded to the minimum sample count.
+		/// </summary>
+		private DateTime GetVisibleEndTime()
+		{
+			if (m_Curves.Count < 1 || m_StartTime == m_EndTime || m_Curves[m_Curves.Count - 1].data.Length < 2)
+			{
+				return new DateTime(1, 1, 1);
+			}
+			int val = Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
+			long num = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
+			return new DateTime(m_StartTime.Ticks + (val - 1) * num);
+		}
+
+		private void AddSolidQuad(Vector2 corner1, Vector2 corner2, Color32 col, PoolList<Vector3> vertices, PoolList<int> indices, PoolList<Vector2> uvs, PoolList<Color32> colors)
+		{
+			using (PoolList<Vector2> poolList = PoolList<Vector2>.Obtain())
+			{
+				UITextureAtlas.SpriteInfo spriteInfo = this.spriteInfo;
+				if (spriteInfo == null)
+				{
+					return;
+				}
+				Rect region = spriteInfo.region;
+				// UVs are taken from the inner half of the sprite region so edge filtering does
+				// not bleed into solid fills.
+				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				uvs.AddRange(poolList);
+				vertices.Add(new Vector3(corner1.x, corner1.y));
+				vertices.Add(new Vector3(corner2.x, corner1.y));
+				vertices.Add(new Vector3(corner2.x, corner2.y));
+				vertices.Add(new Vector3(corner1.x, corner2.y));
+				indices.Add(vertices.Count - 4);
+				indices.Add(vertices.Count - 3);
+				indices.Add(vertices.Count - 2);
+				indices.Add(vertices.Count - 4);
+				indices.Add(vertices.Count - 2);
+				indices.Add(vertices.Count - 1);
+				colors.Add(col);
+				colors.Add(col);
+				colors.Add(col);
+				colors.Add(col);
+			}
+		}
+
+		private void BuildLabels(PoolList<Vector3> vertices, PoolList<int> indices, PoolList<Vector2> uvs, PoolList<Color32> colors)
+		{
+			if (m_Curves.Count < 1)
+			{
+				return;
+			}
+			Vector3 vector = CalculateViewRange(min, max);
+			float num = PixelsToUnits();
+			Vector2 maxSize = new Vector2(size.x, size.y);
+			Vector3 b = pivot.TransformToCenter(size, arbitraryPivotOffset) * num;
+			Vector3 a = num * size;
+			float num2 = size.x / size.y;
+			// The vertical axis width is scaled by the aspect ratio so both axes look equally
+			// thick on screen.
+			Vector2 corner = new Vector2(-0.5f + m_GraphRect.xMin - num2 * num * AxesWidth, -0.5f + m_GraphRect.yMin);
+			Vector2 corner2 = new Vector2(-0.5f + m_GraphRect.xMin + num2 * num * AxesWidth, corner.y + m_GraphRect.height);
+			AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, AxesColor, vertices, indices, uvs, colors);
+			corner = new Vector2(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.yMin - num * AxesWidth);
+			corner2 = new Vector2(corner.x + m_GraphRect.width, -0.5f + m_GraphRect.yMin + num * AxesWidth);
+			AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, AxesColor, vertices, indices, uvs, colors);
+			using (UIFontRenderer uIFontRenderer = font.ObtainRenderer())
+			{
+				int val;
+				if (vector.z > 0f)
+				{
+					// Decimal places follow the step size. Example: a step of 0.01 gives two
+					// decimals, and any step of 1 or more gives none.
+					val = Math.Max(0, Mathf.RoundToInt(Mathf.Log10(1f / vector.z)));
+				}
+				else
+				{
+					val = 0;
+				}
+				float num3 = vector.x;
+				string text;
+				while (num3 <= vector.y)
+				{
+					text = num3.ToString("N" + val);
+					uIFontRenderer.textScale = 1f;
+					uIFontRenderer.vectorOffset = new Vector3(0f, (0f - height) * num * (0.5f - NormalizeY(num3, vector.x, vector.y)) + num * 8f, 0f);
+					uIFontRenderer.pixelRatio = num;
+					uIFontRenderer.maxSize = maxSize;
+					uIFontRenderer.defaultColor = TextColor;
+					uIFontRenderer.Render(text, textRenderData);
+					corner = new Vector2(-0.5f + m_GraphRect.xMin, NormalizeY(num3, vector.x, vector.y) - num * HelpAxesWidth);
+					corner2 = new Vector2(corner.x + m_GraphRect.width, NormalizeY(num3, vector.x, vector.y) + num * HelpAxesWidth);
+					AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, HelpAxesColor, vertices, indices, uvs, colors);
+					num3 += vector.z;
+				}
+				float num4 = num * width * (-0.5f + m_GraphRect.xMin);
+				float num5 = num * width * (-0.5f + m_GraphRect.xMax);
+				// Year labels need about 64 pixels each; num13 is how many years to skip between
+				// labels so they do not overlap.
+				float num6 = 64f * num;
+				float num7 = StartTime.Ticks;
+				DateTime dateTime = GetVisibleEndTime();
+				float num8 = dateTime.Ticks;
+				DateTime dateTime2 = StartTime;
+				long num9 = dateTime2.AddYears(1).Ticks - StartTime.Ticks;
+				dateTime2 = EndTime;
+				long num10 = dateTime2.Ticks - StartTime.Ticks;
+				float num11 = (float)((double)num9 / (double)num10);
+				float num12 = Mathf.Lerp(num4, num5, num11) - num4;
+				int num13;
+				if ((double)num12 > 0.0001)
+				{
+					num13 = Mathf.CeilToInt(num6 / num12);
+				}
+				else
+				{
+					// A near-zero year width means one label at most.
+					num13 = 10000;
+				}
+				// Labels start at the first whole year after StartTime and stop at the visible end
+				// time.
+				for (int num14 = StartTime.Year + 1; num14 <= dateTime.Year; num14 += num13)
+				{
+					dateTime2 = new DateTime(num14, 1, 1);
+					float num15 = dateTime2.Ticks;
+					float x = Mathf.Lerp(num4, num5, (num15 - num7) / (num8 - num7));
+					string str = num14.ToString();
+					uIFontRenderer.textScale = 1f;
+					uIFontRenderer.vectorOffset = new Vector3(x, height * num * -0.95f, 0f);
+					uIFontRenderer.pixelRatio = num;
+					uIFontRenderer.maxSize = maxSize;
+					uIFontRenderer.textAlign = UIHorizontalAlignment.Center;
+					uIFontRenderer.defaultColor = TextColor;
+					uIFontRenderer.Render(str, textRenderData);
+					float num16 = Mathf.Lerp(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.xMax, (num15 - num7) / (num8 - num7));
+					corner = new Vector2(num16 - num * HelpAxesWidth * num2, -0.5f + m_GraphRect.yMin);
+					corner2 = new Vector2(num16 + num * HelpAxesWidth * num2, corner.y + m_GraphRect.height);
+					AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, HelpAxesColor, vertices, indices, uvs, colors);
+				}
+			}
+		}
+
+		private void BuildMeshData(PoolList<Vector3> vertices, PoolList<int> indices, PoolList<Vector2> uvs, PoolList<Color32> colors, CurveSettings curve)
+		{
+			// A line needs at least two points.
+			if (curve.data.Length <= 1)
+			{
+				return;
+			}
+			using (PoolList<Vector2> poolList = PoolList<Vector2>.Obtain())
+			{
+				UITextureAtlas.SpriteInfo spriteInfo = this.spriteInfo;
+				if (spriteInfo == null)
+				{
+					return;
+				}
+				Rect region = spriteInfo.region;
+				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				poolList.Add(new Vector2(region.xMin, region.yMin));
+				poolList.Add(new Vector2(region.xMax, region.yMin));
+				poolList.Add(new Vector2(region.xMax, region.yMax));
+				poolList.Add(new Vector2(region.xMin, region.yMax));
+				Vector3 vector = default(Vector3);
+				Vector3 vector2 = default(Vector3);
+				Vector3 vector3 = CalculateViewRange(min, max);
+				// Horizontal spacing per sample uses the padded count so every curve shares the
+				// same x scale.
+				float num = m_GraphRect.width / (float)(Math.Max(GetMinDataPoints(), curve.data.Length) - 1);
+				vector.x = -0.5f + m_GraphRect.xMin;
+				vector.y = NormalizeY(curve.data[0], vector3.x, vector3.y);
+				for (int i = 1; i < curve.data.Length; i++)
+				{
+					uvs.AddRange(poolList);
+					vector2.x = vector.x + num;
+					vector2.y = NormalizeY(curve.data[i], vector3.x, vector3.y);
+					float num2 = vector2.y - vector.y;
+					float num3 = Mathf.Sqrt(num * num + num2 * num2);
+					float num4 = PixelsToUnits();
+					Vector3 vector4 = num4 * size;
+					Vector3 vector5 = pivot.TransformToCenter(size, arbitraryPivotOffset) * num4;
+					float num5 = size.x / size.y;
+					Vector3 lhs = default(Vector3);
+					// Offset perpendicular to the segment, with x divided by the aspect ratio so
+					// the drawn thickness is even in pixels.
+					lhs.x = num4 * curve.width * num2 / (num3 * num5);
+					lhs.y = (0f - num4) * curve.width * num / num3;
+					vertices.Add(Vector3.Scale(vector + lhs, vector4) + vector5);
+					vertices.Add(Vector3.Scale(vector2 + lhs, vector4) + vector5);
+					vertices.Add(Vector3.Scale(vector2 - lhs, vector4) + vector5);
+					vertices.Add(Vector3.Scale(vector - lhs, vector4) + vector5);
+					indices.Add(vertices.Count - 4);
+					indices.Add(vertices.Count - 3);
+					indices.Add(vertices.Count - 2);
+					indices.Add(vertices.Count - 4);
+					indices.Add(vertices.Count - 2);
+					indices.Add(vertices.Count - 1);
+					// The segment quad gets the linear-space color while the joint square keeps
+					// the raw color.
+					Color32 item = (Color32)((Color)curve.color).linear;
+					colors.Add(item);
+					colors.Add(item);
+					colors.Add(item);
+					colors.Add(item);
+					// A square at each segment start covers the gaps between joined segments.
+					Vector3 mhs = new Vector3(num4 * curve.width / num5, 0f, 0f);
+					Vector3 rhs = new Vector3(0f, num4 * curve.width, 0f);
+					vertices.Add(Vector3.Scale(vector - mhs - rhs, vector4) + vector5);
+					vertices.Add(Vector3.Scale(vector + mhs - rhs, vector4) + vector5);
+					vertices.Add(Vector3.Scale(vector + mhs + rhs, vector4) + vector5);
+					vertices.Add(Vector3.Scale(vector - mhs + rhs, vector4) + vector5);
+					indices.Add(vertices.Count - 4);
+					indices.Add(vertices.Count - 3);
+					indices.Add(vertices.Count - 2);
+					indices.Add(vertices.Count - 4);
+					indices.Add(vertices.Count - 2);
+					indices.Add(vertices.Count - 1);
+					colors.Add(curve.color);
+					colors.Add(curve.color);
+					colors.Add(curve.color);
+					colors.Add(curve.color);
+					vector = vector2;
+				}
+			}
+		}
+	}
+}
