@@ -9,8 +9,6 @@ namespace ColossalFramework {
 
 	using Debug = UnityEngine.Debug;
 
-	using IO = System.IO;
-
 	using ColossalFramework.Threading;
 
 	/// <summary>
@@ -245,7 +243,7 @@ namespace ColossalFramework {
 			try {
 				string realPath = path.Replace("\\", "/");
 				string param = string.Empty;
-				if (!IO.Directory.Exists(realPath))
+				if (!System.IO.Directory.Exists(realPath))
 					param = "-R ";
 
 				realPath = SurroundWithDoubleQuotes(realPath);
@@ -275,7 +273,7 @@ namespace ColossalFramework {
 			try {
 				string realPath = path.Replace("/", "\\");
 				string param = string.Empty;
-				if (IO.Directory.Exists(realPath)) {
+				if (System.IO.Directory.Exists(realPath)) {
 					if (makeRoot) param = "/root,";
 				} else
 					param = "/select,";
@@ -349,7 +347,7 @@ namespace ColossalFramework {
 				string param = string.Empty;
 				// The existence check uses the original path while explorer receives the
 				// backslash-converted path.
-				if (IO.Directory.Exists(path))
+				if (System.IO.Directory.Exists(path))
 				{
 					if(makeRoot) param = "/root,";
 				}

@@ -113,7 +113,7 @@ namespace ColossalFramework.Threading
 			// other result ends execution here.
 			if (this.m_Result is IEnumerator)
 			{
-				return (IEnumerator)(object)this.result;
+				return (IEnumerator)(object)this.m_Result;
 			}
 			return null;
 		}

@@ -1,0 +1,49 @@
+namespace ColossalFramework
+{
+    /// <summary>
+    /// A named entry of a registered settings file. The file is looked up by name when the entry is used, so
+    /// an entry of a file that is not registered keeps its default in memory.
+    /// </summary>
+    public abstract class SavedValue
+    {
+        protected string m_Name;
+        protected string m_FileName;
+        protected bool m_AutoUpdate;
+        protected bool m_Synced;
+        protected bool m_Exists;
+
+        protected SavedValue(string name, string fileName, bool autoUpdate)
+        {
+            m_Name = name;
+            m_FileName = fileName;
+            m_AutoUpdate = autoUpdate;
+        }
+
+        public string name
+        {
+            get { return m_Name; }
+        }
+
+        public bool exists
+        {
+            get
+            {
+                Sync();
+                return m_Exists;
+            }
+        }
+
+        protected SettingsFile settingsFile
+        {
+            get { return GameSettings.FindSettingsFileByName(m_FileName); }
+        }
+
+        protected void Sync()
+        {
+            m_Synced = true;
+            SyncImpl();
+        }
+
+        protected abstract void SyncImpl();
+    }
+}

@@ -1,0 +1,54 @@
+// Stand-in for the Unity engine's Application: a Linux player whose data folders lie under the working directory.
+using System.IO;
+
+namespace UnityEngine
+{
+	public enum RuntimePlatform
+	{
+		OSXEditor = 0,
+		OSXPlayer = 1,
+		WindowsPlayer = 2,
+		WindowsEditor = 7,
+		LinuxPlayer = 13,
+		LinuxEditor = 16
+	}
+
+	public static class Application
+	{
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+		public static event LogCallback logMessageReceived;
+
+		public static RuntimePlatform platform
+		{
+			get { return RuntimePlatform.LinuxPlayer; }
+		}
+
+		public static bool isEditor
+		{
+			get { return false; }
+		}
+
+		public static bool isPlaying
+		{
+			get { return true; }
+		}
+
+		public static string dataPath
+		{
+			get { return Path.Combine(Directory.GetCurrentDirectory(), "Data"); }
+		}
+
+		public static string persistentDataPath
+		{
+			get { return Path.Combine(Directory.GetCurrentDirectory(), "PersistentData"); }
+		}
+
+		internal static void RaiseLog(string condition, string stackTrace, LogType type)
+		{
+			LogCallback callback = logMessageReceived;
+			if (callback != null)
+				callback(condition, stackTrace, type);
+		}
+	}
+}

@@ -1,0 +1,113 @@
+// Stand-ins for the Unity engine's Component, Behaviour and MonoBehaviour: message methods found by name through reflection.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject m_GameObject;
+
+		public GameObject gameObject
+		{
+			get { return m_GameObject; }
+		}
+
+		public Transform transform
+		{
+			get { return m_GameObject.transform; }
+		}
+
+		public T GetComponent<T>() where T : class
+		{
+			return m_GameObject.GetComponent<T>();
+		}
+
+		public Component GetComponent(Type type)
+		{
+			return m_GameObject.GetComponent(type);
+		}
+
+		public T[] GetComponents<T>() where T : class
+		{
+			return m_GameObject.GetComponents<T>();
+		}
+
+		internal override void OnDestroyObject()
+		{
+			if (m_GameObject != null)
+				m_GameObject.m_Components.Remove(this);
+		}
+	}
+
+	public class Behaviour : Component
+	{
+		bool m_Enabled = true;
+
+		public bool enabled
+		{
+			get { return m_Enabled; }
+			set
+			{
+				if (m_Enabled == value)
+					return;
+				m_Enabled = value;
+				if (gameObject != null && gameObject.activeInHierarchy)
+					SendLifecycle(value ? "OnEnable" : "OnDisable");
+			}
+		}
+
+		public bool isActiveAndEnabled
+		{
+			get { return m_Enabled && gameObject != null && gameObject.activeInHierarchy; }
+		}
+
+		static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
+
+		internal static MethodInfo FindMessage(Type type, string name)
+		{
+			string key = type.FullName + ":" + name;
+			lock (s_Methods)
+			{
+				MethodInfo method;
+				if (!s_Methods.TryGetValue(key, out method))
+				{
+					for (Type t = type; t != null && method == null; t = t.BaseType)
+						method = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+					s_Methods[key] = method;
+				}
+				return method;
+			}
+		}
+
+		internal object SendLifecycle(string message)
+		{
+			MethodInfo method = FindMessage(GetType(), message);
+			if (method == null)
+				return null;
+			try
+			{
+				return method.Invoke(this, null);
+			}
+			catch (TargetInvocationException e)
+			{
+				Debug.LogException(e.InnerException);
+				return null;
+			}
+		}
+
+		internal override void OnDestroyObject()
+		{
+			if (m_Enabled && gameObject != null && gameObject.activeInHierarchy)
+				SendLifecycle("OnDisable");
+			SendLifecycle("OnDestroy");
+			base.OnDestroyObject();
+		}
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool m_Started;
+	}
+}

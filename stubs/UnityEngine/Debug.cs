@@ -1,0 +1,44 @@
+// Stand-in for the Unity engine's Debug: writes to the console and raises Application.logMessageReceived.
+using System;
+
+namespace UnityEngine
+{
+	public enum LogType
+	{
+		Error,
+		Assert,
+		Warning,
+		Log,
+		Exception
+	}
+
+	public static class Debug
+	{
+		public static void Log(object message)
+		{
+			Write(message, LogType.Log);
+		}
+
+		public static void LogWarning(object message)
+		{
+			Write(message, LogType.Warning);
+		}
+
+		public static void LogError(object message)
+		{
+			Write(message, LogType.Error);
+		}
+
+		public static void LogException(Exception exception)
+		{
+			Write(exception, LogType.Exception);
+		}
+
+		static void Write(object message, LogType type)
+		{
+			string text = message != null ? message.ToString() : "Null";
+			Console.WriteLine(text);
+			Application.RaiseLog(text, Environment.StackTrace, type);
+		}
+	}
+}
