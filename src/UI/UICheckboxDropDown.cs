@@ -935,7 +935,7 @@ namespace ColossalFramework.UI
 				}
 			}
 			UILabel[] labels = this.m_Popup.GetComponentsInChildren<UILabel>();
-			for (int j = 0; j < checkBoxes.Length; j++)
+			for (int j = 0; j < labels.Length; j++)
 			{
 				UnityEngine.Object.Destroy(labels[j].gameObject);
 			}

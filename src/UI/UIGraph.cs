@@ -404,7 +404,7 @@ namespace ColossalFramework.UI
 				{
 					// The column is chosen from the same padded sample count used when drawing, so
 					// hover lines up with the drawn points.
-					int val = Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
+					int val = System.Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
 					Vector3 vector3 = CalculateViewRange(min, max);
 					num2 = Mathf.FloorToInt(hitPosition.x * (float)val);
 					// Only a curve within a tenth of the graph height is reported; the closest one
@@ -550,7 +550,7 @@ namespace ColossalFramework.UI
 			// The last curve defines the sampling interval; other curves are assumed to share it.
 			long num2 = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
 			int val = Mathf.CeilToInt((float)num / (float)num2);
-			return Math.Max(MIN_DATA, val);
+			return System.Math.Max(MIN_DATA, val);
 		}
 
 		/// <summary>
@@ -563,7 +563,7 @@ namespace ColossalFramework.UI
 			{
 				return new DateTime(1, 1, 1);
 			}
-			int val = Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
+			int val = System.Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
 			long num = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
 			return new DateTime(m_StartTime.Ticks + (val - 1) * num);
 		}
@@ -629,7 +629,7 @@ namespace ColossalFramework.UI
 				{
 					// Decimal places follow the step size. Example: a step of 0.01 gives two
 					// decimals, and any step of 1 or more gives none.
-					val = Math.Max(0, Mathf.RoundToInt(Mathf.Log10(1f / vector.z)));
+					val = System.Math.Max(0, Mathf.RoundToInt(Mathf.Log10(1f / vector.z)));
 				}
 				else
 				{
@@ -726,7 +726,7 @@ namespace ColossalFramework.UI
 				Vector3 vector3 = CalculateViewRange(min, max);
 				// Horizontal spacing per sample uses the padded count so every curve shares the
 				// same x scale.
-				float num = m_GraphRect.width / (float)(Math.Max(GetMinDataPoints(), curve.data.Length) - 1);
+				float num = m_GraphRect.width / (float)(System.Math.Max(GetMinDataPoints(), curve.data.Length) - 1);
 				vector.x = -0.5f + m_GraphRect.xMin;
 				vector.y = NormalizeY(curve.data[0], vector3.x, vector3.y);
 				for (int i = 1; i < curve.data.Length; i++)

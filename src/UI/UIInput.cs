@@ -476,7 +476,7 @@ namespace ColossalFramework.UI
                         }
                         else
                         {
-                            var state = component == null ? UIDragDropState.Cancel : UIDragDropState.Denied;
+                            var state = component == null ? UIDragDropState.CancelledNoTarget : UIDragDropState.Denied;
                             var eventParameter = new UIDragEventParameter(m_ActiveComponent, state, m_DragData, position);
                             m_ActiveComponent.OnDragEnd(eventParameter);
                         }

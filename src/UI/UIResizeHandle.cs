@@ -237,7 +237,7 @@ namespace ColossalFramework.UI
             // These start as the parent's own edges. Each axis is replaced below only when a
             // matching edge flag is set.
             this.m_MinEdgePos = this.m_StartPosition;
-            this.m_MaxEdgePos = this.m_StartPosition + this.m_StartSize;
+            this.m_MaxEdgePos = this.m_StartPosition + (Vector3)this.m_StartSize;
 
             var minSize = this.parent.CalculateMinimumSize();
             var maxSize = this.parent.maximumSize;

@@ -735,7 +735,7 @@ namespace ColossalFramework.UI
         /// </summary>
         public override void Start()
         {
-            base.OnEnable();
+            base.Start();
 
             // Make sure that the component is only doing this stuff when the game is running.
             if (Application.isPlaying)

@@ -399,7 +399,7 @@ namespace ColossalFramework.UI
 				});
 			}
 
-			PackTextures(newTextures);
+			PackTextures(sprites.Select(s => s.texture).ToArray());
 		}
 
 		private void PackTextures(params UnityEngine.Texture2D[] textures)

@@ -2266,7 +2266,7 @@ namespace ColossalFramework.UI
                     GenerateNormalsAndTangents(next);
                 }
 
-                m_MasterBuffer.Merge(next, copyClips: false);
+                m_MasterBuffer.Merge(next, transformVertices: false);
             }
 
             if (preserveSizes && Application.isPlaying)
@@ -2426,7 +2426,7 @@ namespace ColossalFramework.UI
             {
                 isNewBatch = true;
             }
-            else if (!ShaderEqual(buffer.shader, componentData.shader))
+            else if (!ShaderEqual(buffer.material.shader, componentData.shader ?? componentData.material.shader))
             {
                 isNewBatch = true;
             }

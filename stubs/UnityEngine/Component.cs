@@ -1,5 +1,6 @@
 // Stand-ins for the Unity engine's Component, Behaviour and MonoBehaviour: message methods found by name through reflection.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -34,6 +35,21 @@ namespace UnityEngine
 			return m_GameObject.GetComponents<T>();
 		}
 
+		public Component[] GetComponents(Type type)
+		{
+			return m_GameObject.GetComponents(type);
+		}
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class
+		{
+			return m_GameObject.GetComponentsInChildren<T>(includeInactive);
+		}
+
+		public T GetComponentInChildren<T>() where T : class
+		{
+			return m_GameObject.GetComponentInChildren<T>();
+		}
+
 		internal override void OnDestroyObject()
 		{
 			if (m_GameObject != null)
@@ -44,6 +60,8 @@ namespace UnityEngine
 	public class Behaviour : Component
 	{
 		bool m_Enabled = true;
+		internal bool m_Awoken;
+		internal bool m_EnabledSent;
 
 		public bool enabled
 		{
@@ -53,9 +71,14 @@ namespace UnityEngine
 				if (m_Enabled == value)
 					return;
 				m_Enabled = value;
-				if (gameObject != null && gameObject.activeInHierarchy)
+				if (gameObject != null && gameObject.activeInHierarchy && (m_Awoken || !(this is MonoBehaviour)))
 					SendLifecycle(value ? "OnEnable" : "OnDisable");
 			}
+		}
+
+		internal void SetEnabledSilently(bool value)
+		{
+			m_Enabled = value;
 		}
 
 		public bool isActiveAndEnabled
@@ -83,6 +106,10 @@ namespace UnityEngine
 
 		internal object SendLifecycle(string message)
 		{
+			if (message == "OnEnable")
+				m_EnabledSent = true;
+			else if (message == "OnDisable")
+				m_EnabledSent = false;
 			MethodInfo method = FindMessage(GetType(), message);
 			if (method == null)
 				return null;
@@ -99,9 +126,10 @@ namespace UnityEngine
 
 		internal override void OnDestroyObject()
 		{
-			if (m_Enabled && gameObject != null && gameObject.activeInHierarchy)
+			if (m_EnabledSent)
 				SendLifecycle("OnDisable");
-			SendLifecycle("OnDestroy");
+			if (m_Awoken || !(this is MonoBehaviour))
+				SendLifecycle("OnDestroy");
 			base.OnDestroyObject();
 		}
 	}
@@ -109,5 +137,63 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool m_Started;
+
+		/// <summary>Runs the routine up to its first yield now; the frame loop resumes it (see PlayerLoop).</summary>
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			Coroutine coroutine = new Coroutine(this, routine);
+			PlayerLoop.StartCoroutine(coroutine);
+			return coroutine;
+		}
+	}
+
+	public class YieldInstruction
+	{
+	}
+
+	/// <summary>Resumes the routine once Time.time has advanced by the given seconds.</summary>
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal readonly float m_Seconds;
+
+		public WaitForSeconds(float seconds)
+		{
+			m_Seconds = seconds;
+		}
+	}
+
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal readonly MonoBehaviour m_Owner;
+		internal readonly IEnumerator m_Routine;
+		internal float m_ResumeTime;
+		internal bool m_Done;
+
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+		{
+			m_Owner = owner;
+			m_Routine = routine;
+		}
+
+		/// <summary>Advances the routine when its wait is over; false once it has finished.</summary>
+		internal bool Step()
+		{
+			if (m_Done || m_Owner == null || !m_Owner.isActiveAndEnabled)
+				return false;
+			if (Time.time < m_ResumeTime)
+				return true;
+			WWW www = m_Routine.Current as WWW;
+			if (www != null && !www.isDone)
+				return true;
+			if (!m_Routine.MoveNext())
+			{
+				m_Done = true;
+				return false;
+			}
+			WaitForSeconds wait = m_Routine.Current as WaitForSeconds;
+			if (wait != null)
+				m_ResumeTime = Time.time + wait.m_Seconds;
+			return true;
+		}
 	}
 }

@@ -19,6 +19,11 @@ namespace UnityEngine
 			Write(message, LogType.Log);
 		}
 
+		public static void LogError(object message, Object context)
+		{
+			Write(message, LogType.Error);
+		}
+
 		public static void LogWarning(object message)
 		{
 			Write(message, LogType.Warning);

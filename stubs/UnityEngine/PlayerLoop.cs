@@ -6,6 +6,8 @@ namespace UnityEngine
 	public static class PlayerLoop
 	{
 		static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
+		static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
+		static readonly List<Event> s_Events = new List<Event>();
 
 		internal static void Register(MonoBehaviour behaviour)
 		{
@@ -13,8 +15,21 @@ namespace UnityEngine
 				s_Behaviours.Add(behaviour);
 		}
 
+		internal static void StartCoroutine(Coroutine coroutine)
+		{
+			if (coroutine.Step())
+				s_Coroutines.Add(coroutine);
+		}
+
+		/// <summary>Queues a GUI event (a key press, say) for the next frame's OnGUI calls.</summary>
+		public static void QueueEvent(Event e)
+		{
+			s_Events.Add(e);
+		}
+
 		/// <summary>
-		/// Runs one frame: Start for new behaviours, then Update and LateUpdate on every active and enabled one.
+		/// Runs one frame: Start for new behaviours, Update, the coroutines, LateUpdate, then OnGUI once for each
+		/// queued event with Event.current set; then clears the per-frame input and advances Time.
 		/// </summary>
 		public static void RunFrame()
 		{
@@ -26,19 +41,37 @@ namespace UnityEngine
 			}
 			foreach (MonoBehaviour behaviour in behaviours)
 			{
-				if (behaviour != null && behaviour.isActiveAndEnabled && !behaviour.m_Started)
+				if (behaviour != null && behaviour.isActiveAndEnabled && behaviour.m_Awoken && !behaviour.m_Started)
 				{
 					behaviour.m_Started = true;
 					behaviour.SendLifecycle("Start");
 				}
 			}
-			foreach (string message in new[] { "Update", "LateUpdate" })
+			Send(behaviours, "Update");
+			foreach (Coroutine coroutine in s_Coroutines.ToArray())
 			{
-				foreach (MonoBehaviour behaviour in behaviours)
-				{
-					if (behaviour != null && behaviour.isActiveAndEnabled && behaviour.m_Started)
-						behaviour.SendLifecycle(message);
-				}
+				if (!coroutine.Step())
+					s_Coroutines.Remove(coroutine);
+			}
+			Send(behaviours, "LateUpdate");
+			Event[] events = s_Events.ToArray();
+			s_Events.Clear();
+			foreach (Event e in events)
+			{
+				Event.current = e;
+				Send(behaviours, "OnGUI");
+			}
+			Event.current = null;
+			Input.EndFrame();
+			Time.Advance();
+		}
+
+		static void Send(MonoBehaviour[] behaviours, string message)
+		{
+			foreach (MonoBehaviour behaviour in behaviours)
+			{
+				if (behaviour != null && behaviour.isActiveAndEnabled && behaviour.m_Started)
+					behaviour.SendLifecycle(message);
 			}
 		}
 	}

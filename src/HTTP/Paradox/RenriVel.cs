@@ -139,11 +139,6 @@ namespace ColossalFramework.HTTP.Paradox {
 }
 
 namespace ColossalFramework {
-	public class CursorInfo : ScriptableObject {
-		public Texture2D m_texture;
-		public Vector2 m_hotspot;
-	}
-
 	public static class BootStrapper
 	{
 		[DllImport("TellaRel", EntryPoint = "Preload")]

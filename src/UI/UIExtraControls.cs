@@ -1,0 +1,165 @@
+using UnityEngine;
+
+namespace ColossalFramework.UI
+{
+	/// <summary>
+	/// Answers the input questions that UIInput asks (mouse, keys, axes); a script on the UIInput's GameObject may
+	/// implement it to feed input from elsewhere.
+	/// </summary>
+	public interface IInputTranslator
+	{
+		bool GetKeyDown(KeyCode key);
+
+		bool GetKeyUp(KeyCode key);
+
+		float GetAxis(string axisName);
+
+		Vector2 GetMousePosition();
+
+		bool GetMouseButton(int button);
+
+		bool GetMouseButtonDown(int button);
+
+		bool GetMouseButtonUp(int button);
+	}
+
+	/// <summary>Key events that no focused component used; the shortcut registry comes with the input issue.</summary>
+	public class UIKeyShortcuts : MonoBehaviour
+	{
+		public virtual void ProcessKeyEvent(EventType eventType, KeyCode keyCode, EventModifiers modifiers)
+		{
+		}
+	}
+
+	/// <summary>A scroll bar; its value, thumb and dragging come with the scrolling issue.</summary>
+	public class UIScrollbar : UIComponent
+	{
+	}
+
+	/// <summary>A panel whose children scroll; scrolling, layout and clipping come with the scrolling issue.</summary>
+	public class UIScrollablePanel : UIComponent
+	{
+		public UIOrientation scrollWheelDirection { get; set; }
+
+		public UITextureAtlas atlas { get; set; }
+
+		public string backgroundSprite { get; set; }
+
+		public bool autoLayout { get; set; }
+
+		public LayoutDirection autoLayoutDirection { get; set; }
+
+		public RectOffset scrollPadding { get; set; }
+
+		public RectOffset autoLayoutPadding { get; set; }
+
+		public UIScrollbar verticalScrollbar { get; set; }
+	}
+
+	/// <summary>A component that draws a texture with its own material; the drawing comes with the scrolling issue.</summary>
+	public class UITextureSprite : UIComponent
+	{
+		[SerializeField]
+		protected Texture2D m_Texture;
+		[SerializeField]
+		protected Material m_Material;
+
+		public Texture2D texture
+		{
+			get { return m_Texture; }
+			set
+			{
+				if (value != m_Texture)
+				{
+					m_Texture = value;
+					Invalidate();
+				}
+			}
+		}
+
+		public Material renderMaterial
+		{
+			get { return m_Material; }
+			set
+			{
+				if (value != m_Material)
+				{
+					m_Material = value;
+					Invalidate();
+				}
+			}
+		}
+	}
+
+	/// <summary>A colour as hue, saturation and brightness (all 0..1) with alpha.</summary>
+	public struct HSBColor
+	{
+		public float h;
+		public float s;
+		public float b;
+		public float a;
+
+		public HSBColor(float h, float s, float b, float a)
+		{
+			this.h = h;
+			this.s = s;
+			this.b = b;
+			this.a = a;
+		}
+
+		public static HSBColor FromColor(Color color)
+		{
+			float max = Mathf.Max(color.r, Mathf.Max(color.g, color.b));
+			float min = Mathf.Min(color.r, Mathf.Min(color.g, color.b));
+			return new HSBColor(Hue(color), max > 0f ? (max - min) / max : 0f, max, color.a);
+		}
+
+		/// <summary>The colour's hue at full saturation and brightness.</summary>
+		public static Color GetHue(Color color)
+		{
+			return new HSBColor(Hue(color), 1f, 1f, 1f).ToColor();
+		}
+
+		private static float Hue(Color color)
+		{
+			float max = Mathf.Max(color.r, Mathf.Max(color.g, color.b));
+			float delta = max - Mathf.Min(color.r, Mathf.Min(color.g, color.b));
+			if (delta <= 0f)
+				return 0f;
+			float hue;
+			if (max == color.r)
+				hue = (color.g - color.b) / delta;
+			else if (max == color.g)
+				hue = 2f + (color.b - color.r) / delta;
+			else
+				hue = 4f + (color.r - color.g) / delta;
+			hue /= 6f;
+			return hue < 0f ? hue + 1f : hue;
+		}
+
+		public Color ToColor()
+		{
+			float sector = (h - Mathf.Floor(h)) * 6f;
+			int i = Mathf.FloorToInt(sector) % 6;
+			float f = sector - Mathf.Floor(sector);
+			float p = b * (1f - s);
+			float q = b * (1f - s * f);
+			float t = b * (1f - s * (1f - f));
+			switch (i)
+			{
+			case 0:
+				return new Color(b, t, p, a);
+			case 1:
+				return new Color(q, b, p, a);
+			case 2:
+				return new Color(p, b, t, a);
+			case 3:
+				return new Color(p, q, b, a);
+			case 4:
+				return new Color(t, p, b, a);
+			default:
+				return new Color(b, p, q, a);
+			}
+		}
+	}
+}
