@@ -92,7 +92,7 @@ namespace ColossalFramework.Security
 
 		public static void LoadFromURL(string inputFilename, string key)
 		{
-			if (inputFilename.StartsWith("http://") || (inputFilename.StartsWith("https://") && key.StartsWith("http://")) || key.StartsWith("https://"))
+			if ((inputFilename.StartsWith("http://") || inputFilename.StartsWith("https://")) && (string.IsNullOrEmpty(key) || key.StartsWith("http://") || key.StartsWith("https://")))
 			{
 				GameObject myObject = new GameObject("Download", typeof(DummyMono));
 				DummyMono mono = myObject.GetComponent<DummyMono>();

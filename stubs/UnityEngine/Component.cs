@@ -1,5 +1,6 @@
 // Stand-ins for the Unity engine's Component, Behaviour and MonoBehaviour: message methods found by name through reflection.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -109,5 +110,71 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool m_Started;
+		internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
+
+		/// <summary>
+		/// Runs the routine up to its first yield now; the frame loop resumes it once what it yielded is done.
+		/// </summary>
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			Coroutine coroutine = new Coroutine(routine);
+			if (coroutine.Step())
+				m_Coroutines.Add(coroutine);
+			return coroutine;
+		}
+
+		public void StopAllCoroutines()
+		{
+			m_Coroutines.Clear();
+		}
+
+		internal void StepCoroutines()
+		{
+			foreach (Coroutine coroutine in m_Coroutines.ToArray())
+			{
+				if (coroutine.ready && !coroutine.Step())
+					m_Coroutines.Remove(coroutine);
+			}
+		}
+	}
+
+	/// <summary>
+	/// A routine run by the frame loop: it waits a frame after yielding null, or until a yielded WWW or
+	/// nested routine is done.
+	/// </summary>
+	public sealed class Coroutine
+	{
+		readonly IEnumerator m_Routine;
+		bool m_Done;
+
+		internal Coroutine(IEnumerator routine)
+		{
+			m_Routine = routine;
+		}
+
+		internal bool ready
+		{
+			get
+			{
+				object current = m_Routine.Current;
+				WWW www = current as WWW;
+				Coroutine nested = current as Coroutine;
+				return (www == null || www.isDone) && (nested == null || nested.m_Done);
+			}
+		}
+
+		internal bool Step()
+		{
+			try
+			{
+				m_Done = !m_Routine.MoveNext();
+			}
+			catch (Exception e)
+			{
+				m_Done = true;
+				Debug.LogException(e);
+			}
+			return !m_Done;
+		}
 	}
 }

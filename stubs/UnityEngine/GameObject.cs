@@ -121,9 +121,9 @@ namespace UnityEngine
 		{
 			foreach (Transform child in transform.children.ToArray())
 				DestroyImmediate(child.gameObject);
+			transform.parent = null;
 			for (int i = m_Components.Count - 1; i >= 0; i--)
 				DestroyImmediate(m_Components[i]);
-			transform.parent = null;
 		}
 	}
 }

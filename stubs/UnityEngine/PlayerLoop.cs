@@ -14,7 +14,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Runs one frame: Start for new behaviours, then Update and LateUpdate on every active and enabled one.
+		/// Runs one frame: Start for new behaviours, then Update, coroutines and LateUpdate on every active and enabled one.
 		/// </summary>
 		public static void RunFrame()
 		{
@@ -32,11 +32,15 @@ namespace UnityEngine
 					behaviour.SendLifecycle("Start");
 				}
 			}
-			foreach (string message in new[] { "Update", "LateUpdate" })
+			foreach (string message in new[] { "Update", null, "LateUpdate" })
 			{
 				foreach (MonoBehaviour behaviour in behaviours)
 				{
-					if (behaviour != null && behaviour.isActiveAndEnabled && behaviour.m_Started)
+					if (behaviour == null || !behaviour.isActiveAndEnabled || !behaviour.m_Started)
+						continue;
+					if (message == null)
+						behaviour.StepCoroutines();
+					else
 						behaviour.SendLifecycle(message);
 				}
 			}

@@ -1,0 +1,8 @@
+/* Stand-in for the one function of Windows' KERNEL32 that the library calls: RtlZeroMemory zeroes the
+   bytes at the address. Built as libKERNEL32.so. */
+#include <string.h>
+
+void RtlZeroMemory(void *destination, size_t length)
+{
+	memset(destination, 0, length);
+}

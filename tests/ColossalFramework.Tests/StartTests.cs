@@ -1,0 +1,142 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using ColossalFramework.IO;
+using ColossalFramework.Plugins;
+using ColossalFramework.Security;
+using UnityEngine;
+using Xunit;
+
+namespace ColossalFramework.Tests
+{
+	public interface ITestMod
+	{
+		string Name { get; }
+	}
+
+	/// <summary>
+	/// Serves fixed bodies by path on a loopback port until disposed.
+	/// </summary>
+	public sealed class LocalServer : IDisposable
+	{
+		readonly HttpListener m_Listener = new HttpListener();
+		public readonly string prefix;
+
+		public LocalServer(Func<string, byte[]> serve)
+		{
+			int port = 20000 + new System.Random().Next(20000);
+			prefix = "http://127.0.0.1:" + port + "/";
+			m_Listener.Prefixes.Add(prefix);
+			m_Listener.Start();
+			new Thread(() =>
+			{
+				while (m_Listener.IsListening)
+				{
+					HttpListenerContext context;
+					try { context = m_Listener.GetContext(); } catch (Exception) { return; }
+					byte[] body = serve(context.Request.Url.AbsolutePath);
+					context.Response.StatusCode = body != null ? 200 : 404;
+					body = body ?? new byte[0];
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			}) { IsBackground = true }.Start();
+		}
+
+		public void Dispose()
+		{
+			m_Listener.Stop();
+		}
+	}
+
+	public class StartTests
+	{
+		static string Compile(TempDir dir, string name, string source)
+		{
+			string folder = dir[name + "_src"];
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, name + ".cs"), source);
+			string dll = dir[name + ".dll"];
+			var results = PluginManager.CompileSourceInFolder(folder, dll, typeof(ITestMod).Assembly.Location);
+			Assert.False(results.Errors.HasErrors, string.Join("\n", results.Output.Cast<string>()));
+			return dll;
+		}
+
+		[Fact]
+		public void Plugins_CompileLoadEnabledModsAndReportErrors()
+		{
+			using (var dir = new TempDir())
+			{
+				DataLocation.localApplicationData = dir.path;
+				string enabled = Compile(dir, "EnabledMod", "public class EnabledMod : ColossalFramework.Tests.ITestMod { public string Name { get { return \"enabled\"; } } }");
+				string disabled = Compile(dir, "DisabledMod", "public class DisabledMod : ColossalFramework.Tests.ITestMod { public string Name { get { return \"disabled\"; } } }");
+
+				string broken = dir["Broken_src"];
+				Directory.CreateDirectory(broken);
+				File.WriteAllText(Path.Combine(broken, "Broken.cs"), "public class Broken\n{\n\tint x = ;\n}\n");
+				var failed = PluginManager.CompileSourceInFolder(broken, dir["Broken.dll"]);
+				Assert.True(failed.Errors.HasErrors);
+				Assert.NotEqual(0, failed.NativeCompilerReturnValue);
+				Assert.Equal(3, failed.Errors[0].Line);
+				Assert.EndsWith("Broken.cs", failed.Errors[0].FileName);
+				Assert.StartsWith("CS", failed.Errors[0].ErrorNumber);
+				Assert.NotEmpty(failed.Output);
+				Assert.False(File.Exists(dir["Broken.dll"]));
+
+				PluginManager.EnsureSettings();
+				new SavedBool("EnabledMod", PluginManager.kModsSettingsFile, false).value = true;
+				ArrayList mods = PluginManager.GetImplementations(new[] { enabled, disabled }, typeof(ITestMod));
+				Assert.Equal(new[] { "enabled" }, mods.Cast<ITestMod>().Select(m => m.Name).ToArray());
+			}
+		}
+
+		[Fact]
+		public void EncryptedAssemblies_EncryptLoadAndLoadFromURL()
+		{
+			using (var dir = new TempDir())
+			{
+				string dll = Compile(dir, "Secret", "public class Secret : ColossalFramework.Tests.ITestMod { public string Name { get { return \"secret\"; } } }");
+				string key = EncryptedAssemblyUtils.GenerateKey();
+				string keyCopy = new string(key.ToCharArray());
+				EncryptedAssemblyUtils.Encrypt(dll, dir["Secret.enc"], key);
+				Assert.NotEqual(File.ReadAllBytes(dll), File.ReadAllBytes(dir["Secret.enc"]));
+
+				var loaded = new System.Collections.Generic.List<Assembly>();
+				EncryptedAssemblyUtils.AssemblyLoadedHandler onLoaded = a => loaded.Add(a);
+				EncryptedAssemblyUtils.eventAssemblyLoaded += onLoaded;
+				try
+				{
+					Assembly assembly = EncryptedAssemblyUtils.Load(dir["Secret.enc"], key);
+					Assert.NotNull(assembly.GetType("Secret"));
+					Assert.All(key, c => Assert.Equal('\0', c));
+					Assert.Same(assembly, loaded.Single());
+
+					byte[] encrypted = File.ReadAllBytes(dir["Secret.enc"]);
+					using (var server = new LocalServer(path => path == "/mod.enc" ? encrypted : path == "/key" ? Encoding.UTF8.GetBytes(keyCopy) : path == "/mod.dll" ? File.ReadAllBytes(dll) : null))
+					{
+						EncryptedAssemblyUtils.LoadFromURL(server.prefix + "mod.enc", server.prefix + "key");
+						EncryptedAssemblyUtils.LoadFromURL(server.prefix + "mod.dll", null);
+						EncryptedAssemblyUtils.LoadFromURL(dir["Secret.enc"], server.prefix + "key");
+						for (int i = 0; i < 200 && loaded.Count < 3; i++)
+						{
+							PlayerLoop.RunFrame();
+							Thread.Sleep(10);
+						}
+					}
+					Assert.Equal(3, loaded.Count);
+					Assert.All(loaded, a => Assert.NotNull(a.GetType("Secret")));
+					Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == "Download");
+				}
+				finally
+				{
+					EncryptedAssemblyUtils.eventAssemblyLoaded -= onLoaded;
+				}
+			}
+		}
+	}
+}
