@@ -405,7 +405,7 @@ namespace ColossalFramework.Globalization
 						return false;
 					}
 
-					int localCount = LocalCount(id);
+					int localCount = LocalCount(id.NonIndexed);
 
 					// An index past the local entries maps into the override. With local count 3,
 					// index 4 asks about override index 1, and the result is 1 or 0.

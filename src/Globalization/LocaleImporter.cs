@@ -334,7 +334,7 @@ namespace ColossalFramework.Globalization
             }
         }
 
-        private static void ReadExcelXML(string assetName, Dictionary<string, LocaleItem> items, Dictionary<string, int> languages, Dictionary<string, int> categories, ref int numType0, ref int numType1, ref int numType2, ref int numType3)
+        private static void ReadExcelXML(string assetName, Dictionary<string, LocaleItem> items, Dictionary<string, int> languages, Dictionary<string, int> categories, ref int numType0, ref int numType1, ref int numType2, ref int numType3, ref int emptyIds, ref int emptyIdsWithNoValue)
         {
             var languageName = Path.GetFileName(assetName).Substring(0, 2);
             var languageIndex = languages[languageName];
@@ -393,7 +393,7 @@ namespace ColossalFramework.Globalization
                                                     cellIndex++;
                                                 }
                                             }
-                                            AddCell(assetName, identifier, value, categoryName, languageName, languageIndex, items, languages, categories, ref numType0, ref numType1, ref numType2, ref numType3, ref cellIndex, ref cellIndex);
+                                            AddCell(assetName, identifier, value, categoryName, languageName, languageIndex, items, languages, categories, ref numType0, ref numType1, ref numType2, ref numType3, ref emptyIds, ref emptyIdsWithNoValue);
                                         }
                                     }
                                 }
@@ -718,7 +718,7 @@ namespace ColossalFramework.Globalization
                     
                     if (Path.GetExtension(asset) == kSupportedExtensions[0])
                     {
-                        ReadExcelXML(asset, items, languages, categories, ref numType0, ref numType1, ref numType2, ref numType3);
+                        ReadExcelXML(asset, items, languages, categories, ref numType0, ref numType1, ref numType2, ref numType3, ref emptyIds, ref emptyIdsWithNoValue);
                     }
                     else if (Path.GetExtension(asset) == kSupportedExtensions[1])
                     {
@@ -1450,7 +1450,9 @@ namespace ColossalFramework.Globalization
             Debug.Log("All valid localization files in <inputPath> and its sub folders will be read and combined to a single output.");
             Debug.Log("");
             Debug.Log("Options:");
-            Debug.Log(p);
+            var descriptions = new StringWriter();
+            p.WriteOptionDescriptions(descriptions);
+            Debug.Log(descriptions);
         }
 
         public static void BatchImport(string[] args)

@@ -29,6 +29,21 @@ namespace UnityEngine
 			Write(message, LogType.Error);
 		}
 
+		public static void LogFormat(string format, params object[] args)
+		{
+			Write(string.Format(format, args), LogType.Log);
+		}
+
+		public static void LogWarningFormat(string format, params object[] args)
+		{
+			Write(string.Format(format, args), LogType.Warning);
+		}
+
+		public static void LogErrorFormat(string format, params object[] args)
+		{
+			Write(string.Format(format, args), LogType.Error);
+		}
+
 		public static void LogException(Exception exception)
 		{
 			Write(exception, LogType.Exception);

@@ -9,5 +9,10 @@ namespace UnityEngine
 		{
 			return (float)Math.Sqrt(f);
 		}
+
+		public static int Max(int a, int b)
+		{
+			return a > b ? a : b;
+		}
 	}
 }
