@@ -137,13 +137,31 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool m_Started;
+		internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
 
-		/// <summary>Runs the routine up to its first yield now; the frame loop resumes it (see PlayerLoop).</summary>
+		/// <summary>
+		/// Runs the routine up to its first yield now; the frame loop resumes it once what it yielded is done.
+		/// </summary>
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			Coroutine coroutine = new Coroutine(this, routine);
-			PlayerLoop.StartCoroutine(coroutine);
+			Coroutine coroutine = new Coroutine(routine);
+			if (coroutine.Step())
+				m_Coroutines.Add(coroutine);
 			return coroutine;
+		}
+
+		public void StopAllCoroutines()
+		{
+			m_Coroutines.Clear();
+		}
+
+		internal void StepCoroutines()
+		{
+			foreach (Coroutine coroutine in m_Coroutines.ToArray())
+			{
+				if (coroutine.ready && !coroutine.Step())
+					m_Coroutines.Remove(coroutine);
+			}
 		}
 	}
 
@@ -162,38 +180,47 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>
+	/// A routine run by the frame loop: it waits a frame after yielding null, until a yielded WWW or
+	/// nested routine is done, or until the seconds of a yielded WaitForSeconds have passed.
+	/// </summary>
 	public sealed class Coroutine : YieldInstruction
 	{
-		internal readonly MonoBehaviour m_Owner;
-		internal readonly IEnumerator m_Routine;
-		internal float m_ResumeTime;
-		internal bool m_Done;
+		readonly IEnumerator m_Routine;
+		bool m_Done;
+		float m_ResumeTime;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+		internal Coroutine(IEnumerator routine)
 		{
-			m_Owner = owner;
 			m_Routine = routine;
 		}
 
-		/// <summary>Advances the routine when its wait is over; false once it has finished.</summary>
+		internal bool ready
+		{
+			get
+			{
+				object current = m_Routine.Current;
+				WWW www = current as WWW;
+				Coroutine nested = current as Coroutine;
+				return (www == null || www.isDone) && (nested == null || nested.m_Done) && Time.time >= m_ResumeTime;
+			}
+		}
+
 		internal bool Step()
 		{
-			if (m_Done || m_Owner == null || !m_Owner.isActiveAndEnabled)
-				return false;
-			if (Time.time < m_ResumeTime)
-				return true;
-			WWW www = m_Routine.Current as WWW;
-			if (www != null && !www.isDone)
-				return true;
-			if (!m_Routine.MoveNext())
+			try
+			{
+				m_Done = !m_Routine.MoveNext();
+				WaitForSeconds wait = m_Done ? null : m_Routine.Current as WaitForSeconds;
+				if (wait != null)
+					m_ResumeTime = Time.time + wait.m_Seconds;
+			}
+			catch (Exception e)
 			{
 				m_Done = true;
-				return false;
+				Debug.LogException(e);
 			}
-			WaitForSeconds wait = m_Routine.Current as WaitForSeconds;
-			if (wait != null)
-				m_ResumeTime = Time.time + wait.m_Seconds;
-			return true;
+			return !m_Done;
 		}
 	}
 }

@@ -6,19 +6,12 @@ namespace UnityEngine
 	public static class PlayerLoop
 	{
 		static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
-		static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
 		static readonly List<Event> s_Events = new List<Event>();
 
 		internal static void Register(MonoBehaviour behaviour)
 		{
 			lock (s_Behaviours)
 				s_Behaviours.Add(behaviour);
-		}
-
-		internal static void StartCoroutine(Coroutine coroutine)
-		{
-			if (coroutine.Step())
-				s_Coroutines.Add(coroutine);
 		}
 
 		/// <summary>Queues a GUI event (a key press, say) for the next frame's OnGUI calls.</summary>
@@ -28,8 +21,9 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Runs one frame: Start for new behaviours, Update, the coroutines, LateUpdate, then OnGUI once for each
-		/// queued event with Event.current set; then clears the per-frame input and advances Time.
+		/// Runs one frame: Start for new behaviours, then Update, coroutines and LateUpdate on every active and
+		/// enabled one, then OnGUI once for each queued event with Event.current set; then clears the per-frame
+		/// input and advances Time.
 		/// </summary>
 		public static void RunFrame()
 		{
@@ -47,32 +41,32 @@ namespace UnityEngine
 					behaviour.SendLifecycle("Start");
 				}
 			}
-			Send(behaviours, "Update");
-			foreach (Coroutine coroutine in s_Coroutines.ToArray())
+			foreach (string message in new[] { "Update", null, "LateUpdate" })
 			{
-				if (!coroutine.Step())
-					s_Coroutines.Remove(coroutine);
+				foreach (MonoBehaviour behaviour in behaviours)
+				{
+					if (behaviour == null || !behaviour.isActiveAndEnabled || !behaviour.m_Started)
+						continue;
+					if (message == null)
+						behaviour.StepCoroutines();
+					else
+						behaviour.SendLifecycle(message);
+				}
 			}
-			Send(behaviours, "LateUpdate");
 			Event[] events = s_Events.ToArray();
 			s_Events.Clear();
 			foreach (Event e in events)
 			{
 				Event.current = e;
-				Send(behaviours, "OnGUI");
+				foreach (MonoBehaviour behaviour in behaviours)
+				{
+					if (behaviour != null && behaviour.isActiveAndEnabled && behaviour.m_Started)
+						behaviour.SendLifecycle("OnGUI");
+				}
 			}
 			Event.current = null;
 			Input.EndFrame();
 			Time.Advance();
-		}
-
-		static void Send(MonoBehaviour[] behaviours, string message)
-		{
-			foreach (MonoBehaviour behaviour in behaviours)
-			{
-				if (behaviour != null && behaviour.isActiveAndEnabled && behaviour.m_Started)
-					behaviour.SendLifecycle(message);
-			}
 		}
 	}
 }

@@ -1,57 +1,55 @@
-// Stand-in for the Unity engine's WWW: a real HTTP GET started on construction, finished when isDone; a coroutine
-// that yields it resumes once it is done.
+// Stand-in for the Unity engine's WWW: a real HTTP GET on a background thread; a coroutine that yields it
+// resumes once the download is done.
 using System;
-using System.IO;
 using System.Net;
+using System.Text;
 using System.Threading;
 
 namespace UnityEngine
 {
 	public class WWW : IDisposable
 	{
-		volatile bool m_Done;
+		readonly string m_Url;
+		volatile bool m_IsDone;
 		byte[] m_Bytes = new byte[0];
 		string m_Error;
 
 		public WWW(string url)
 		{
-			this.url = url;
-			Thread thread = new Thread(Download);
-			thread.IsBackground = true;
-			thread.Start();
+			m_Url = url;
+			ThreadPool.QueueUserWorkItem(state => Download());
 		}
 
 		void Download()
 		{
 			try
 			{
-				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-				using (WebResponse response = request.GetResponse())
-				using (Stream stream = response.GetResponseStream())
-				using (MemoryStream memory = new MemoryStream())
-				{
-					stream.CopyTo(memory);
-					m_Bytes = memory.ToArray();
-				}
+				using (WebClient client = new WebClient())
+					m_Bytes = client.DownloadData(m_Url);
 			}
 			catch (Exception e)
 			{
 				m_Error = e.Message;
 			}
-			m_Done = true;
+			finally
+			{
+				m_IsDone = true;
+			}
 		}
 
-		public string url { get; private set; }
+		public string url
+		{
+			get { return m_Url; }
+		}
 
 		public bool isDone
 		{
-			get { return m_Done; }
+			get { return m_IsDone; }
 		}
 
-		/// <summary>Null on success, else the reason the request failed.</summary>
 		public string error
 		{
-			get { return m_Done ? m_Error : null; }
+			get { return m_Error; }
 		}
 
 		public byte[] bytes
@@ -59,7 +57,12 @@ namespace UnityEngine
 			get { return m_Bytes; }
 		}
 
-		/// <summary>The downloaded image decoded into a new texture.</summary>
+		public string text
+		{
+			get { return Encoding.UTF8.GetString(m_Bytes); }
+		}
+
+		/// <summary>The downloaded image (PNG or JPG) decoded into a new texture.</summary>
 		public Texture2D texture
 		{
 			get
