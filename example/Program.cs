@@ -1,5 +1,6 @@
 // The start: does the engine player's part for the library and no more. It hands its command line to the
 // library's start and keeps the frame loop going.
+using System.Runtime.InteropServices;
 using ColossalFramework;
 using UnityEngine;
 
@@ -9,8 +10,12 @@ namespace Example
 	{
 		const int kFrames = 3;
 
+		[DllImport("TellaRel", EntryPoint = "Preload")]
+		static extern void Preload();
+
 		public static int Main(string[] args)
 		{
+			Preload();
 			GameSettings.AddSettingsFile(new SettingsFile { systemFileName = "system" });
 			CODebugBase<InternalLogChannel>.EnableChannels(InternalLogChannel.All);
 			CommandLine.DisplayStatus();
