@@ -228,6 +228,7 @@ namespace ColossalFramework.PlatformServices
         public void Cancel()
         {
             PlatformService.cloud.WriteStreamCancel(m_Handle);
+            m_Handle = UGCHandle.invalid;
         }
         #endregion
 

@@ -187,8 +187,8 @@ namespace ColossalFramework.Tests
 			cancelled.Write(data, 0, 20);
 			cancelled.Flush();
 			cancelled.Cancel();
-			// Cancel keeps the handle, so a later close would fail; the finalizer must not try.
-			GC.SuppressFinalize(cancelled);
+			// A cancelled stream is closed: disposing it again neither fails nor creates the file.
+			cancelled.Dispose();
 			Assert.False(PlatformService.cloud.Exists("cancelled.dat"));
 		}
 
