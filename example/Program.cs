@@ -1,7 +1,9 @@
 // The start: does the engine player's part for the library and no more. It hands its command line to the
 // library's start and keeps the frame loop going.
 using System.Runtime.InteropServices;
+using System.Linq;
 using ColossalFramework;
+using ColossalFramework.UI;
 using UnityEngine;
 
 namespace Example
@@ -20,9 +22,65 @@ namespace Example
 			CODebugBase<InternalLogChannel>.EnableChannels(InternalLogChannel.All);
 			CommandLine.DisplayStatus();
 			ColossalFramework.IO.DataLocation.DisplayStatus();
+			UIView view = CreateView();
 			for (int i = 0; i < kFrames; i++)
 				PlayerLoop.RunFrame();
+			Debug.Log(string.Format("UIView: {0} draw calls, {1} triangles, {2} components rendered",
+				view.totalDrawCalls, view.totalTriangles, view.renderedComponentsCount));
 			return 0;
+		}
+
+		/// <summary>
+		/// The player's UI: a camera, a UIView and a UIInput on one GameObject, with one panel holding a button,
+		/// drawn from a small atlas of solid sprites.
+		/// </summary>
+		static UIView CreateView()
+		{
+			GameObject go = new GameObject("UIView");
+			go.SetActive(false);
+			Camera camera = go.AddComponent<Camera>();
+			camera.orthographic = true;
+			UIView view = go.AddComponent<UIView>();
+			view.uiTag = "Main";
+			view.uiCamera = camera;
+			go.AddComponent<MouseAndKeys>();
+			go.AddComponent<UIInput>();
+			go.SetActive(true);
+			UITextureAtlas atlas = ScriptableObject.CreateInstance<UITextureAtlas>();
+			atlas.material = new Material(Shader.Find("UI/Default")) { mainTexture = new Texture2D(1, 1) };
+			atlas.AddTextures(new[] { "Panel", "Button" }.Select(name => Solid(name)).ToArray());
+			view.defaultAtlas = atlas;
+			UIPanel panel = (UIPanel)view.AddUIComponent(typeof(UIPanel));
+			panel.size = new Vector2(300, 200);
+			panel.backgroundSprite = "Panel";
+			UIButton button = panel.AddUIComponent<UIButton>();
+			button.size = new Vector2(120, 30);
+			button.relativePosition = new Vector3(90, 85);
+			button.normalBgSprite = "Button";
+			button.text = "OK";
+			return view;
+		}
+
+		/// <summary>
+		/// UIInput's input: the engine's mouse and keys. (The default translator also asks the platform's
+		/// controller, which needs a signed-in platform session that this start does not open.)
+		/// </summary>
+		sealed class MouseAndKeys : MonoBehaviour, IInputTranslator
+		{
+			public bool GetKeyDown(KeyCode key) { return Input.GetKeyDown(key); }
+			public bool GetKeyUp(KeyCode key) { return Input.GetKeyUp(key); }
+			public float GetAxis(string axisName) { return Input.GetAxis(axisName); }
+			public Vector2 GetMousePosition() { return Input.mousePosition; }
+			public bool GetMouseButton(int button) { return Input.GetMouseButton(button); }
+			public bool GetMouseButtonDown(int button) { return Input.GetMouseButtonDown(button); }
+			public bool GetMouseButtonUp(int button) { return Input.GetMouseButtonUp(button); }
+		}
+
+		static Texture2D Solid(string name)
+		{
+			Texture2D texture = new Texture2D(16, 16) { name = name };
+			texture.SetPixels(Enumerable.Repeat(Color.white, 256).ToArray());
+			return texture;
 		}
 	}
 }
