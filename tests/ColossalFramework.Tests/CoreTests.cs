@@ -48,13 +48,13 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void TempArray_OneArrayPerLengthReusedAndBounded()
 		{
-			int[] a = TempArray<int>.Obtain(7);
-			Assert.Same(a, TempArray<int>.Obtain(7));
-			Assert.NotSame(a, TempArray<int>.Obtain(8));
-			TempArray<int>.Obtain(100, 2);
-			TempArray<int>.Obtain(101, 2);
+			long[] a = TempArray<long>.Obtain(7);
+			Assert.Same(a, TempArray<long>.Obtain(7));
+			Assert.NotSame(a, TempArray<long>.Obtain(8));
+			TempArray<long>.Obtain(100, 2);
+			TempArray<long>.Obtain(101, 2);
 			// The cache held at most two arrays, so the length 7 array was dropped.
-			Assert.NotSame(a, TempArray<int>.Obtain(7));
+			Assert.NotSame(a, TempArray<long>.Obtain(7));
 		}
 
 		[Fact]

@@ -301,5 +301,266 @@ namespace ColossalFramework.Tests
 				Assert.Equal(200f, fill.width);
 			}
 		}
+
+		[Fact]
+		public void TabstripAddsTabsFromItsFirstAndShowsTheSelectedPage()
+		{
+			using (ViewScope scope = new ViewScope("job5", "n", "f"))
+			{
+				UITabstrip strip = scope.Add<UITabstrip>("Strip");
+				UITabContainer pages = scope.Add<UITabContainer>("Pages");
+				strip.tabPages = pages;
+				UIButton first = strip.AddTab("First", true);
+				first.size = new Vector2(60, 20);
+				first.normalBgSprite = "n";
+				UIButton second = strip.AddTab("Second");
+				Assert.Equal(2, strip.tabCount);
+				Assert.Equal(2, pages.childCount);
+				Assert.Equal("n", second.normalBgSprite);
+				Assert.Equal(new Vector2(60, 20), second.size);
+				Assert.Equal(new Vector3(60, 0), second.relativePosition);
+				List<int> selected = new List<int>();
+				strip.eventSelectedIndexChanged += (c, index) => selected.Add(index);
+				strip.selectedIndex = 1;
+				Assert.True(pages.components[1].isVisible);
+				Assert.False(pages.components[0].isVisible);
+				Assert.Equal(UIButton.ButtonState.Focused, second.state);
+				strip.selectedIndex = 9;
+				// a click on a tab bubbles to the strip, which selects it
+				first.OnClick(new UIMouseEventParameter(first));
+				Assert.Equal(new[] { 1, 0 }, selected);
+				Assert.Equal(0, pages.selectedIndex);
+				Assert.True(pages.components[0].isVisible);
+				Assert.Equal(UIButton.ButtonState.Normal, second.state);
+			}
+		}
+
+		[Fact]
+		public void AnchoredChildrenKeepTheirMarginsAndClippingCutsAtTheEdges()
+		{
+			using (ViewScope scope = new ViewScope("job6", "bg"))
+			{
+				UIPanel parent = scope.Add<UIPanel>("Parent");
+				parent.size = new Vector2(200, 100);
+				UIPanel corner = parent.AddUIComponent<UIPanel>();
+				corner.size = new Vector2(50, 20);
+				corner.relativePosition = new Vector3(140, 70);
+				corner.anchor = UIAnchorStyle.Right | UIAnchorStyle.Bottom;
+				UIPanel stretch = parent.AddUIComponent<UIPanel>();
+				stretch.size = new Vector2(180, 30);
+				stretch.relativePosition = new Vector3(10, 10);
+				stretch.anchor = UIAnchorStyle.Left | UIAnchorStyle.Right | UIAnchorStyle.Top;
+				UIPanel centred = parent.AddUIComponent<UIPanel>();
+				centred.size = new Vector2(40, 10);
+				centred.anchor = UIAnchorStyle.CenterHorizontal | UIAnchorStyle.CenterVertical;
+				UIPanel fixedChild = parent.AddUIComponent<UIPanel>();
+				fixedChild.size = new Vector2(10, 10);
+				fixedChild.relativePosition = new Vector3(5, 50);
+
+				parent.size = new Vector2(300, 150);
+				Assert.Equal(new Vector3(240, 120), corner.relativePosition);
+				Assert.Equal(new Vector2(280, 30), stretch.size);
+				Assert.Equal(new Vector3(130, 70), centred.relativePosition);
+				Assert.Equal(new Vector3(5, 50), fixedChild.relativePosition);
+				// layout waits while suspended, then catches up
+				parent.SuspendLayout();
+				parent.size = new Vector2(250, 150);
+				Assert.Equal(new Vector3(240, 120), corner.relativePosition);
+				parent.ResumeLayout();
+				Assert.Equal(new Vector3(190, 120), corner.relativePosition);
+
+				UIPanel clip = scope.Add<UIPanel>("Clip");
+				clip.relativePosition = new Vector3(400, 300);
+				clip.size = new Vector2(100, 100);
+				clip.clipChildren = true;
+				UISprite overhang = clip.AddUIComponent<UISprite>();
+				overhang.spriteName = "bg";
+				overhang.size = new Vector2(100, 100);
+				overhang.relativePosition = new Vector3(50, -20);
+				Mesh mesh = scope.Frames();
+				Vector3[] vertices = mesh.vertices;
+				Assert.True(vertices.Length >= 4);
+				// the view's centre is the panel's corner; the sprite spans x 50..150, y -20..80 from it, kept to 50..100, 0..80
+				Near(100 * kUnit, vertices.Max(v => v.x));
+				Near(50 * kUnit, vertices.Min(v => v.x));
+				Near(0, vertices.Min(v => v.y) + 80 * kUnit);
+				Near(0, vertices.Max(v => v.y));
+				clip.clipChildren = false;
+				mesh = scope.Frames(1);
+				Near(150 * kUnit, mesh.vertices.Max(v => v.x));
+			}
+		}
+
+		[Fact]
+		public void FocusZOrderAndTheModalStack()
+		{
+			using (ViewScope scope = new ViewScope("job7"))
+			{
+				UIPanel outer = scope.Add<UIPanel>("Outer");
+				UIPanel a = outer.AddUIComponent<UIPanel>();
+				UIPanel b = outer.AddUIComponent<UIPanel>();
+				List<string> calls = new List<string>();
+				foreach (UIPanel panel in new[] { outer, a, b })
+				{
+					panel.canFocus = true;
+					string name = panel == outer ? "outer" : panel == a ? "a" : "b";
+					panel.eventEnterFocus += (c, p) => calls.Add("enter " + name);
+					panel.eventLeaveFocus += (c, p) => calls.Add("leave " + name);
+					panel.eventGotFocus += (c, p) => calls.Add("got " + name);
+					panel.eventLostFocus += (c, p) => calls.Add("lost " + name);
+				}
+				a.Focus();
+				Assert.Equal(new[] { "enter a", "enter outer", "got a", "got outer" }, calls);
+				calls.Clear();
+				UIView.SetFocus(b);
+				Assert.Equal(new[] { "leave a", "lost a", "lost outer", "enter b", "got b", "got outer" }, calls);
+				Assert.True(outer.containsFocus && b.hasFocus && !a.containsFocus);
+				b.isVisible = false;
+				Assert.Null(UIView.activeComponent);
+
+				UIPanel second = scope.Add<UIPanel>("Second");
+				UIPanel third = scope.Add<UIPanel>("Third");
+				Assert.True(outer.zOrder < second.zOrder && second.zOrder < third.zOrder);
+				outer.BringToFront();
+				third.SendToBack();
+				scope.Frames();
+				Assert.True(third.renderOrder < second.renderOrder && second.renderOrder < outer.renderOrder);
+				Assert.True(a.renderOrder > outer.renderOrder);
+				a.BringToFront();
+				Assert.Equal(new UIComponent[] { b, a }, outer.components.ToArray());
+				Assert.Equal(1, a.zOrder);
+
+				List<string> popped = new List<string>();
+				second.canFocus = true;
+				UIView.PushModal(second, c => popped.Add("second"));
+				UIView.PushModal(third, (c, result) => popped.Add("third " + result));
+				Assert.Same(third, UIView.GetModalComponent());
+				Assert.Equal(2, UIView.ModalInputCount());
+				UIView.PopModal(7);
+				Assert.True(second.hasFocus);
+				UIView.PopModal();
+				Assert.Equal(new[] { "third 7", "second" }, popped);
+				Assert.False(UIView.HasModalInput());
+				Assert.Throws<InvalidOperationException>(() => UIView.PopModal());
+			}
+		}
+
+		[Fact]
+		public void TemplatesAreCopiedAndAtlasesPackNewSpritesBesideOldOnes()
+		{
+			using (ViewScope scope = new ViewScope("job8", "dot"))
+			{
+				GameObject row = new GameObject("Row");
+				UIPanel template = row.AddComponent<UIPanel>();
+				template.size = new Vector2(40, 10);
+				GameObject dot = new GameObject("Dot");
+				dot.transform.parent = row.transform;
+				dot.AddComponent<UISprite>().spriteName = "dot";
+				row.AddComponent<UITemplate>();
+				Assert.Same(template, UITemplateManager.Peek("Row"));
+				Assert.False(row.activeSelf);
+
+				UIPanel copy = UITemplateManager.Get<UIPanel>("Row");
+				Assert.NotSame(template, copy);
+				scope.view.AttachUIComponent(copy.gameObject);
+				copy.gameObject.SetActive(true);
+				Assert.Equal(new Vector2(40, 10), copy.size);
+				UISprite copiedDot = (UISprite)copy.components.Single();
+				Assert.Equal("dot", copiedDot.spriteName);
+				Assert.Same(copy, copiedDot.parent);
+				Assert.Equal(1, scope.Frames().vertices.Length / 4);
+				UITemplateManager.ClearInstances("Row");
+				Assert.True(copy == null);
+				Assert.Empty(scope.Frames(1).vertices);
+
+				UITextureAtlas atlas = scope.atlas;
+				atlas["dot"].border = new RectOffset(1, 1, 1, 1);
+				atlas.AddTextures(ViewScope.Solid("red", 16, 8, Color.red), ViewScope.Solid("dot", 8, 8, Color.white));
+				Assert.Equal(new[] { "dot", "red" }, atlas.sprites.Select(sprite => sprite.name).ToArray());
+				Assert.Equal(1, atlas["dot"].border.left);
+				Texture2D texture = atlas.texture;
+				foreach (UITextureAtlas.SpriteInfo sprite in atlas.sprites)
+				{
+					Rect r = sprite.region;
+					Assert.Equal(sprite.width, r.width * texture.width);
+					Color centre = texture.GetPixel((int)((r.x + r.width / 2) * texture.width), (int)((r.y + r.height / 2) * texture.height));
+					Assert.Equal(sprite.name == "red" ? Color.red : Color.white, centre);
+				}
+				Rect a = atlas["dot"].region, b = atlas["red"].region;
+				Assert.True(a.xMax <= b.x || b.xMax <= a.x || a.yMax <= b.y || b.yMax <= a.y);
+			}
+		}
+
+		public class Receiver : MonoBehaviour
+		{
+			public int clicks;
+			public float level = 0.5f;
+
+			public void Clicked()
+			{
+				clicks++;
+			}
+		}
+
+		[Fact]
+		public void BindingsCallCopyAndFindTheirComponents()
+		{
+			using (ViewScope scope = new ViewScope("job9"))
+			{
+				UIProgressBar bar = scope.Add<UIProgressBar>("Bar");
+				GameObject go = new GameObject("Model");
+				go.tag = "Model";
+				Receiver receiver = go.AddComponent<Receiver>();
+				GameObject binder = new GameObject("Binder");
+				binder.SetActive(false);
+				BindEvent bindEvent = binder.AddComponent<BindEvent>();
+				bindEvent.dataSource = new BindingReference { component = bar, memberName = "eventClick" };
+				bindEvent.dataTarget = new BindingReference { component = receiver, memberName = "Clicked" };
+				BindProperty bindProperty = binder.AddComponent<BindProperty>();
+				bindProperty.dataSource = new BindingReference { component = receiver, memberName = "level" };
+				bindProperty.dataTarget = new BindingReference { component = bar, memberName = "value" };
+				binder.SetActive(true);
+
+				bar.OnClick(new UIMouseEventParameter(bar));
+				Assert.Equal(1, receiver.clicks);
+				Assert.Equal(0.5f, bar.value);
+				receiver.level = 0.75f;
+				scope.Frames(1);
+				Assert.Equal(0.75f, bar.value);
+				bar.value = 0.25f;
+				scope.Frames(1);
+				Assert.Equal(0.75f, receiver.level);
+				bindProperty.bidirectional = true;
+				scope.Frames(2);
+				Assert.Equal(0.25f, receiver.level);
+				binder.SetActive(false);
+				bar.OnClick(new UIMouseEventParameter(bar));
+				Assert.Equal(1, receiver.clicks);
+
+				BindingReference byTag = new BindingReference { bindingType = BindingReference.BindingType.Proxy, searchMode = BindingReference.SearchMode.FindByTag, searchString = "Model" };
+				byTag.type = typeof(Receiver);
+				Assert.Same(receiver, byTag.GetComponent());
+				BindingReference bySingleton = new BindingReference { bindingType = BindingReference.BindingType.Proxy, searchMode = BindingReference.SearchMode.FindBySingleton };
+				bySingleton.type = typeof(UITemplateManager);
+				Assert.Same(UITemplateManager.instance, bySingleton.GetComponent());
+
+				GameObject library = new GameObject("Library");
+				GameObject settings = new GameObject("Settings");
+				settings.transform.parent = library.transform;
+				UIPanel settingsPanel = settings.AddComponent<UIPanel>();
+				scope.view.panelsLibrary = library.AddComponent<UIDynamicPanels>();
+				Assert.False(settingsPanel.isVisible);
+				Assert.Same(scope.view.transform, settings.transform.parent);
+				BindingReference byPanel = new BindingReference { bindingType = BindingReference.BindingType.Proxy, searchMode = BindingReference.SearchMode.FindByLibraryPanel, searchString = "Settings" };
+				byPanel.type = typeof(UIPanel);
+				Assert.Same(settingsPanel, byPanel.GetComponent());
+				Assert.Same(settingsPanel, UIView.library.ShowModal("Settings", null));
+				Assert.True(settingsPanel.isVisible);
+				Assert.Same(settingsPanel, UIView.GetModalComponent());
+				UnityEngine.Object.DestroyImmediate(go);
+				UnityEngine.Object.DestroyImmediate(binder);
+				UnityEngine.Object.DestroyImmediate(library);
+			}
+		}
 	}
 }
