@@ -35,6 +35,21 @@ namespace UnityEngine
 			return m_GameObject.GetComponents<T>();
 		}
 
+		public Component[] GetComponents(Type type)
+		{
+			return m_GameObject.GetComponents(type);
+		}
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class
+		{
+			return m_GameObject.GetComponentsInChildren<T>(includeInactive);
+		}
+
+		public T GetComponentInChildren<T>() where T : class
+		{
+			return m_GameObject.GetComponentInChildren<T>();
+		}
+
 		internal override void OnDestroyObject()
 		{
 			if (m_GameObject != null)
@@ -45,6 +60,8 @@ namespace UnityEngine
 	public class Behaviour : Component
 	{
 		bool m_Enabled = true;
+		internal bool m_Awoken;
+		internal bool m_EnabledSent;
 
 		public bool enabled
 		{
@@ -54,9 +71,14 @@ namespace UnityEngine
 				if (m_Enabled == value)
 					return;
 				m_Enabled = value;
-				if (gameObject != null && gameObject.activeInHierarchy)
+				if (gameObject != null && gameObject.activeInHierarchy && (m_Awoken || !(this is MonoBehaviour)))
 					SendLifecycle(value ? "OnEnable" : "OnDisable");
 			}
+		}
+
+		internal void SetEnabledSilently(bool value)
+		{
+			m_Enabled = value;
 		}
 
 		public bool isActiveAndEnabled
@@ -84,6 +106,10 @@ namespace UnityEngine
 
 		internal object SendLifecycle(string message)
 		{
+			if (message == "OnEnable")
+				m_EnabledSent = true;
+			else if (message == "OnDisable")
+				m_EnabledSent = false;
 			MethodInfo method = FindMessage(GetType(), message);
 			if (method == null)
 				return null;
@@ -100,9 +126,10 @@ namespace UnityEngine
 
 		internal override void OnDestroyObject()
 		{
-			if (m_Enabled && gameObject != null && gameObject.activeInHierarchy)
+			if (m_EnabledSent)
 				SendLifecycle("OnDisable");
-			SendLifecycle("OnDestroy");
+			if (m_Awoken || !(this is MonoBehaviour))
+				SendLifecycle("OnDestroy");
 			base.OnDestroyObject();
 		}
 	}
@@ -138,14 +165,30 @@ namespace UnityEngine
 		}
 	}
 
+	public class YieldInstruction
+	{
+	}
+
+	/// <summary>Resumes the routine once Time.time has advanced by the given seconds.</summary>
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal readonly float m_Seconds;
+
+		public WaitForSeconds(float seconds)
+		{
+			m_Seconds = seconds;
+		}
+	}
+
 	/// <summary>
-	/// A routine run by the frame loop: it waits a frame after yielding null, or until a yielded WWW or
-	/// nested routine is done.
+	/// A routine run by the frame loop: it waits a frame after yielding null, until a yielded WWW or
+	/// nested routine is done, or until the seconds of a yielded WaitForSeconds have passed.
 	/// </summary>
-	public sealed class Coroutine
+	public sealed class Coroutine : YieldInstruction
 	{
 		readonly IEnumerator m_Routine;
 		bool m_Done;
+		float m_ResumeTime;
 
 		internal Coroutine(IEnumerator routine)
 		{
@@ -159,7 +202,7 @@ namespace UnityEngine
 				object current = m_Routine.Current;
 				WWW www = current as WWW;
 				Coroutine nested = current as Coroutine;
-				return (www == null || www.isDone) && (nested == null || nested.m_Done);
+				return (www == null || www.isDone) && (nested == null || nested.m_Done) && Time.time >= m_ResumeTime;
 			}
 		}
 
@@ -168,6 +211,9 @@ namespace UnityEngine
 			try
 			{
 				m_Done = !m_Routine.MoveNext();
+				WaitForSeconds wait = m_Done ? null : m_Routine.Current as WaitForSeconds;
+				if (wait != null)
+					m_ResumeTime = Time.time + wait.m_Seconds;
 			}
 			catch (Exception e)
 			{

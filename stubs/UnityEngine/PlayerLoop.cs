@@ -6,6 +6,7 @@ namespace UnityEngine
 	public static class PlayerLoop
 	{
 		static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
+		static readonly List<Event> s_Events = new List<Event>();
 
 		internal static void Register(MonoBehaviour behaviour)
 		{
@@ -13,8 +14,16 @@ namespace UnityEngine
 				s_Behaviours.Add(behaviour);
 		}
 
+		/// <summary>Queues a GUI event (a key press, say) for the next frame's OnGUI calls.</summary>
+		public static void QueueEvent(Event e)
+		{
+			s_Events.Add(e);
+		}
+
 		/// <summary>
-		/// Runs one frame: Start for new behaviours, then Update, coroutines and LateUpdate on every active and enabled one.
+		/// Runs one frame: Start for new behaviours, then Update, coroutines and LateUpdate on every active and
+		/// enabled one, then OnGUI once for each queued event with Event.current set; then clears the per-frame
+		/// input and advances Time.
 		/// </summary>
 		public static void RunFrame()
 		{
@@ -26,7 +35,7 @@ namespace UnityEngine
 			}
 			foreach (MonoBehaviour behaviour in behaviours)
 			{
-				if (behaviour != null && behaviour.isActiveAndEnabled && !behaviour.m_Started)
+				if (behaviour != null && behaviour.isActiveAndEnabled && behaviour.m_Awoken && !behaviour.m_Started)
 				{
 					behaviour.m_Started = true;
 					behaviour.SendLifecycle("Start");
@@ -44,6 +53,20 @@ namespace UnityEngine
 						behaviour.SendLifecycle(message);
 				}
 			}
+			Event[] events = s_Events.ToArray();
+			s_Events.Clear();
+			foreach (Event e in events)
+			{
+				Event.current = e;
+				foreach (MonoBehaviour behaviour in behaviours)
+				{
+					if (behaviour != null && behaviour.isActiveAndEnabled && behaviour.m_Started)
+						behaviour.SendLifecycle("OnGUI");
+				}
+			}
+			Event.current = null;
+			Input.EndFrame();
+			Time.Advance();
 		}
 	}
 }

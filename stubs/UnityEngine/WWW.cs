@@ -62,6 +62,17 @@ namespace UnityEngine
 			get { return Encoding.UTF8.GetString(m_Bytes); }
 		}
 
+		/// <summary>The downloaded image (PNG or JPG) decoded into a new texture.</summary>
+		public Texture2D texture
+		{
+			get
+			{
+				Texture2D texture = new Texture2D(2, 2);
+				texture.LoadImage(m_Bytes);
+				return texture;
+			}
+		}
+
 		public void Dispose()
 		{
 		}
