@@ -43,7 +43,6 @@ namespace Example
 			UIView view = go.AddComponent<UIView>();
 			view.uiTag = "Main";
 			view.uiCamera = camera;
-			go.AddComponent<MouseAndKeys>();
 			go.AddComponent<UIInput>();
 			go.SetActive(true);
 			UITextureAtlas atlas = ScriptableObject.CreateInstance<UITextureAtlas>();
@@ -59,21 +58,6 @@ namespace Example
 			button.normalBgSprite = "Button";
 			button.text = "OK";
 			return view;
-		}
-
-		/// <summary>
-		/// UIInput's input: the engine's mouse and keys. (The default translator also asks the platform's
-		/// controller, which needs a signed-in platform session that this start does not open.)
-		/// </summary>
-		sealed class MouseAndKeys : MonoBehaviour, IInputTranslator
-		{
-			public bool GetKeyDown(KeyCode key) { return Input.GetKeyDown(key); }
-			public bool GetKeyUp(KeyCode key) { return Input.GetKeyUp(key); }
-			public float GetAxis(string axisName) { return Input.GetAxis(axisName); }
-			public Vector2 GetMousePosition() { return Input.mousePosition; }
-			public bool GetMouseButton(int button) { return Input.GetMouseButton(button); }
-			public bool GetMouseButtonDown(int button) { return Input.GetMouseButtonDown(button); }
-			public bool GetMouseButtonUp(int button) { return Input.GetMouseButtonUp(button); }
 		}
 
 		static Texture2D Solid(string name)

@@ -163,25 +163,23 @@ static void ps_RunCallbacks(void)
 }
 
 /* Controller and haptics: no controller is connected. */
-static void ps_ActivateActionSet(MonoString *s) { need_session(); record_string("ActivateActionSet", s); }
-static void ps_RegisterDigitalInput(MonoString *s) { need_session(); record_string("RegisterDigitalInput", s); }
-static void ps_RegisterAnalogInput(MonoString *s) { need_session(); record_string("RegisterAnalogInput", s); }
+static void ps_ActivateActionSet(MonoString *s) { record_string("ActivateActionSet", s); }
+static void ps_RegisterDigitalInput(MonoString *s) { record_string("RegisterDigitalInput", s); }
+static void ps_RegisterAnalogInput(MonoString *s) { record_string("RegisterAnalogInput", s); }
 static MonoBoolean ps_ShowGamepadTextInput(int32_t mode, int32_t lineMode, MonoString *text, int32_t charMax, MonoString *defaultText)
 {
-	need_session();
 	record_string("ShowGamepadTextInput", text);
 	return 0;
 }
-static MonoString *ps_GetGamepadTextInput(void) { need_session(); return new_string(""); }
-static void ps_TriggerHapticPulse(int32_t pad, uint16_t duration) { need_session(); record("TriggerHapticPulse(%d, %u)", pad, duration); }
-static MonoBoolean ps_GetDigitalAction(int32_t idx) { need_session(); return 0; }
-static float ps_GetAnalogAction(int32_t idx) { need_session(); return 0; }
+static MonoString *ps_GetGamepadTextInput(void) { return new_string(""); }
+static void ps_TriggerHapticPulse(int32_t pad, uint16_t duration) { record("TriggerHapticPulse(%d, %u)", pad, duration); }
+static MonoBoolean ps_GetDigitalAction(int32_t idx) { return 0; }
+static float ps_GetAnalogAction(int32_t idx) { return 0; }
 static MonoArray *ps_GetDigitalGlyphsAction(int32_t idx)
 {
-	need_session();
 	return mono_array_new(mono_domain_get(), cf_class(NS, "ControllerActionOrigin"), 0);
 }
-static MonoBoolean ps_IsControllerConnected(void) { need_session(); return 0; }
+static MonoBoolean ps_IsControllerConnected(void) { return 0; }
 
 /* Overlay and rich presence: accepted, nothing shows. */
 static void ps_ActivateGameOverlay(MonoString *dialog) { need_session(); record_string("ActivateGameOverlay", dialog); }
