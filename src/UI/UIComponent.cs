@@ -1361,10 +1361,9 @@ namespace ColossalFramework.UI
 				m_ChildComponents[i].OnLocaleChanged();
 		}
 
+		/// <summary>Raises the event here; the caller bubbles it to the parent unless a handler used it.</summary>
 		private void RaiseMouse(MouseEventHandler handler, string name, UIMouseEventParameter p)
 		{
-			if (p.used)
-				return;
 			Invoke(name, p);
 			if (handler != null)
 				handler(this, p);
@@ -1375,56 +1374,56 @@ namespace ColossalFramework.UI
 			if (p.source == this && canFocus && !hasFocus)
 				Focus();
 			RaiseMouse(eventMouseDown, "OnMouseDown", p);
-			if (m_Parent != null)
+			if (!p.used && m_Parent != null)
 				m_Parent.OnMouseDown(p);
 		}
 
 		protected internal virtual void OnMouseUp(UIMouseEventParameter p)
 		{
 			RaiseMouse(eventMouseUp, "OnMouseUp", p);
-			if (m_Parent != null)
+			if (!p.used && m_Parent != null)
 				m_Parent.OnMouseUp(p);
 		}
 
 		protected internal virtual void OnClick(UIMouseEventParameter p)
 		{
 			RaiseMouse(eventClick, "OnClick", p);
-			if (m_Parent != null)
+			if (!p.used && m_Parent != null)
 				m_Parent.OnClick(p);
 		}
 
 		protected internal virtual void OnDoubleClick(UIMouseEventParameter p)
 		{
 			RaiseMouse(eventDoubleClick, "OnDoubleClick", p);
-			if (m_Parent != null)
+			if (!p.used && m_Parent != null)
 				m_Parent.OnDoubleClick(p);
 		}
 
 		protected internal virtual void OnDisabledClick(UIMouseEventParameter p)
 		{
 			RaiseMouse(eventDisabledClick, "OnDisabledClick", p);
-			if (m_Parent != null)
+			if (!p.used && m_Parent != null)
 				m_Parent.OnDisabledClick(p);
 		}
 
 		protected internal virtual void OnMouseMove(UIMouseEventParameter p)
 		{
 			RaiseMouse(eventMouseMove, "OnMouseMove", p);
-			if (m_Parent != null)
+			if (!p.used && m_Parent != null)
 				m_Parent.OnMouseMove(p);
 		}
 
 		protected internal virtual void OnMouseHover(UIMouseEventParameter p)
 		{
 			RaiseMouse(eventMouseHover, "OnMouseHover", p);
-			if (m_Parent != null)
+			if (!p.used && m_Parent != null)
 				m_Parent.OnMouseHover(p);
 		}
 
 		protected internal virtual void OnMouseWheel(UIMouseEventParameter p)
 		{
 			RaiseMouse(eventMouseWheel, "OnMouseWheel", p);
-			if (m_Parent != null)
+			if (!p.used && m_Parent != null)
 				m_Parent.OnMouseWheel(p);
 		}
 
@@ -1454,20 +1453,31 @@ namespace ColossalFramework.UI
 			RaiseMouse(eventTooltipEnter, "OnTooltipEnter", p);
 		}
 
+		/// <summary>Comes after the hover delay: shows the tooltip box, under this component, with the tooltip.</summary>
 		protected internal virtual void OnTooltipHover(UIMouseEventParameter p)
 		{
+			UIComponent box = tooltipBox;
+			if (box != null && !string.IsNullOrEmpty(tooltip) && !box.isVisible)
+			{
+				box.relativePosition = absolutePosition + new Vector3(0f, height) - (box.parent != null ? box.parent.absolutePosition : Vector3.zero);
+				box.Show();
+				box.BringToFront();
+				box.ClampToScreen();
+				RefreshTooltip();
+			}
 			RaiseMouse(eventTooltipHover, "OnTooltipHover", p);
 		}
 
 		protected internal virtual void OnTooltipLeave(UIMouseEventParameter p)
 		{
+			UIComponent box = tooltipBox;
+			if (box != null && !string.IsNullOrEmpty(tooltip))
+				box.Hide();
 			RaiseMouse(eventTooltipLeave, "OnTooltipLeave", p);
 		}
 
 		private void RaiseKey(KeyPressHandler handler, string name, UIKeyEventParameter p)
 		{
-			if (p.used)
-				return;
 			Invoke(name, p);
 			if (handler != null)
 				handler(this, p);
@@ -1476,21 +1486,21 @@ namespace ColossalFramework.UI
 		protected internal virtual void OnKeyDown(UIKeyEventParameter p)
 		{
 			RaiseKey(eventKeyDown, "OnKeyDown", p);
-			if (m_Parent != null)
+			if (!p.used && m_Parent != null)
 				m_Parent.OnKeyDown(p);
 		}
 
 		protected internal virtual void OnKeyUp(UIKeyEventParameter p)
 		{
 			RaiseKey(eventKeyUp, "OnKeyUp", p);
-			if (m_Parent != null)
+			if (!p.used && m_Parent != null)
 				m_Parent.OnKeyUp(p);
 		}
 
 		protected internal virtual void OnKeyPress(UIKeyEventParameter p)
 		{
 			RaiseKey(eventKeyPress, "OnKeyPress", p);
-			if (m_Parent != null)
+			if (!p.used && m_Parent != null)
 				m_Parent.OnKeyPress(p);
 		}
 

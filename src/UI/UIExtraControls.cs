@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace ColossalFramework.UI
@@ -23,11 +25,32 @@ namespace ColossalFramework.UI
 		bool GetMouseButtonUp(int button);
 	}
 
-	/// <summary>Key events that no focused component used; the shortcut registry comes with the input issue.</summary>
+	/// <summary>
+	/// Shortcuts for the key events that no focused component used (UIInput hands them over when it finds this
+	/// script on its GameObject): a key pressed with exactly the registered Shift, Control, Alt and Command runs
+	/// the action.
+	/// </summary>
 	public class UIKeyShortcuts : MonoBehaviour
 	{
+		private const EventModifiers kModifiers = EventModifiers.Shift | EventModifiers.Control | EventModifiers.Alt | EventModifiers.Command;
+
+		private readonly Dictionary<KeyValuePair<KeyCode, EventModifiers>, Action> m_Shortcuts = new Dictionary<KeyValuePair<KeyCode, EventModifiers>, Action>();
+
+		/// <summary>Registers the action for the key and modifiers; a null action removes the shortcut.</summary>
+		public void SetShortcut(KeyCode keyCode, EventModifiers modifiers, Action action)
+		{
+			var key = new KeyValuePair<KeyCode, EventModifiers>(keyCode, modifiers & kModifiers);
+			if (action == null)
+				m_Shortcuts.Remove(key);
+			else
+				m_Shortcuts[key] = action;
+		}
+
 		public virtual void ProcessKeyEvent(EventType eventType, KeyCode keyCode, EventModifiers modifiers)
 		{
+			Action action;
+			if (eventType == EventType.KeyDown && m_Shortcuts.TryGetValue(new KeyValuePair<KeyCode, EventModifiers>(keyCode, modifiers & kModifiers), out action))
+				action();
 		}
 	}
 

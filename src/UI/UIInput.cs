@@ -368,12 +368,9 @@ namespace ColossalFramework.UI
                         // ignore backspace
                         case (char)0x08:
                             continue;
-
-                        // ignore newline
-                        case (char)0x0a:
-                            continue;
                     }
-                    var key = (KeyCode)c;
+                    // a newline is how Return comes in the input string
+                    var key = c == '\n' ? KeyCode.Return : (KeyCode)c;
                     var eventParameter = new UIKeyEventParameter(activeComponent, key, c, false, false, false);
                     if(activeComponent.isEnabled)
                         activeComponent.OnKeyPress(eventParameter);

@@ -2849,9 +2849,9 @@ namespace ColossalFramework.UI
         private float m_LeftOffset;
         private bool m_CursorShown;
         /// <summary>
-        /// Measured by WrapText and null until the first rebuild.
+        /// Measured by WrapText; empty until the first rebuild.
         /// </summary>
-        private float[] m_CharWidths;
+        private float[] m_CharWidths = new float[0];
         private float m_LineHeight;
         private float m_TimeSinceFocus;
         /// <summary>
