@@ -16,9 +16,12 @@ namespace ColossalFramework.Tests
 		public readonly ViewScope scope;
 		public readonly UIInput input;
 
-		public Person(string tag, params string[] sprites)
+		/// <summary>The scripts go on the view's GameObject before the UIInput.</summary>
+		public Person(string tag, params Type[] scripts)
 		{
-			scope = new ViewScope(tag, sprites);
+			scope = new ViewScope(tag);
+			foreach (Type script in scripts)
+				scope.view.gameObject.AddComponent(script);
 			input = scope.view.gameObject.AddComponent<UIInput>();
 			// the clock past the double-click time of the first click
 			Wait(1f);
@@ -118,6 +121,30 @@ namespace ColossalFramework.Tests
 			Frames();
 			scope.Dispose();
 		}
+	}
+
+	/// <summary>Input from elsewhere than the engine's Input: a mouse that the test moves and presses.</summary>
+	public class ScriptedMouse : MonoBehaviour, IInputTranslator
+	{
+		public Vector2 position;
+		public bool held;
+		bool m_WasHeld;
+
+		public bool GetKeyDown(KeyCode key) { return false; }
+
+		public bool GetKeyUp(KeyCode key) { return false; }
+
+		public float GetAxis(string axisName) { return 0f; }
+
+		public Vector2 GetMousePosition() { return position; }
+
+		public bool GetMouseButton(int button) { return button == 0 && held; }
+
+		public bool GetMouseButtonDown(int button) { return button == 0 && held && !m_WasHeld; }
+
+		public bool GetMouseButtonUp(int button) { return button == 0 && !held && m_WasHeld; }
+
+		public void LateUpdate() { m_WasHeld = held; }
 	}
 
 	public class UIInputTests : IClassFixture<PlayerFixture>
@@ -487,6 +514,27 @@ namespace ColossalFramework.Tests
 				UIView.PopModal();
 				person.Click(outside);
 				Assert.Equal(new[] { "ok", "outside" }, clicks);
+			}
+		}
+
+		[Fact]
+		public void AnInputTranslatorBesideTheInputFeedsTheMouse()
+		{
+			using (Person person = new Person("input10", typeof(ScriptedMouse)))
+			{
+				ScriptedMouse mouse = person.scope.view.GetComponent<ScriptedMouse>();
+				UIButton button = person.Add<UIButton>("Button", 100, 100, 80, 30);
+				int clicks = 0;
+				button.eventClick += (c, p) => clicks++;
+				person.MoveTo(700, 500);
+				mouse.position = new Vector2(140, 485);
+				person.Frames();
+				mouse.held = true;
+				person.Frames();
+				Assert.Equal(UIButton.ButtonState.Pressed, button.state);
+				mouse.held = false;
+				person.Frames();
+				Assert.Equal(1, clicks);
 			}
 		}
 	}
