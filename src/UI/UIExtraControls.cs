@@ -36,14 +36,10 @@ namespace ColossalFramework.UI
 
 		private readonly Dictionary<KeyValuePair<KeyCode, EventModifiers>, Action> m_Shortcuts = new Dictionary<KeyValuePair<KeyCode, EventModifiers>, Action>();
 
-		/// <summary>Registers the action for the key and modifiers; a null action removes the shortcut.</summary>
+		/// <summary>Registers the action for the key and modifiers, in place of any before.</summary>
 		public void SetShortcut(KeyCode keyCode, EventModifiers modifiers, Action action)
 		{
-			var key = new KeyValuePair<KeyCode, EventModifiers>(keyCode, modifiers & kModifiers);
-			if (action == null)
-				m_Shortcuts.Remove(key);
-			else
-				m_Shortcuts[key] = action;
+			m_Shortcuts[new KeyValuePair<KeyCode, EventModifiers>(keyCode, modifiers & kModifiers)] = action;
 		}
 
 		public virtual void ProcessKeyEvent(EventType eventType, KeyCode keyCode, EventModifiers modifiers)
