@@ -1,0 +1,32 @@
+using System.IO;
+
+namespace ColossalFramework.IO
+{
+    /// <summary>
+    /// Path helpers: MakePath turns either slash into this system's separator and keeps a trailing one;
+    /// MakeUniquePath gives a path that names nothing yet.
+    /// </summary>
+    public static class PathUtils
+    {
+        public static string MakePath(string path)
+        {
+            return path.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
+        }
+
+        /// <summary>
+        /// The path itself when free, else "name (n).ext" with the smallest n that is free.
+        /// </summary>
+        public static string MakeUniquePath(string path)
+        {
+            var unique = path;
+            var directory = Path.GetDirectoryName(path);
+            var name = Path.GetFileNameWithoutExtension(path);
+            var extension = Path.GetExtension(path);
+            for (var i = 1; File.Exists(unique) || Directory.Exists(unique); i++)
+            {
+                unique = Path.Combine(directory, name + " (" + i + ")" + extension);
+            }
+            return unique;
+        }
+    }
+}
