@@ -2,18 +2,16 @@ using System.IO;
 
 namespace ColossalFramework.IO
 {
-    /// <summary>
-    /// Path helpers: MakePath turns either slash into this system's separator and keeps a trailing one;
-    /// MakeUniquePath gives a path that names nothing yet.
-    /// </summary>
     public static class PathUtils
     {
+        /// <summary>
+        /// Turns a path written with '/' or '\' into one with the platform's directory separator.
+        /// </summary>
         public static string MakePath(string path)
         {
-            return path.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
+            return path.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar);
         }
-
-        /// <summary>
+            /// <summary>
         /// The path itself when free, else "name (n).ext" with the smallest n that is free.
         /// </summary>
         public static string MakeUniquePath(string path)
