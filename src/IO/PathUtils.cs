@@ -11,7 +11,8 @@ namespace ColossalFramework.IO
         {
             return path.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar);
         }
-            /// <summary>
+
+        /// <summary>
         /// The path itself when free, else "name (n).ext" with the smallest n that is free.
         /// </summary>
         public static string MakeUniquePath(string path)

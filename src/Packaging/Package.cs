@@ -367,12 +367,12 @@ namespace ColossalFramework.Packaging
                 m_ChecksumTable.Remove(existingAsset.checksum);
 
                 m_IndexTable[assetInfo.name] = assetInfo;
-                m_ChecksumTable.Add(assetInfo.checksum, assetInfo);
+                m_ChecksumTable[assetInfo.checksum] = assetInfo;
             }
             else
             {
                 m_IndexTable.Add(assetInfo.name, assetInfo);
-                m_ChecksumTable.Add(assetInfo.checksum, assetInfo);
+                m_ChecksumTable[assetInfo.checksum] = assetInfo;
             }
 
             return assetInfo;
@@ -935,7 +935,7 @@ namespace ColossalFramework.Packaging
                     {
                         using (var assetStream = asset.GetStream())
                         {
-                            assetStream.CopyTo(stream, asset.size);
+                            writer.Write(new BinaryReader(assetStream).ReadBytes(asset.size));
                         }
                     }
                 }

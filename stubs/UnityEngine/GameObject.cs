@@ -35,6 +35,10 @@ namespace UnityEngine
 			get { return this; }
 		}
 
+		public int layer { get; set; }
+
+		public string tag { get; set; } = "Untagged";
+
 		public bool activeSelf
 		{
 			get { return m_Active; }

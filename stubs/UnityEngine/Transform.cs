@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Transform: the parent and child links of the scene hierarchy.
+// Stand-in for the Unity engine's Transform: the parent and child links of the scene hierarchy and the position,
+// rotation and scale relative to the parent.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -30,5 +31,11 @@ namespace UnityEngine
 		{
 			return children[index];
 		}
+	
+		public Vector3 localPosition { get; set; }
+
+		public Quaternion localRotation { get; set; } = Quaternion.identity;
+
+		public Vector3 localScale { get; set; } = Vector3.one;
 	}
 }
