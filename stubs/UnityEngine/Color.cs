@@ -48,6 +48,19 @@ namespace UnityEngine
 			get { return new Color(ToLinear(r), ToLinear(g), ToLinear(b), a); }
 		}
 
+		/// <summary>The colour converted from linear to sRGB (gamma) space; alpha is kept.</summary>
+		public Color gamma
+		{
+			get { return new Color(ToGamma(r), ToGamma(g), ToGamma(b), a); }
+		}
+
+		static float ToGamma(float c)
+		{
+			if (c <= 0.0031308f)
+				return c * 12.92f;
+			return (float)(1.055 * Math.Pow(c, 1.0 / 2.4) - 0.055);
+		}
+
 		static float ToLinear(float c)
 		{
 			if (c <= 0.04045f)
