@@ -27,6 +27,8 @@ namespace UnityEngine
 		public virtual int height { get; set; }
 
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+
+		public int anisoLevel { get; set; } = 1;
 	}
 
 	public class RenderTexture : Texture
@@ -205,6 +207,16 @@ namespace UnityEngine
 			{
 				return false;
 			}
+		}
+
+		public Color32[] GetPixels32()
+		{
+			return System.Array.ConvertAll(m_Pixels, c => (Color32)c);
+		}
+
+		public void SetPixels32(Color32[] colors)
+		{
+			SetPixels(System.Array.ConvertAll(colors, c => (Color)c));
 		}
 	}
 
