@@ -1,6 +1,5 @@
 // The start: does the engine player's part for the library and no more. It hands its command line to the
 // library's start and keeps the frame loop going.
-using System.Runtime.InteropServices;
 using System.Linq;
 using ColossalFramework;
 using ColossalFramework.UI;
@@ -12,18 +11,14 @@ namespace Example
 	{
 		const int kFrames = 3;
 
-		[DllImport("TellaRel", EntryPoint = "Preload")]
-		static extern void Preload();
-
 		public static int Main(string[] args)
 		{
-			Preload();
-			GameSettings.AddSettingsFile(new SettingsFile { systemFileName = "system" });
-			CODebugBase<InternalLogChannel>.EnableChannels(InternalLogChannel.All);
-			CommandLine.DisplayStatus();
-			ColossalFramework.IO.DataLocation.DisplayStatus();
+			BootStrapper.Preload();
+			if (BootStrapper.RunTools(args))
+				return 0;
+			BootStrapper.Boot();
 			UIView view = CreateView();
-			for (int i = 0; i < kFrames; i++)
+			for (int i = 0; i < kFrames && !Application.quitRequested; i++)
 				PlayerLoop.RunFrame();
 			Debug.Log(string.Format("UIView: {0} draw calls, {1} triangles, {2} components rendered",
 				view.totalDrawCalls, view.totalTriangles, view.renderedComponentsCount));

@@ -44,6 +44,16 @@ namespace UnityEngine
 			get { return Path.Combine(Directory.GetCurrentDirectory(), "PersistentData"); }
 		}
 
+		/// <summary>
+		/// Set once Quit has been asked for; the host ends its frame loop then.
+		/// </summary>
+		public static bool quitRequested { get; private set; }
+
+		public static void Quit()
+		{
+			quitRequested = true;
+		}
+
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
 			LogCallback callback = logMessageReceived;

@@ -13,15 +13,12 @@ namespace ColossalFramework.Tests
 	/// </summary>
 	public sealed class PlayerFixture
 	{
-		[DllImport("TellaRel", EntryPoint = "Preload")]
-		static extern void Preload();
-
 		[DllImport("TellaRel")]
 		static extern IntPtr TellaRel_LastCall();
 
 		public PlayerFixture()
 		{
-			Preload();
+			BootStrapper.Preload();
 		}
 
 		public static string lastCall

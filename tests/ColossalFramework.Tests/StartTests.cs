@@ -6,7 +6,10 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using ColossalFramework.HTTP;
+using ColossalFramework.HTTP.Paradox;
 using ColossalFramework.IO;
+using ColossalFramework.Packaging;
 using ColossalFramework.Plugins;
 using ColossalFramework.Security;
 using UnityEngine;
@@ -65,6 +68,41 @@ namespace ColossalFramework.Tests
 			var results = PluginManager.CompileSourceInFolder(folder, dll, typeof(ITestMod).Assembly.Location);
 			Assert.False(results.Errors.HasErrors, string.Join("\n", results.Output.Cast<string>()));
 			return dll;
+		}
+
+		static Feed FetchFeed(string body)
+		{
+			using (var server = new LocalServer(path => Encoding.UTF8.GetBytes(body)))
+			{
+				var request = new Request("get", server.prefix + "feed");
+				request.Send();
+				return new Feed(request);
+			}
+		}
+
+		[Fact]
+		public void Feed_ReadsEntriesFromALocalServer()
+		{
+			Feed feed = FetchFeed("{\"result\":\"OK\",\"entries\":[" +
+				"{\"title\":\"One\",\"url\":\"http://a\",\"img\":\"http://a.png\",\"steam-appid\":255710,\"in-game-store-offer\":3,\"timestamp\":\"2020-01-02T03:04:05\"}," +
+				"{\"title\":\"Two\",\"steam-appid\":1,\"timestamp\":\"2020-01-02 03:04:05Z\"}," +
+				"{\"title\":\"Three\",\"steam-appid\":2,\"timestamp\":\"2020-01-02T03:04\"}]}");
+			Assert.True(feed.ready);
+			Assert.Equal(3, feed.Count);
+			Assert.Equal("One", feed[0].title);
+			Assert.Equal("http://a", feed[0].url);
+			Assert.Equal("http://a.png", feed[0].imageURL);
+			Assert.Equal(255710u, feed[0].steamAppID);
+			Assert.Equal(3, feed[0].ingameStoreOffer);
+			Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5), feed[0].timestamp);
+			Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5), feed[1].timestamp);
+			Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 0), feed[2].timestamp);
+
+			Assert.False(FetchFeed("{\"result\":\"FAIL\",\"entries\":[]}").ready);
+			Feed bad = FetchFeed("{\"result\":\"OK\",\"entries\":[{\"title\":\"x\",\"steam-appid\":-1,\"timestamp\":\"2020-01-02T03:04:05\"}]}");
+			Assert.False(bad.ready);
+			Assert.Equal(string.Empty, bad.result);
+			Assert.False(new Feed((Request)null).ready);
 		}
 
 		[Fact]
@@ -136,6 +174,52 @@ namespace ColossalFramework.Tests
 				{
 					EncryptedAssemblyUtils.eventAssemblyLoaded -= onLoaded;
 				}
+			}
+		}
+	}
+
+	public class BootTests : IClassFixture<PlayerFixture>
+	{
+		[Fact]
+		public void Boot_RegistersSettingsStartsHelpersAndCreatesThePackageManager()
+		{
+			using (var dir = new TempDir())
+			using (var log = new LogCapture())
+			{
+				DataLocation.localApplicationData = dir.path;
+				CODebugBase<InternalLogChannel>.EnableChannels(InternalLogChannel.None);
+				UnhandledExceptionEventHandler handler = (sender, e) => { };
+				BootStrapper.Boot(handler, InternalLogChannel.CommandLine | InternalLogChannel.Core, true);
+
+				Assert.NotNull(GameSettings.FindSettingsFileByName("system"));
+				Assert.Equal(3, new ColossalFramework.Threading.Task<int>(() => 3).Run().result);
+				Assert.Contains("[CommandLine] Raw Command Line: " + CommandLine.raw, log.text);
+				Assert.Contains("[Core] Local application data: " + dir.path, log.text);
+				Assert.True(CODebugBase<InternalLogChannel>.verbose);
+				Assert.True(Singleton<PackageManager>.exists);
+				CODebugBase<InternalLogChannel>.verbose = false;
+				CODebugBase<InternalLogChannel>.EnableChannels(InternalLogChannel.All);
+			}
+		}
+
+		[Fact]
+		public void RunTools_RunsTheNamedMethodOrFallsBackToGameMode()
+		{
+			using (var dir = new TempDir())
+			using (var log = new LogCapture())
+			{
+				Directory.CreateDirectory(dir["in"]);
+				File.WriteAllText(dir["in/en.xml"], "<?xml version=\"1.0\"?><Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\"><Worksheet ss:Name=\"Main\"><Table>"
+					+ "<Row><Cell><Data ss:Type=\"String\">LANGUAGE</Data></Cell><Cell><Data ss:Type=\"String\">English</Data></Cell></Row>"
+					+ "<Row><Cell><Data ss:Type=\"String\">HELLO</Data></Cell><Cell><Data ss:Type=\"String\">Hello</Data></Cell></Row></Table></Worksheet></Workbook>");
+
+				Assert.False(BootStrapper.RunTools(new[] { "-x" }));
+				Assert.Contains("Game mode", log.text);
+				Assert.True(BootStrapper.RunTools(new[] { "-t", "No.Such.Type", "-i", "in" }));
+				Assert.Contains("Applet not found...", log.text);
+				Assert.True(BootStrapper.RunTools(new[] { "-t", "ColossalFramework.Globalization.LocaleImporter.BatchImport", "-i", dir["in"], "-o", dir["out"] }));
+				Assert.True(File.Exists(dir["out/en.locale"]));
+				Assert.True(Application.quitRequested);
 			}
 		}
 	}

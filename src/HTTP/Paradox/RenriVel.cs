@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using NDesk.Options;
 
 namespace ColossalFramework.HTTP.Paradox {
 	public class Feed : IEnumerable {
@@ -139,6 +140,11 @@ namespace ColossalFramework.HTTP.Paradox {
 }
 
 namespace ColossalFramework {
+	public class CursorInfo : ScriptableObject {
+		public Texture2D m_texture;
+		public Vector2 m_hotspot;
+	}
+
 	public static class BootStrapper
 	{
 		[DllImport("TellaRel", EntryPoint = "Preload")]

@@ -1,8 +1,0 @@
-using UnityEngine;
-
-namespace ColossalFramework {
-	public class CursorInfo : ScriptableObject {
-		public Texture2D m_texture;
-		public Vector2 m_hotspot;
-	}
-}
