@@ -6,7 +6,7 @@ namespace ColossalFramework.UI
 {
 	/// <summary>
 	/// Turns text into glyph quads for a UIFont (obtained from UIFont.ObtainRenderer, disposed after use). The
-	/// controls set the settings, then measure or render. The font implementations come with the text issue.
+	/// controls set the settings, then measure or render. Sizes are in pixels unless said otherwise.
 	/// </summary>
 	public abstract class UIFontRenderer : IDisposable
 	{
@@ -71,52 +71,91 @@ namespace ColossalFramework.UI
 	}
 
 	/// <summary>
-	/// A UIFont over an engine Font whose glyphs are rendered on request. The renderer comes with the text issue.
+	/// A piece of text as the renderers read it: a word, one whitespace character, a line break, or (with markup)
+	/// a tag: "[color #rrggbb]" or "[color #rrggbbaa]" ... "[/color]", and "[sprite name]".
 	/// </summary>
-	public abstract class UIDynamicFont : UIFont
+	internal struct UIMarkupToken
 	{
-		/// <summary>Asks the engine font for the glyphs of the text at the pixel size.</summary>
-		public abstract void AddCharacterRequest(string characters, int fontSize, FontStyle style);
+		private static readonly string[] kTags = { "color", "sprite" };
 
-		public abstract class DynamicFontRenderer : UIFontRenderer
+		public UIMarkupTokenType type;
+
+		/// <summary>The text, the whitespace character, or the tag's name.</summary>
+		public string value;
+
+		/// <summary>A start tag's value: the colour or the sprite name.</summary>
+		public string attribute;
+
+		public static List<UIMarkupToken> Tokenize(string text, bool processMarkup)
 		{
-			/// <summary>The atlas of sprites that markup draws inline.</summary>
-			public UITextureAtlas spriteAtlas { get; set; }
-
-			/// <summary>The render data that inline sprites go to.</summary>
-			public UIRenderData spriteBuffer { get; set; }
-		}
-	}
-
-	/// <summary>
-	/// Keeps the dynamic fonts whose text changed; each frame UIView has the text components of those fonts
-	/// request their characters again.
-	/// </summary>
-	public static class UIFontManager
-	{
-		private static readonly HashSet<UIFont> sDirty = new HashSet<UIFont>();
-
-		public static void Invalidate(UIFont font)
-		{
-			if (font != null && font.isDynamic)
-				sDirty.Add(font);
-		}
-
-		public static bool IsDirty(UIFont font)
-		{
-			return font != null && sDirty.Contains(font);
-		}
-
-		public static void RebuildDynamicFonts()
-		{
-			if (sDirty.Count == 0)
-				return;
-			foreach (UITextComponent component in UITextComponent.sInstances.ToArray())
+			List<UIMarkupToken> tokens = new List<UIMarkupToken>();
+			int i = 0;
+			while (i < text.Length)
 			{
-				if (component != null && IsDirty(component.font))
-					component.UpdateFontInfo();
+				char c = text[i];
+				if (c == '\r')
+				{
+					i++;
+				}
+				else if (c == '\n')
+				{
+					tokens.Add(new UIMarkupToken { type = UIMarkupTokenType.Newline, value = "\n" });
+					i++;
+				}
+				else if (char.IsWhiteSpace(c))
+				{
+					tokens.Add(new UIMarkupToken { type = UIMarkupTokenType.Whitespace, value = c.ToString() });
+					i++;
+				}
+				else if (processMarkup && c == '[' && ReadTag(text, ref i, tokens))
+				{
+				}
+				else
+				{
+					int start = i++;
+					while (i < text.Length && !char.IsWhiteSpace(text[i]) && !(processMarkup && text[i] == '['))
+						i++;
+					tokens.Add(new UIMarkupToken { type = UIMarkupTokenType.Text, value = text.Substring(start, i - start) });
+				}
 			}
-			sDirty.Clear();
+			return tokens;
+		}
+
+		// A bracket that does not open a known tag stays text.
+		private static bool ReadTag(string text, ref int i, List<UIMarkupToken> tokens)
+		{
+			int close = text.IndexOf(']', i);
+			if (close < 0)
+				return false;
+			string content = text.Substring(i + 1, close - i - 1).Trim();
+			bool end = content.StartsWith("/");
+			if (end)
+				content = content.Substring(1);
+			int space = content.IndexOf(' ');
+			string name = (space < 0 ? content : content.Substring(0, space)).ToLowerInvariant();
+			if (Array.IndexOf(kTags, name) < 0)
+				return false;
+			UIMarkupToken token = new UIMarkupToken { type = end ? UIMarkupTokenType.EndTag : UIMarkupTokenType.StartTag, value = name };
+			if (!end && space >= 0)
+				token.attribute = content.Substring(space + 1).Trim().Trim('"', '\'');
+			tokens.Add(token);
+			i = close + 1;
+			return true;
+		}
+
+		/// <summary>Reads "#rrggbb" or "#rrggbbaa"; false for anything else.</summary>
+		public static bool ParseColor(string value, out Color32 color)
+		{
+			color = new Color32(255, 255, 255, 255);
+			if (value == null || !value.StartsWith("#") || (value.Length != 7 && value.Length != 9))
+				return false;
+			uint rgba;
+			if (!uint.TryParse(value.Substring(1), System.Globalization.NumberStyles.HexNumber, null, out rgba))
+				return false;
+			if (value.Length == 7)
+				rgba = (rgba << 8) | 0xff;
+			color = new Color32((byte)(rgba >> 24), (byte)(rgba >> 16), (byte)(rgba >> 8), (byte)rgba);
+			return true;
 		}
 	}
 }

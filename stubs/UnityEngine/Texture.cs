@@ -1,5 +1,5 @@
 // Stand-ins for the Unity engine's Texture, Texture2D (keeps its pixels, rows bottom to top; PackTextures really
-// packs), RenderTexture, Font, FontStyle and AudioClip: data holders.
+// packs), RenderTexture and AudioClip: data holders (Font is in Font.cs).
 using System;
 using System.Collections.Generic;
 
@@ -206,20 +206,6 @@ namespace UnityEngine
 				return false;
 			}
 		}
-	}
-
-	public enum FontStyle
-	{
-		Normal,
-		Bold,
-		Italic,
-		BoldAndItalic
-	}
-
-	public sealed class Font : Object
-	{
-		/// <summary>Raised when a dynamic font's texture has been rebuilt.</summary>
-		public static event Action<Font> textureRebuilt;
 	}
 
 	public sealed class AudioClip : Object
