@@ -112,7 +112,8 @@ namespace ColossalFramework.UI
 		/// Lays text out in lines (breaking at newlines when multiLine, and between words at maxSize.x when wordWrap),
 		/// aligns each line within maxSize.x (or within the widest line when maxSize.x is unbounded, int.MaxValue or
 		/// more), and draws one quad per glyph, plus its shadow and outline quads, at vectorOffset. Glyphs past
-		/// maxSize.x and lines below maxSize.y (the first line always shows) are left out.
+		/// maxSize.x and lines below maxSize.y (the first line always shows) are left out. Inline sprites go to
+		/// spriteBuffer, each a square of the line height.
 		/// </summary>
 		public class DynamicFontRenderer : UIFontRenderer
 		{
@@ -201,7 +202,7 @@ namespace ColossalFramework.UI
 					{
 						colors.RemoveAt(colors.Count - 1);
 					}
-					else if (token.type == UIMarkupTokenType.StartTag && m_Width[i] > 0f && x + m_Width[i] <= maxSize.x && spriteBuffer != null)
+					else if (token.type == UIMarkupTokenType.StartTag && token.value == "sprite" && x + m_Width[i] <= maxSize.x && spriteBuffer != null && spriteAtlas != null && spriteAtlas[token.attribute] != null)
 					{
 						UISprite.RenderSprite(spriteBuffer, new UISprite.RenderOptions
 						{
@@ -281,10 +282,8 @@ namespace ColossalFramework.UI
 				case UIMarkupTokenType.Whitespace:
 					return token.value == "\t" ? TabWidth(x) : CharWidth(token.value[0]);
 				case UIMarkupTokenType.StartTag:
-					if (token.value != "sprite" || spriteAtlas == null)
-						return 0f;
-					UITextureAtlas.SpriteInfo sprite = spriteAtlas[token.attribute];
-					return sprite != null ? Mathf.Round(sprite.width * m_LineHeight / sprite.height) : 0f;
+					// measuring has no atlas, so every inline sprite takes a square of the line height
+					return token.value == "sprite" ? m_LineHeight : 0f;
 				default:
 					return 0f;
 				}

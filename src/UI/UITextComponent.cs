@@ -93,7 +93,8 @@ namespace ColossalFramework.UI
 		protected internal override void OnLocalize()
 		{
 			base.OnLocalize();
-			this.text = Locale.Get(this.localeID);
+			if (!string.IsNullOrEmpty(this.localeID))
+				this.text = Locale.Get(this.localeID);
 		}
 
 		private void BindTextureRebuildCallback()

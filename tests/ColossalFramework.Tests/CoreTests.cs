@@ -48,13 +48,14 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void TempArray_OneArrayPerLengthReusedAndBounded()
 		{
-			int[] a = TempArray<int>.Obtain(7);
-			Assert.Same(a, TempArray<int>.Obtain(7));
-			Assert.NotSame(a, TempArray<int>.Obtain(8));
-			TempArray<int>.Obtain(100, 2);
-			TempArray<int>.Obtain(101, 2);
+			// short: the UI render path shares the int arrays' cache
+			short[] a = TempArray<short>.Obtain(7);
+			Assert.Same(a, TempArray<short>.Obtain(7));
+			Assert.NotSame(a, TempArray<short>.Obtain(8));
+			TempArray<short>.Obtain(100, 2);
+			TempArray<short>.Obtain(101, 2);
 			// The cache held at most two arrays, so the length 7 array was dropped.
-			Assert.NotSame(a, TempArray<int>.Obtain(7));
+			Assert.NotSame(a, TempArray<short>.Obtain(7));
 		}
 
 		[Fact]
