@@ -48,14 +48,13 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void TempArray_OneArrayPerLengthReusedAndBounded()
 		{
-			// short: the UI render path shares the int arrays' cache
-			short[] a = TempArray<short>.Obtain(7);
-			Assert.Same(a, TempArray<short>.Obtain(7));
-			Assert.NotSame(a, TempArray<short>.Obtain(8));
-			TempArray<short>.Obtain(100, 2);
-			TempArray<short>.Obtain(101, 2);
+			long[] a = TempArray<long>.Obtain(7);
+			Assert.Same(a, TempArray<long>.Obtain(7));
+			Assert.NotSame(a, TempArray<long>.Obtain(8));
+			TempArray<long>.Obtain(100, 2);
+			TempArray<long>.Obtain(101, 2);
 			// The cache held at most two arrays, so the length 7 array was dropped.
-			Assert.NotSame(a, TempArray<short>.Obtain(7));
+			Assert.NotSame(a, TempArray<long>.Obtain(7));
 		}
 
 		[Fact]
