@@ -22,6 +22,10 @@ namespace Example
 				PlayerLoop.RunFrame();
 			Debug.Log(string.Format("UIView: {0} draw calls, {1} triangles, {2} components rendered",
 				view.totalDrawCalls, view.totalTriangles, view.renderedComponentsCount));
+			UIButton button = view.FindUIComponent<UIButton>("Button");
+			int text = System.Array.IndexOf(view.GetComponent<MeshRenderer>().sharedMaterials, button.font.material);
+			Debug.Log(string.Format("Button label \"{0}\": {1} glyph quads", button.text,
+				text < 0 ? 0 : view.GetComponent<MeshFilter>().sharedMesh.GetTriangles(text).Length / 6));
 			return 0;
 		}
 
@@ -52,6 +56,12 @@ namespace Example
 			button.relativePosition = new Vector3(90, 85);
 			button.normalBgSprite = "Button";
 			button.text = "OK";
+			button.name = "Button";
+			UIDynamicFont font = ScriptableObject.CreateInstance<UIDynamicFont>();
+			font.baseFont = new Font("Sans");
+			font.size = 16;
+			font.lineHeight = 20;
+			button.font = font;
 			return view;
 		}
 
