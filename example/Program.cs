@@ -1,6 +1,5 @@
 // The start: does the engine player's part for the library and no more. It hands its command line to the
 // library's start and keeps the frame loop going.
-using System.Runtime.InteropServices;
 using System.Linq;
 using ColossalFramework;
 using ColossalFramework.UI;
@@ -12,21 +11,21 @@ namespace Example
 	{
 		const int kFrames = 3;
 
-		[DllImport("TellaRel", EntryPoint = "Preload")]
-		static extern void Preload();
-
 		public static int Main(string[] args)
 		{
-			Preload();
-			GameSettings.AddSettingsFile(new SettingsFile { systemFileName = "system" });
-			CODebugBase<InternalLogChannel>.EnableChannels(InternalLogChannel.All);
-			CommandLine.DisplayStatus();
-			ColossalFramework.IO.DataLocation.DisplayStatus();
+			BootStrapper.Preload();
+			if (BootStrapper.RunTools(args))
+				return 0;
+			BootStrapper.Boot();
 			UIView view = CreateView();
-			for (int i = 0; i < kFrames; i++)
+			for (int i = 0; i < kFrames && !Application.quitRequested; i++)
 				PlayerLoop.RunFrame();
 			Debug.Log(string.Format("UIView: {0} draw calls, {1} triangles, {2} components rendered",
 				view.totalDrawCalls, view.totalTriangles, view.renderedComponentsCount));
+			UIButton button = view.FindUIComponent<UIButton>("Button");
+			int text = System.Array.IndexOf(view.GetComponent<MeshRenderer>().sharedMaterials, button.font.material);
+			Debug.Log(string.Format("Button label \"{0}\": {1} glyph quads", button.text,
+				text < 0 ? 0 : view.GetComponent<MeshFilter>().sharedMesh.GetTriangles(text).Length / 6));
 			return 0;
 		}
 
@@ -57,6 +56,12 @@ namespace Example
 			button.relativePosition = new Vector3(90, 85);
 			button.normalBgSprite = "Button";
 			button.text = "OK";
+			button.name = "Button";
+			UIDynamicFont font = ScriptableObject.CreateInstance<UIDynamicFont>();
+			font.baseFont = new Font("Sans");
+			font.size = 16;
+			font.lineHeight = 20;
+			button.font = font;
 			return view;
 		}
 

@@ -1,5 +1,5 @@
 // Stand-ins for the Unity engine's Texture, Texture2D (keeps its pixels, rows bottom to top; PackTextures really
-// packs), RenderTexture, Font, FontStyle and AudioClip: data holders.
+// packs), RenderTexture and AudioClip: data holders (Font is in Font.cs).
 using System;
 using System.Collections.Generic;
 
@@ -27,6 +27,8 @@ namespace UnityEngine
 		public virtual int height { get; set; }
 
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+
+		public int anisoLevel { get; set; } = 1;
 	}
 
 	public class RenderTexture : Texture
@@ -206,20 +208,16 @@ namespace UnityEngine
 				return false;
 			}
 		}
-	}
 
-	public enum FontStyle
-	{
-		Normal,
-		Bold,
-		Italic,
-		BoldAndItalic
-	}
+		public Color32[] GetPixels32()
+		{
+			return System.Array.ConvertAll(m_Pixels, c => (Color32)c);
+		}
 
-	public sealed class Font : Object
-	{
-		/// <summary>Raised when a dynamic font's texture has been rebuilt.</summary>
-		public static event Action<Font> textureRebuilt;
+		public void SetPixels32(Color32[] colors)
+		{
+			SetPixels(System.Array.ConvertAll(colors, c => (Color)c));
+		}
 	}
 
 	public sealed class AudioClip : Object
