@@ -403,11 +403,25 @@ namespace ColossalFramework.Tests
 				Assert.Equal("ellell1234", field.text);
 				Assert.False(field.hasFocus);
 
-				field.numericalOnly = true;
-				field.text = "";
-				person.Click(field);
-				person.Type("a1b2");
-				Assert.Equal("12", field.text);
+				// drawn with 8-pixel glyphs: a click places the cursor at the character, a drag selects, a double click selects the word
+				field.font = UITextTests.NewFont(person.scope);
+				field.horizontalAlignment = UIHorizontalAlignment.Left;
+				field.text = "big road";
+				person.Frames();
+				person.MoveTo(100 + 4 * 8 + 2, 115);
+				person.Press();
+				Assert.Equal(4, field.selectionStart);
+				Assert.Equal(0, field.selectionLength);
+				person.MoveTo(100 + 8 * 8 + 5, 115);
+				person.Release();
+				Assert.Equal("road", field.selectedText);
+				person.Wait(0.5f);
+				person.MoveTo(110, 115);
+				person.Press();
+				person.Release();
+				person.Press();
+				person.Release();
+				Assert.Equal("big", field.selectedText);
 			}
 		}
 

@@ -19,7 +19,7 @@ namespace ColossalFramework.Tests
 	{
 		static readonly Color32 kWhite = new Color32(255, 255, 255, 255), kRed = new Color32(255, 0, 0, 255), kBlue = new Color32(0, 0, 255, 255);
 
-		static UIDynamicFont NewFont(ViewScope scope)
+		internal static UIDynamicFont NewFont(ViewScope scope)
 		{
 			UIDynamicFont font = ScriptableObject.CreateInstance<UIDynamicFont>();
 			font.baseFont = new Font("Test");
