@@ -190,7 +190,7 @@ namespace ColossalFramework.Tests
 
 				// a button over the first one takes the click where they overlap; a used click stops there
 				UIButton cover = panel.AddUIComponent<UIButton>();
-				cover.relativePosition = new Vector3(50, 20);
+				cover.relativePosition = new Vector3(30, 20);
 				cover.size = new Vector2(80, 30);
 				cover.eventClick += (c, p) => p.Use();
 				person.Frames();
