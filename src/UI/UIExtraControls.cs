@@ -31,66 +31,6 @@ namespace ColossalFramework.UI
 		}
 	}
 
-	/// <summary>A scroll bar; its value, thumb and dragging come with the scrolling issue.</summary>
-	public class UIScrollbar : UIComponent
-	{
-	}
-
-	/// <summary>A panel whose children scroll; scrolling, layout and clipping come with the scrolling issue.</summary>
-	public class UIScrollablePanel : UIComponent
-	{
-		public UIOrientation scrollWheelDirection { get; set; }
-
-		public UITextureAtlas atlas { get; set; }
-
-		public string backgroundSprite { get; set; }
-
-		public bool autoLayout { get; set; }
-
-		public LayoutDirection autoLayoutDirection { get; set; }
-
-		public RectOffset scrollPadding { get; set; }
-
-		public RectOffset autoLayoutPadding { get; set; }
-
-		public UIScrollbar verticalScrollbar { get; set; }
-	}
-
-	/// <summary>A component that draws a texture with its own material; the drawing comes with the scrolling issue.</summary>
-	public class UITextureSprite : UIComponent
-	{
-		[SerializeField]
-		protected Texture2D m_Texture;
-		[SerializeField]
-		protected Material m_Material;
-
-		public Texture2D texture
-		{
-			get { return m_Texture; }
-			set
-			{
-				if (value != m_Texture)
-				{
-					m_Texture = value;
-					Invalidate();
-				}
-			}
-		}
-
-		public Material renderMaterial
-		{
-			get { return m_Material; }
-			set
-			{
-				if (value != m_Material)
-				{
-					m_Material = value;
-					Invalidate();
-				}
-			}
-		}
-	}
-
 	/// <summary>A colour as hue, saturation and brightness (all 0..1) with alpha.</summary>
 	public struct HSBColor
 	{
