@@ -371,6 +371,8 @@ namespace ColossalFramework.UI
 					value.y = Mathf.Min(value.y, m_MaxSize.y);
 				if (value != m_Size)
 				{
+					// a place given through the transform is taken first, as the resize places the transform again
+					SyncFromTransform();
 					m_Size = value;
 					OnSizeChanged();
 				}

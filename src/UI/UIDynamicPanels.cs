@@ -40,7 +40,10 @@ namespace ColossalFramework.UI
 			return name != null && m_Panels.TryGetValue(name, out panel) ? panel : null;
 		}
 
-		/// <summary>Shows the panel in front, over the view's modal effect, as the top modal with the callback.</summary>
+		/// <summary>
+		/// Shows the panel in front, over the view's modal effect, as the top modal; when it is popped, the panel hides
+		/// (and the effect too once no modal is left) before the callback runs.
+		/// </summary>
 		public UIComponent ShowModal(string name, UIView.ModalPoppedCallback callback)
 		{
 			UIComponent panel = Get(name);
@@ -54,7 +57,14 @@ namespace ColossalFramework.UI
 			}
 			panel.Show();
 			panel.BringToFront();
-			UIView.PushModal(panel, callback);
+			UIView.PushModal(panel, c =>
+			{
+				panel.Hide();
+				if (effect != null && UIView.GetModalComponent() == null)
+					effect.Hide();
+				if (callback != null)
+					callback(c);
+			});
 			panel.Focus();
 			return panel;
 		}

@@ -1,0 +1,398 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ColossalFramework.DataBinding;
+using ColossalFramework.Globalization;
+using ColossalFramework.UI;
+using UnityEngine;
+using Xunit;
+
+namespace ColossalFramework.Tests
+{
+	/// <summary>Scrolling, the check box drop-down, the colour picker, the URI sprite and the exception panel.</summary>
+	public class UIScrollTests
+	{
+		const float kUnit = 1f / 300f;
+
+		/// <summary>A mouse event at a pixel of the 800x600 view (y down), as UIInput would build it.</summary>
+		static UIMouseEventParameter Mouse(ViewScope scope, UIComponent source, float x, float y, UIMouseButton buttons = UIMouseButton.Left, float wheel = 0f)
+		{
+			Ray ray = scope.view.uiCamera.ScreenPointToRay(new Vector3(x, 600 - y));
+			return new UIMouseEventParameter(source, buttons, 1, ray, new Vector2(x, 600 - y), Vector2.zero, wheel);
+		}
+
+		static void Near(float expected, float actual, float tolerance = 1e-3f)
+		{
+			Assert.InRange(actual, expected - tolerance, expected + tolerance);
+		}
+
+		static void Near(Vector3 expected, Vector3 actual)
+		{
+			Assert.True(Vector3.Distance(expected, actual) < 1e-3f, "expected " + expected + ", got " + actual);
+		}
+
+		static void Near(Color expected, Color actual)
+		{
+			Assert.True(Mathf.Abs(expected.r - actual.r) + Mathf.Abs(expected.g - actual.g) + Mathf.Abs(expected.b - actual.b) + Mathf.Abs(expected.a - actual.a) < 1e-4f, "expected " + expected + ", got " + actual);
+		}
+
+		static UIScrollbar NewScrollbar(ViewScope scope, string name, float height)
+		{
+			UIScrollbar bar = scope.Add<UIScrollbar>(name);
+			bar.size = new Vector2(10, height);
+			UISprite track = bar.AddUIComponent<UISprite>();
+			track.spriteName = "track";
+			track.size = bar.size;
+			UISprite thumb = track.AddUIComponent<UISprite>();
+			thumb.spriteName = "thumb";
+			thumb.size = new Vector2(10, 10);
+			bar.trackObject = track;
+			bar.thumbObject = thumb;
+			return bar;
+		}
+
+		[Fact]
+		public void CheckboxDropDownOpensItsListBelowOrAboveTicksRowsAndClosesOnAClickOutside()
+		{
+			using (ViewScope scope = new ViewScope("scroll1", "bg", "track", "thumb", "on", "off"))
+			{
+				UIPanel root = scope.Add<UIPanel>("Root");
+				root.size = new Vector2(800, 600);
+				UICheckboxDropDown dropDown = root.AddUIComponent<UICheckboxDropDown>();
+				dropDown.size = new Vector2(150, 30);
+				dropDown.relativePosition = new Vector3(100, 100);
+				dropDown.atlas = scope.atlas;
+				dropDown.listBackground = "bg";
+				dropDown.checkedSprite = "on";
+				dropDown.uncheckedSprite = "off";
+				dropDown.listHeight = 60;
+				UIButton trigger = dropDown.AddUIComponent<UIButton>();
+				trigger.size = dropDown.size;
+				dropDown.triggerButton = trigger;
+				UIScrollbar template = NewScrollbar(scope, "Template", 40);
+				template.relativePosition = new Vector3(700, 0);
+				dropDown.listScrollbar = template;
+
+				dropDown.AddItem("a", false);
+				dropDown.AddItem("b", true, "data b");
+				dropDown.AddItem("c", false);
+				dropDown.AddItem("d", false);
+				Assert.Equal(new[] { "a", "b", "c", "d" }, dropDown.items);
+				Assert.True(dropDown.GetChecked("b"));
+				Assert.Equal("data b", dropDown.GetItemUserData(1));
+				Assert.Null(dropDown.GetItemUserData(0));
+				List<int> changed = new List<int>();
+				dropDown.eventCheckedChanged += (c, i) => changed.Add(i);
+				dropDown.SetChecked("a", true);
+				dropDown.SetItemUserData(0, 7);
+				Assert.True(dropDown.GetChecked(0));
+				Assert.Equal(7, dropDown.GetItemUserData(0));
+
+				UIScrollablePanel popup = null;
+				dropDown.eventDropdownOpen += (UICheckboxDropDown d, UIScrollablePanel p, ref bool overridden) => popup = p;
+				int closed = 0;
+				dropDown.eventAfterDropdownClose += d => closed++;
+				trigger.OnClick(Mouse(scope, trigger, 110, 110));
+				scope.Frames();
+				// under the root container, right below the control, cut to listHeight and focused, so it stays open
+				Assert.Same(root, popup.parent);
+				Assert.True(popup.hasFocus);
+				Near(new Vector3(100, 130), popup.relativePosition);
+				Assert.Equal(60f, popup.height);
+				UICheckBox[] rows = popup.components.OfType<UICheckBox>().ToArray();
+				Assert.Equal(new[] { true, true, false, false }, rows.Select(r => r.isChecked));
+				Assert.Equal(new[] { 0f, 25f, 50f, 75f }, rows.Select(r => r.relativePosition.y));
+				// four rows of 25 exceed 60: a copy of the scrollbar stands at the list's right edge, in step with it
+				UIScrollbar bar = popup.verticalScrollbar;
+				Assert.NotSame(template, bar);
+				Assert.Same(root, bar.parent);
+				Assert.False(bar.canFocus);
+				Near(new Vector3(popup.relativePosition.x + popup.width - 10, 130), bar.relativePosition);
+				Assert.Equal(60f, bar.height);
+				Assert.Equal(100f, bar.maxValue);
+				popup.OnMouseWheel(Mouse(scope, rows[0], 120, 140, UIMouseButton.None, -1));
+				Assert.Equal(10f, bar.value);
+				Assert.Equal(-10f, rows[0].relativePosition.y);
+
+				// ticking a row writes through and reports its index (opening reported the rows ticked)
+				Assert.Equal(new[] { 0, 0, 1 }, changed);
+				changed.Clear();
+				rows[2].OnClick(Mouse(scope, rows[2], 120, 160));
+				Assert.True(dropDown.GetChecked(2));
+				Assert.Equal(new[] { 2 }, changed);
+
+				// a click on the list keeps it; a click elsewhere closes it and its scrollbar
+				Input.mousePosition = new Vector3(120, 600 - 150);
+				Input.SetMouseButton(0, true);
+				PlayerLoop.RunFrame();
+				Input.SetMouseButton(0, false);
+				Assert.Equal(0, closed);
+				Input.mousePosition = new Vector3(600, 600 - 400);
+				Input.SetMouseButton(0, true);
+				PlayerLoop.RunFrame();
+				Input.SetMouseButton(0, false);
+				Assert.Equal(1, closed);
+				Assert.Null(root.Find<UIScrollablePanel>(popup.cachedName));
+				Assert.DoesNotContain(root.components, c => c is UIScrollbar);
+
+				// above the control, without a scrollbar when the list fits
+				dropDown.listPosition = UICheckboxDropDown.PopupListPosition.Above;
+				dropDown.listHeight = 200;
+				trigger.OnClick(Mouse(scope, trigger, 110, 110));
+				Near(new Vector3(100, 0), popup.relativePosition);
+				Assert.Equal(100f, popup.height);
+				Assert.Null(popup.verticalScrollbar);
+				dropDown.ClosePopup();
+				Assert.Equal(2, closed);
+			}
+		}
+
+		[Fact]
+		public void ScrollablePanelScrollsByWheelAndScrollbarAndClipsItsChildren()
+		{
+			using (ViewScope scope = new ViewScope("scroll2", "row", "track", "thumb"))
+			{
+				UIScrollablePanel panel = scope.Add<UIScrollablePanel>("List");
+				panel.size = new Vector2(100, 60);
+				panel.relativePosition = new Vector3(10, 10);
+				panel.clipChildren = true;
+				panel.scrollPadding = new RectOffset(0, 0, 4, 4);
+				panel.autoLayoutPadding = new RectOffset(2, 2, 0, 0);
+				panel.autoLayoutDirection = LayoutDirection.Vertical;
+				panel.autoLayout = true;
+				UISprite[] rows = new UISprite[5];
+				for (int i = 0; i < rows.Length; i++)
+				{
+					rows[i] = panel.AddUIComponent<UISprite>();
+					rows[i].spriteName = "row";
+					rows[i].size = new Vector2(96, 20);
+				}
+				Assert.Equal(new Vector3(2, 84), rows[4].relativePosition);
+				Assert.Equal(new Vector2(98, 108), panel.CalculateViewSize());
+				UIScrollbar bar = NewScrollbar(scope, "Bar", 60);
+				bar.relativePosition = new Vector3(110, 10);
+				panel.verticalScrollbar = bar;
+				UIComponent thumb = bar.thumbObject;
+				Assert.Equal(108f, bar.maxValue);
+				Assert.Equal(60f, bar.scrollSize);
+				Near(60f * 60 / 108, thumb.height);
+
+				// the wheel, on the panel or bubbling up from a row, scrolls by 10 px a notch, up to the end
+				panel.OnMouseWheel(Mouse(scope, panel, 50, 30, UIMouseButton.None, -1));
+				Assert.Equal(new Vector2(0, 10), panel.scrollPosition);
+				Assert.Equal(new Vector3(2, -6), rows[0].relativePosition);
+				Assert.Equal(10f, bar.value);
+				Near(10f / 108 * 60, thumb.relativePosition.y);
+				rows[1].OnMouseWheel(Mouse(scope, rows[1], 50, 30, UIMouseButton.None, -10));
+				Assert.Equal(48f, panel.scrollPosition.y);
+				Assert.Equal(48f, bar.value);
+				panel.OnMouseWheel(Mouse(scope, panel, 50, 30, UIMouseButton.None, 10));
+				Assert.Equal(Vector2.zero, panel.scrollPosition);
+				Assert.Equal(new Vector3(2, 4), rows[0].relativePosition);
+
+				scope.Frames();
+				// dragging the thumb 20 px down of the 60 px track scrolls 20/60 of 108
+				bar.value = 0;
+				thumb.OnMouseDown(Mouse(scope, thumb, 115, 15));
+				thumb.OnMouseMove(Mouse(scope, thumb, 115, 35));
+				Assert.Equal(36f, bar.value);
+				Assert.Equal(36f, panel.scrollPosition.y);
+				Assert.Equal(new Vector3(2, -32), rows[0].relativePosition);
+				Near(20f, thumb.relativePosition.y);
+				// far past the end it stops; after the button is up, moves do nothing
+				thumb.OnMouseMove(Mouse(scope, thumb, 115, 300));
+				Assert.Equal(48f, panel.scrollPosition.y);
+				thumb.OnMouseUp(Mouse(scope, thumb, 115, 300));
+				thumb.OnMouseMove(Mouse(scope, thumb, 115, 15));
+				Assert.Equal(48f, panel.scrollPosition.y);
+
+				// setting the scrollbar scrolls the panel; rows cut at the panel's edges, the first one wholly gone
+				bar.value = 36;
+				Mesh mesh = scope.Frames();
+				Vector3[] inside = mesh.vertices.Where(v => v.x < (-400 + 110) * kUnit - 1e-4f).ToArray();
+				Near((300 - 10) * kUnit, inside.Max(v => v.y));
+				Near((300 - 70) * kUnit, inside.Min(v => v.y));
+				Assert.DoesNotContain(inside, v => v.y > (300 - 10) * kUnit + 1e-4f);
+
+				// a hidden row leaves the layout and shortens what there is to scroll, which pulls the rows back
+				rows[0].Hide();
+				Assert.Equal(88f, bar.maxValue);
+				Assert.Equal(28f, panel.scrollPosition.y);
+				Assert.Equal(28f, bar.value);
+				Assert.Equal(new Vector3(2, 4 - 28), rows[1].relativePosition);
+			}
+		}
+
+		[Fact]
+		public void ColorPickerPlacesItsIndicatorAndPicksFromTheField()
+		{
+			using (ViewScope scope = new ViewScope("scroll3", "dot", "thumb"))
+			{
+				UIPanel panel = scope.Add<UIPanel>("Picker");
+				panel.size = new Vector2(300, 200);
+				UISlider hue = panel.AddUIComponent<UISlider>();
+				hue.size = new Vector2(200, 20);
+				hue.relativePosition = new Vector3(0, 150);
+				hue.maxValue = 1;
+				hue.stepSize = 0.125f;
+				UITextureSprite field = panel.AddUIComponent<UITextureSprite>();
+				field.size = new Vector2(200, 100);
+				field.relativePosition = new Vector3(20, 20);
+				field.texture = ViewScope.Solid("hsb", 4, 4, Color.white);
+				Material shared = new Material(Shader.Find("UI/Default"));
+				field.renderMaterial = shared;
+				UISprite indicator = field.AddUIComponent<UISprite>();
+				indicator.spriteName = "dot";
+				indicator.size = new Vector2(10, 10);
+				panel.gameObject.SetActive(false);
+				UIColorPicker picker = panel.gameObject.AddComponent<UIColorPicker>();
+				picker.m_HueSlider = hue;
+				picker.m_HSBField = field;
+				picker.m_Indicator = indicator;
+				panel.gameObject.SetActive(true);
+				Mesh mesh = scope.Frames();
+				// the field draws its texture with its own copy of the material
+				Assert.NotSame(shared, field.renderMaterial);
+				Assert.Contains(scope.view.GetComponent<MeshRenderer>().sharedMaterials, m => m.mainTexture == field.texture);
+
+				List<Color> picked = new List<Color>();
+				picker.eventColorUpdated += c => picked.Add(c);
+				// red at half saturation and brightness: hue 0, the indicator's centre half across and half down
+				picker.color = new Color(0.5f, 0.25f, 0.25f);
+				Assert.Equal(0f, hue.value);
+				Assert.Equal(new Vector3(95, 45), indicator.relativePosition);
+				Assert.Equal(new Color(1, 0, 0), field.renderMaterial.color);
+				Assert.Equal(new Color(0.5f, 0.25f, 0.25f), picker.color);
+				Assert.Equal(picker.color, picked.Last());
+
+				// a click three quarters across and a quarter down the field (at 20,20 in the panel)
+				picked.Clear();
+				field.OnMouseDown(Mouse(scope, field, 20 + 150, 20 + 25));
+				Assert.Equal(new Vector3(145, 20), indicator.relativePosition);
+				Color expected = new Color(0.75f, 0.1875f, 0.1875f);
+				Near(expected, picker.color);
+				Near(expected, picked.Single());
+				// moving without the button picks nothing; the hue slider recolours at the same place
+				field.OnMouseMove(Mouse(scope, field, 20, 20, UIMouseButton.None));
+				Assert.Single(picked);
+				hue.value = 0.5f;
+				Near(new Color(0.1875f, 0.75f, 0.75f), picker.color);
+				Assert.Equal(new Color(0, 1, 1), field.renderMaterial.color);
+			}
+		}
+
+		static byte[] Png(int width, int height, System.Drawing.Color bottomLeft)
+		{
+			using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(width, height))
+			using (MemoryStream stream = new MemoryStream())
+			{
+				bitmap.SetPixel(0, height - 1, bottomLeft);
+				bitmap.Save(stream, ImageFormat.Png);
+				return stream.ToArray();
+			}
+		}
+
+		static void RunUntil(Func<bool> done)
+		{
+			for (int i = 0; i < 300 && !done(); i++)
+			{
+				PlayerLoop.RunFrame();
+				Thread.Sleep(10);
+			}
+		}
+
+		[Fact]
+		public void UriSpriteShowsTheLoadingThenTheDownloadedOrTheErrorImage()
+		{
+			byte[] png = Png(6, 3, System.Drawing.Color.FromArgb(255, 255, 0, 0));
+			using (LocalServer server = new LocalServer(path => path == "/img.png" ? png : null))
+			using (ViewScope scope = new ViewScope("scroll4"))
+			using (LogCapture log = new LogCapture())
+			{
+				UIUriSprite sprite = scope.Add<UIUriSprite>("Uri");
+				sprite.size = new Vector2(40, 40);
+				sprite.renderMaterial = new Material(Shader.Find("UI/Default"));
+				Texture2D loading = ViewScope.Solid("loading", 2, 2, new Color(0.5f, 0.5f, 0.5f));
+				Texture2D error = ViewScope.Solid("error", 3, 3, Color.black);
+				sprite.loadingImage = loading;
+				sprite.errorImage = error;
+				sprite.autoResize = true;
+				scope.Frames(1);
+				Assert.Same(loading, sprite.texture);
+
+				sprite.url = server.prefix + "img.png";
+				Assert.Same(loading, sprite.texture);
+				RunUntil(() => sprite.texture != loading);
+				Texture2D image = sprite.texture;
+				Assert.Equal(new Vector2(6, 3), new Vector2(image.width, image.height));
+				Assert.Equal(new Vector2(6, 3), sprite.size);
+				Assert.Equal(Color.red, image.GetPixel(0, 0));
+				Assert.Equal(Color.white * 0, image.GetPixel(1, 0));
+				Mesh mesh = scope.Frames(1);
+				Assert.Equal(4, mesh.vertices.Length);
+				Assert.Same(image, scope.view.GetComponent<MeshRenderer>().sharedMaterials[0].mainTexture);
+
+				sprite.url = server.prefix + "missing.png";
+				Assert.Same(loading, sprite.texture);
+				RunUntil(() => sprite.texture != loading);
+				Assert.Same(error, sprite.texture);
+				Assert.Equal(new Vector2(6, 3), sprite.size);
+				Assert.Contains("Log: Error downloading image", log.text);
+			}
+		}
+
+		[Fact]
+		public void ForwardedExceptionsShowTheLibrarysExceptionPanelOneAfterAnother()
+		{
+			using (ViewScope scope = new ViewScope("scroll5", "IconWarning", "IconError"))
+			{
+				GameObject library = new GameObject("Library");
+				GameObject panelObject = new GameObject("ExceptionPanel");
+				panelObject.transform.parent = library.transform;
+				UIPanel panel = panelObject.AddComponent<UIPanel>();
+				UILabel title = panel.AddUIComponent<UILabel>();
+				UILabel message = panel.AddUIComponent<UILabel>();
+				UISprite icon = panel.AddUIComponent<UISprite>();
+				BindPropertyByKey bind = panelObject.AddComponent<BindPropertyByKey>();
+				foreach (var pair in new[] { Tuple.Create("title", (Component)title, "text"), Tuple.Create("message", (Component)message, "text"), Tuple.Create("img", (Component)icon, "spriteName") })
+					bind.bindings.Add(new BindPropertyByKey.BindingInfo { key = pair.Item1, target = new BindingReference { component = pair.Item2, memberName = pair.Item3 } });
+				UIPanel effect = scope.Add<UIPanel>("Dim");
+				scope.view.panelsLibraryModalEffect = effect;
+				scope.view.panelsLibrary = library.AddComponent<UIDynamicPanels>();
+				// the library's panels move into the view, hidden, and are found by name
+				Assert.Same(panel, UIView.library.Get("ExceptionPanel"));
+				Assert.Null(UIView.library.Get("Other"));
+				Assert.Same(scope.view.transform, panel.transform.parent);
+				Assert.False(panel.isVisible);
+				effect.Hide();
+
+				UIView.ForwardException(new GameHandledException("Disk full"));
+				UIView.ForwardException(new InvalidOperationException("Broken", new Exception("root cause")));
+				scope.Frames(2);
+				Assert.True(panel.isVisible);
+				Assert.True(effect.isVisible);
+				Assert.Same(panel, UIView.GetModalComponent());
+				Assert.True(panel.zOrder > effect.zOrder);
+				Assert.Equal(Locale.Get("EXCEPTION_TITLE"), title.text);
+				Assert.Equal("Disk full [ColossalFramework.GameHandledException]\n\nDetails:\nNo details", message.text);
+				Assert.Equal("IconWarning", icon.spriteName);
+
+				// closing it hides it; the next frame shows the next exception with the error icon
+				UIView.PopModal();
+				Assert.False(panel.isVisible);
+				Assert.False(effect.isVisible);
+				scope.Frames(1);
+				Assert.Same(panel, UIView.GetModalComponent());
+				Assert.StartsWith("Broken [System.InvalidOperationException]\n\nDetails:\nSystem.Exception: root cause", message.text);
+				Assert.Equal("IconError", icon.spriteName);
+				UIView.PopModal();
+				scope.Frames(1);
+				Assert.False(panel.isVisible);
+				Assert.Null(UIView.GetModalComponent());
+			}
+		}
+	}
+}
