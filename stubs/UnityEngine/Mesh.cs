@@ -1,4 +1,5 @@
 // Stand-ins for the Unity engine's Mesh, MeshFilter, Renderer/MeshRenderer, Material and Shader: data holders.
+// Mesh also keeps bone weights and bind poses; Material keeps named colour, vector, float and texture properties.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -57,6 +58,17 @@ namespace UnityEngine
 		{
 			return (int[])m_Triangles[submesh].Clone();
 		}
+
+		/// <summary>The vertex colours of colors32 as Color.</summary>
+		public Color[] colors
+		{
+			get { return System.Array.ConvertAll(colors32, c => (Color)c); }
+			set { colors32 = System.Array.ConvertAll(value, c => (Color32)c); }
+		}
+
+		public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
+
+		public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
 	}
 
 	public class MeshFilter : Component
@@ -108,5 +120,28 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 
 		public int renderQueue { get; set; } = 3000;
+
+		readonly Dictionary<string, object> m_Properties = new Dictionary<string, object>();
+
+		/// <summary>True for a property that has been set, as the shader would declare it.</summary>
+		public bool HasProperty(string name)
+		{
+			return m_Properties.ContainsKey(name);
+		}
+
+		T Get<T>(string name)
+		{
+			object value;
+			return m_Properties.TryGetValue(name, out value) ? (T)value : default(T);
+		}
+
+		public Color GetColor(string name) { return Get<Color>(name); }
+		public void SetColor(string name, Color value) { m_Properties[name] = value; }
+		public Vector4 GetVector(string name) { return Get<Vector4>(name); }
+		public void SetVector(string name, Vector4 value) { m_Properties[name] = value; }
+		public float GetFloat(string name) { return Get<float>(name); }
+		public void SetFloat(string name, float value) { m_Properties[name] = value; }
+		public Texture GetTexture(string name) { return Get<Texture>(name); }
+		public void SetTexture(string name, Texture value) { m_Properties[name] = value; }
 	}
 }
