@@ -312,7 +312,6 @@ namespace ColossalFramework.UI
 				float amount = -p.wheelDelta * m_ScrollWheelAmount;
 				scrollPosition += m_ScrollWheelDirection == UIOrientation.Vertical ? new Vector2(0f, amount) : new Vector2(amount, 0f);
 				p.Use();
-				Invoke("OnMouseWheel", p);
 			}
 			base.OnMouseWheel(p);
 		}
