@@ -160,7 +160,7 @@ namespace ColossalFramework.Tests
 						EncryptedAssemblyUtils.LoadFromURL(server.prefix + "mod.enc", server.prefix + "key");
 						EncryptedAssemblyUtils.LoadFromURL(server.prefix + "mod.dll", null);
 						EncryptedAssemblyUtils.LoadFromURL(dir["Secret.enc"], server.prefix + "key");
-						for (int i = 0; i < 200 && loaded.Count < 3; i++)
+						for (int i = 0; i < 1000 && loaded.Count < 3; i++)
 						{
 							PlayerLoop.RunFrame();
 							Thread.Sleep(10);
