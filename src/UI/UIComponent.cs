@@ -1442,12 +1442,16 @@ namespace ColossalFramework.UI
 		{
 			m_IsMouseHovering = true;
 			RaiseMouse(eventMouseEnter, "OnMouseEnter", p);
+			if (!p.used && m_Parent != null)
+				m_Parent.OnMouseEnter(p);
 		}
 
 		protected internal virtual void OnMouseLeave(UIMouseEventParameter p)
 		{
 			m_IsMouseHovering = false;
 			RaiseMouse(eventMouseLeave, "OnMouseLeave", p);
+			if (!p.used && m_Parent != null)
+				m_Parent.OnMouseLeave(p);
 		}
 
 		protected internal virtual void OnTooltipEnter(UIMouseEventParameter p)

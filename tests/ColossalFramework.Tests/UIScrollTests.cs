@@ -12,17 +12,10 @@ using Xunit;
 
 namespace ColossalFramework.Tests
 {
-	/// <summary>Scrolling, the check box drop-down, the colour picker, the URI sprite and the exception panel.</summary>
-	public class UIScrollTests
+	/// <summary>Scrolling, the check box drop-down and the colour picker (used by a Person), the URI sprite and the exception panel.</summary>
+	public class UIScrollTests : IClassFixture<PlayerFixture>
 	{
 		const float kUnit = 1f / 300f;
-
-		/// <summary>A mouse event at a pixel of the 800x600 view (y down), as UIInput would build it.</summary>
-		static UIMouseEventParameter Mouse(ViewScope scope, UIComponent source, float x, float y, UIMouseButton buttons = UIMouseButton.Left, float wheel = 0f)
-		{
-			Ray ray = scope.view.uiCamera.ScreenPointToRay(new Vector3(x, 600 - y));
-			return new UIMouseEventParameter(source, buttons, 1, ray, new Vector2(x, 600 - y), Vector2.zero, wheel);
-		}
 
 		static void Near(float expected, float actual, float tolerance = 1e-3f)
 		{
@@ -57,14 +50,13 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void CheckboxDropDownOpensItsListBelowOrAboveTicksRowsAndClosesOnAClickOutside()
 		{
-			using (ViewScope scope = new ViewScope("scroll1", "bg", "track", "thumb", "on", "off"))
+			using (Person person = new Person("scroll1"))
 			{
-				UIPanel root = scope.Add<UIPanel>("Root");
-				root.size = new Vector2(800, 600);
+				UIPanel root = person.Add<UIPanel>("Root", 0, 0, 800, 600);
 				UICheckboxDropDown dropDown = root.AddUIComponent<UICheckboxDropDown>();
 				dropDown.size = new Vector2(150, 30);
 				dropDown.relativePosition = new Vector3(100, 100);
-				dropDown.atlas = scope.atlas;
+				dropDown.atlas = person.scope.atlas;
 				dropDown.listBackground = "bg";
 				dropDown.checkedSprite = "on";
 				dropDown.uncheckedSprite = "off";
@@ -72,7 +64,7 @@ namespace ColossalFramework.Tests
 				UIButton trigger = dropDown.AddUIComponent<UIButton>();
 				trigger.size = dropDown.size;
 				dropDown.triggerButton = trigger;
-				UIScrollbar template = NewScrollbar(scope, "Template", 40);
+				UIScrollbar template = NewScrollbar(person.scope, "Template", 40);
 				template.relativePosition = new Vector3(700, 0);
 				dropDown.listScrollbar = template;
 
@@ -95,8 +87,8 @@ namespace ColossalFramework.Tests
 				dropDown.eventDropdownOpen += (UICheckboxDropDown d, UIScrollablePanel p, ref bool overridden) => popup = p;
 				int closed = 0;
 				dropDown.eventAfterDropdownClose += d => closed++;
-				trigger.OnClick(Mouse(scope, trigger, 110, 110));
-				scope.Frames();
+				person.Frames();
+				person.Click(trigger);
 				// under the root container, right below the control, cut to listHeight and focused, so it stays open
 				Assert.Same(root, popup.parent);
 				Assert.True(popup.hasFocus);
@@ -113,27 +105,23 @@ namespace ColossalFramework.Tests
 				Near(new Vector3(popup.relativePosition.x + popup.width - 10, 130), bar.relativePosition);
 				Assert.Equal(60f, bar.height);
 				Assert.Equal(100f, bar.maxValue);
-				popup.OnMouseWheel(Mouse(scope, rows[0], 120, 140, UIMouseButton.None, -1));
+				person.MoveTo(120, 140);
+				person.Wheel(-1);
 				Assert.Equal(10f, bar.value);
 				Assert.Equal(-10f, rows[0].relativePosition.y);
 
-				// ticking a row writes through and reports its index (opening reported the rows ticked)
+				// clicking a row (once the pointer rests on it, its lit hover sprite takes it) ticks it and reports its
+				// index (opening reported the rows ticked); clicks on the list or its scrollbar keep it, a click
+				// elsewhere closes it and its scrollbar
 				Assert.Equal(new[] { 0, 0, 1 }, changed);
 				changed.Clear();
-				rows[2].OnClick(Mouse(scope, rows[2], 120, 160));
+				person.MoveTo(rows[2]);
+				person.Click(rows[2]);
+				person.Click(bar.trackObject);
 				Assert.True(dropDown.GetChecked(2));
 				Assert.Equal(new[] { 2 }, changed);
-
-				// a click on the list keeps it; a click elsewhere closes it and its scrollbar
-				Input.mousePosition = new Vector3(120, 600 - 150);
-				Input.SetMouseButton(0, true);
-				PlayerLoop.RunFrame();
-				Input.SetMouseButton(0, false);
 				Assert.Equal(0, closed);
-				Input.mousePosition = new Vector3(600, 600 - 400);
-				Input.SetMouseButton(0, true);
-				PlayerLoop.RunFrame();
-				Input.SetMouseButton(0, false);
+				person.Click(root);
 				Assert.Equal(1, closed);
 				Assert.Null(root.Find<UIScrollablePanel>(popup.cachedName));
 				Assert.DoesNotContain(root.components, c => c is UIScrollbar);
@@ -141,7 +129,7 @@ namespace ColossalFramework.Tests
 				// above the control, without a scrollbar when the list fits
 				dropDown.listPosition = UICheckboxDropDown.PopupListPosition.Above;
 				dropDown.listHeight = 200;
-				trigger.OnClick(Mouse(scope, trigger, 110, 110));
+				person.Click(trigger);
 				Near(new Vector3(100, 0), popup.relativePosition);
 				Assert.Equal(100f, popup.height);
 				Assert.Null(popup.verticalScrollbar);
@@ -153,11 +141,10 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void ScrollablePanelScrollsByWheelAndScrollbarAndClipsItsChildren()
 		{
-			using (ViewScope scope = new ViewScope("scroll2", "row", "track", "thumb"))
+			using (Person person = new Person("scroll2"))
 			{
-				UIScrollablePanel panel = scope.Add<UIScrollablePanel>("List");
-				panel.size = new Vector2(100, 60);
-				panel.relativePosition = new Vector3(10, 10);
+				person.scope.atlas.AddTextures(ViewScope.Solid("row", 8, 8, Color.white));
+				UIScrollablePanel panel = person.Add<UIScrollablePanel>("List", 10, 10, 100, 60);
 				panel.clipChildren = true;
 				panel.scrollPadding = new RectOffset(0, 0, 4, 4);
 				panel.autoLayoutPadding = new RectOffset(2, 2, 0, 0);
@@ -172,7 +159,7 @@ namespace ColossalFramework.Tests
 				}
 				Assert.Equal(new Vector3(2, 84), rows[4].relativePosition);
 				Assert.Equal(new Vector2(98, 108), panel.CalculateViewSize());
-				UIScrollbar bar = NewScrollbar(scope, "Bar", 60);
+				UIScrollbar bar = NewScrollbar(person.scope, "Bar", 60);
 				bar.relativePosition = new Vector3(110, 10);
 				panel.verticalScrollbar = bar;
 				UIComponent thumb = bar.thumbObject;
@@ -180,38 +167,41 @@ namespace ColossalFramework.Tests
 				Assert.Equal(60f, bar.scrollSize);
 				Near(60f * 60 / 108, thumb.height);
 
-				// the wheel, on the panel or bubbling up from a row, scrolls by 10 px a notch, up to the end
-				panel.OnMouseWheel(Mouse(scope, panel, 50, 30, UIMouseButton.None, -1));
+				person.Frames();
+				// the wheel, on the panel (right of the rows) or bubbling up from a row, scrolls by 10 px a notch, up to the end
+				person.MoveTo(109, 30);
+				person.Wheel(-1);
 				Assert.Equal(new Vector2(0, 10), panel.scrollPosition);
 				Assert.Equal(new Vector3(2, -6), rows[0].relativePosition);
 				Assert.Equal(10f, bar.value);
 				Near(10f / 108 * 60, thumb.relativePosition.y);
-				rows[1].OnMouseWheel(Mouse(scope, rows[1], 50, 30, UIMouseButton.None, -10));
+				person.MoveTo(rows[1]);
+				person.Wheel(-10);
 				Assert.Equal(48f, panel.scrollPosition.y);
 				Assert.Equal(48f, bar.value);
-				panel.OnMouseWheel(Mouse(scope, panel, 50, 30, UIMouseButton.None, 10));
+				person.MoveTo(109, 30);
+				person.Wheel(10);
 				Assert.Equal(Vector2.zero, panel.scrollPosition);
 				Assert.Equal(new Vector3(2, 4), rows[0].relativePosition);
 
-				scope.Frames();
 				// dragging the thumb 20 px down of the 60 px track scrolls 20/60 of 108
-				bar.value = 0;
-				thumb.OnMouseDown(Mouse(scope, thumb, 115, 15));
-				thumb.OnMouseMove(Mouse(scope, thumb, 115, 35));
+				person.MoveTo(115, 15);
+				person.Press();
+				person.MoveTo(115, 35);
 				Assert.Equal(36f, bar.value);
 				Assert.Equal(36f, panel.scrollPosition.y);
 				Assert.Equal(new Vector3(2, -32), rows[0].relativePosition);
 				Near(20f, thumb.relativePosition.y);
-				// far past the end it stops; after the button is up, moves do nothing
-				thumb.OnMouseMove(Mouse(scope, thumb, 115, 300));
+				// far past the end it stops; after the button is up, a drag from the track above the thumb does nothing
+				person.MoveTo(115, 300);
 				Assert.Equal(48f, panel.scrollPosition.y);
-				thumb.OnMouseUp(Mouse(scope, thumb, 115, 300));
-				thumb.OnMouseMove(Mouse(scope, thumb, 115, 15));
+				person.Release();
+				person.Drag(115, 15, 115, 35);
 				Assert.Equal(48f, panel.scrollPosition.y);
 
 				// setting the scrollbar scrolls the panel; rows cut at the panel's edges, the first one wholly gone
 				bar.value = 36;
-				Mesh mesh = scope.Frames();
+				Mesh mesh = person.scope.Frames();
 				Vector3[] inside = mesh.vertices.Where(v => v.x < (-400 + 110) * kUnit - 1e-4f).ToArray();
 				Near((300 - 10) * kUnit, inside.Max(v => v.y));
 				Near((300 - 70) * kUnit, inside.Min(v => v.y));
@@ -229,10 +219,9 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void ColorPickerPlacesItsIndicatorAndPicksFromTheField()
 		{
-			using (ViewScope scope = new ViewScope("scroll3", "dot", "thumb"))
+			using (Person person = new Person("scroll3"))
 			{
-				UIPanel panel = scope.Add<UIPanel>("Picker");
-				panel.size = new Vector2(300, 200);
+				UIPanel panel = person.Add<UIPanel>("Picker", 0, 0, 300, 200);
 				UISlider hue = panel.AddUIComponent<UISlider>();
 				hue.size = new Vector2(200, 20);
 				hue.relativePosition = new Vector3(0, 150);
@@ -245,7 +234,6 @@ namespace ColossalFramework.Tests
 				Material shared = new Material(Shader.Find("UI/Default"));
 				field.renderMaterial = shared;
 				UISprite indicator = field.AddUIComponent<UISprite>();
-				indicator.spriteName = "dot";
 				indicator.size = new Vector2(10, 10);
 				panel.gameObject.SetActive(false);
 				UIColorPicker picker = panel.gameObject.AddComponent<UIColorPicker>();
@@ -253,10 +241,10 @@ namespace ColossalFramework.Tests
 				picker.m_HSBField = field;
 				picker.m_Indicator = indicator;
 				panel.gameObject.SetActive(true);
-				Mesh mesh = scope.Frames();
+				person.scope.Frames();
 				// the field draws its texture with its own copy of the material
 				Assert.NotSame(shared, field.renderMaterial);
-				Assert.Contains(scope.view.GetComponent<MeshRenderer>().sharedMaterials, m => m.mainTexture == field.texture);
+				Assert.Contains(person.scope.view.GetComponent<MeshRenderer>().sharedMaterials, m => m.mainTexture == field.texture);
 
 				List<Color> picked = new List<Color>();
 				picker.eventColorUpdated += c => picked.Add(c);
@@ -270,13 +258,15 @@ namespace ColossalFramework.Tests
 
 				// a click three quarters across and a quarter down the field (at 20,20 in the panel)
 				picked.Clear();
-				field.OnMouseDown(Mouse(scope, field, 20 + 150, 20 + 25));
+				person.MoveTo(20 + 150, 20 + 25);
+				person.Press();
 				Assert.Equal(new Vector3(145, 20), indicator.relativePosition);
 				Color expected = new Color(0.75f, 0.1875f, 0.1875f);
 				Near(expected, picker.color);
 				Near(expected, picked.Single());
 				// moving without the button picks nothing; the hue slider recolours at the same place
-				field.OnMouseMove(Mouse(scope, field, 20, 20, UIMouseButton.None));
+				person.Release();
+				person.MoveTo(30, 30);
 				Assert.Single(picked);
 				hue.value = 0.5f;
 				Near(new Color(0.1875f, 0.75f, 0.75f), picker.color);
