@@ -448,7 +448,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void TemplatesAreCopiedAndAtlasesPackNewSpritesBesideOldOnes()
 		{
-			using (ViewScope scope = new ViewScope("job8", "dot"))
+			using (ViewScope scope = new ViewScope("job8", "dot", "old"))
 			{
 				GameObject row = new GameObject("Row");
 				UIPanel template = row.AddComponent<UIPanel>();
@@ -476,7 +476,7 @@ namespace ColossalFramework.Tests
 				UITextureAtlas atlas = scope.atlas;
 				atlas["dot"].border = new RectOffset(1, 1, 1, 1);
 				atlas.AddTextures(ViewScope.Solid("red", 16, 8, Color.red), ViewScope.Solid("dot", 8, 8, Color.white));
-				Assert.Equal(new[] { "dot", "red" }, atlas.sprites.Select(sprite => sprite.name).ToArray());
+				Assert.Equal(new[] { "dot", "old", "red" }, atlas.sprites.Select(sprite => sprite.name).ToArray());
 				Assert.Equal(1, atlas["dot"].border.left);
 				Texture2D texture = atlas.texture;
 				foreach (UITextureAtlas.SpriteInfo sprite in atlas.sprites)
@@ -486,7 +486,7 @@ namespace ColossalFramework.Tests
 					Color centre = texture.GetPixel((int)((r.x + r.width / 2) * texture.width), (int)((r.y + r.height / 2) * texture.height));
 					Assert.Equal(sprite.name == "red" ? Color.red : Color.white, centre);
 				}
-				Rect a = atlas["dot"].region, b = atlas["red"].region;
+				Rect a = atlas["old"].region, b = atlas["red"].region;
 				Assert.True(a.xMax <= b.x || b.xMax <= a.x || a.yMax <= b.y || b.yMax <= a.y);
 			}
 		}
