@@ -37,8 +37,7 @@ namespace ColossalFramework.Tests
 
 		public void Frames(int count = 1)
 		{
-			for (int i = 0; i < count; i++)
-				PlayerLoop.RunFrame();
+			scope.Frames(count);
 		}
 
 		public void Wait(float seconds)

@@ -15,13 +15,6 @@ namespace ColossalFramework.Tests
 	/// <summary>Scrolling, the check box drop-down and the colour picker (used by a Person), the URI sprite and the exception panel.</summary>
 	public class UIScrollTests : IClassFixture<PlayerFixture>
 	{
-		const float kUnit = 1f / 300f;
-
-		static void Near(float expected, float actual, float tolerance = 1e-3f)
-		{
-			Assert.InRange(actual, expected - tolerance, expected + tolerance);
-		}
-
 		static void Near(Vector3 expected, Vector3 actual)
 		{
 			Assert.True(Vector3.Distance(expected, actual) < 1e-3f, "expected " + expected + ", got " + actual);
@@ -165,7 +158,7 @@ namespace ColossalFramework.Tests
 				UIComponent thumb = bar.thumbObject;
 				Assert.Equal(108f, bar.maxValue);
 				Assert.Equal(60f, bar.scrollSize);
-				Near(60f * 60 / 108, thumb.height);
+				UITests.Near(60f * 60 / 108, thumb.height);
 
 				person.Frames();
 				// the wheel, on the panel (right of the rows) or bubbling up from a row, scrolls by 10 px a notch, up to the end
@@ -174,7 +167,7 @@ namespace ColossalFramework.Tests
 				Assert.Equal(new Vector2(0, 10), panel.scrollPosition);
 				Assert.Equal(new Vector3(2, -6), rows[0].relativePosition);
 				Assert.Equal(10f, bar.value);
-				Near(10f / 108 * 60, thumb.relativePosition.y);
+				UITests.Near(10f / 108 * 60, thumb.relativePosition.y);
 				person.MoveTo(rows[1]);
 				person.Wheel(-10);
 				Assert.Equal(48f, panel.scrollPosition.y);
@@ -191,7 +184,7 @@ namespace ColossalFramework.Tests
 				Assert.Equal(36f, bar.value);
 				Assert.Equal(36f, panel.scrollPosition.y);
 				Assert.Equal(new Vector3(2, -32), rows[0].relativePosition);
-				Near(20f, thumb.relativePosition.y);
+				UITests.Near(20f, thumb.relativePosition.y);
 				// far past the end it stops; after the button is up, a drag from the track above the thumb does nothing
 				person.MoveTo(115, 300);
 				Assert.Equal(48f, panel.scrollPosition.y);
@@ -202,10 +195,10 @@ namespace ColossalFramework.Tests
 				// setting the scrollbar scrolls the panel; rows cut at the panel's edges, the first one wholly gone
 				bar.value = 36;
 				Mesh mesh = person.scope.Frames();
-				Vector3[] inside = mesh.vertices.Where(v => v.x < (-400 + 110) * kUnit - 1e-4f).ToArray();
-				Near((300 - 10) * kUnit, inside.Max(v => v.y));
-				Near((300 - 70) * kUnit, inside.Min(v => v.y));
-				Assert.DoesNotContain(inside, v => v.y > (300 - 10) * kUnit + 1e-4f);
+				Vector3[] inside = mesh.vertices.Where(v => v.x < (-400 + 110) * UITests.kUnit - 1e-4f).ToArray();
+				UITests.Near((300 - 10) * UITests.kUnit, inside.Max(v => v.y));
+				UITests.Near((300 - 70) * UITests.kUnit, inside.Min(v => v.y));
+				Assert.DoesNotContain(inside, v => v.y > (300 - 10) * UITests.kUnit + 1e-4f);
 
 				// a hidden row leaves the layout and shortens what there is to scroll, which pulls the rows back
 				rows[0].Hide();

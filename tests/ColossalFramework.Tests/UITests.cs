@@ -72,7 +72,7 @@ namespace ColossalFramework.Tests
 
 	public class UITests
 	{
-		const float kUnit = 1f / 300f;
+		internal const float kUnit = 1f / 300f;
 
 		static Rect UVBounds(Mesh mesh, int first, int count)
 		{
@@ -81,7 +81,7 @@ namespace ColossalFramework.Tests
 			return new Rect(x, y, uv.Max(u => u.x) - x, uv.Max(u => u.y) - y);
 		}
 
-		static void Near(float expected, float actual)
+		internal static void Near(float expected, float actual)
 		{
 			Assert.InRange(actual, expected - 1e-4f, expected + 1e-4f);
 		}
