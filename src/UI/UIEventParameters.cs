@@ -14,8 +14,6 @@ namespace ColossalFramework.UI
 
 	public delegate void ChildComponentEventHandler(UIComponent container, UIComponent child);
 
-	public delegate void ComponentEventHandler(UIComponent component);
-
 	/// <summary>
 	/// Base of the event parameters: the component the event started at and whether a handler used it.
 	/// </summary>
