@@ -117,11 +117,6 @@ namespace UnityEngine
 			return s_Up[button];
 		}
 
-		public static bool GetKey(KeyCode key)
-		{
-			return s_KeysHeld.Contains(key);
-		}
-
 		public static bool GetKeyDown(KeyCode key)
 		{
 			return s_KeysDown.Contains(key);

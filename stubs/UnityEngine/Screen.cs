@@ -17,13 +17,10 @@ namespace UnityEngine
 
 		public static float realtimeSinceStartup { get; private set; }
 
-		public static int frameCount { get; private set; }
-
 		internal static void Advance()
 		{
 			time += deltaTime;
 			realtimeSinceStartup += deltaTime;
-			frameCount++;
 		}
 	}
 }

@@ -102,11 +102,6 @@ namespace UnityEngine
 			return rotation * direction;
 		}
 
-		public Vector3 TransformPoint(Vector3 point)
-		{
-			return localToWorldMatrix.MultiplyPoint3x4(point);
-		}
-
 		public bool IsChildOf(Transform parent)
 		{
 			for (Transform t = this; t != null; t = t.m_Parent)
