@@ -160,12 +160,13 @@ namespace ColossalFramework.Tests
 			Assert.Equal(1, ran);
 			Assert.Equal(10, new Task<int>(typeof(CoreTests), "Twice", 5).Run().Wait<int>());
 
+			// The distributor first: an enumerator task that never ends fails here instead of blocking the caller.
 			int[] counter = new int[1];
-			var steps = new Task<IEnumerator>(Steps(counter)).Run(NullDispatcher.Null);
-			Assert.True(steps.hasEnded);
-			Assert.Equal(3, counter[0]);
-			steps = new Task<IEnumerator>(Steps(counter)).Run();
+			var steps = new Task<IEnumerator>(Steps(counter)).Run();
 			Assert.True(steps.WaitForSeconds(5f));
+			Assert.Equal(3, counter[0]);
+			steps = new Task<IEnumerator>(Steps(counter)).Run(NullDispatcher.Null);
+			Assert.True(steps.hasEnded);
 			Assert.Equal(6, counter[0]);
 
 			var gate = new ManualResetEvent(false);

@@ -6,30 +6,51 @@ namespace ColossalFramework.Tests
 {
 	public class ExampleTests
 	{
+		// Starts the example as the player would, in the folder, and gives back its printout.
+		static string Run(TempDir dir, string args)
+		{
+			string exe = Path.Combine(Path.GetDirectoryName(typeof(ExampleTests).Assembly.Location), "Example.exe");
+			var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
+			{
+				UseShellExecute = false,
+				RedirectStandardOutput = true,
+				WorkingDirectory = dir.path
+			};
+			start.EnvironmentVariables["HOME"] = dir.path;
+			using (Process process = Process.Start(start))
+			{
+				string output = process.StandardOutput.ReadToEnd();
+				process.WaitForExit();
+				Assert.Equal(0, process.ExitCode);
+				return output;
+			}
+		}
+
 		[Fact]
 		public void Example_BootsShowsTheCommandLineAndRendersItsButton()
 		{
 			using (var dir = new TempDir())
 			{
-				string exe = Path.Combine(Path.GetDirectoryName(typeof(ExampleTests).Assembly.Location), "Example.exe");
-				var start = new ProcessStartInfo("mono", "\"" + exe + "\" --shown-as-given")
-				{
-					UseShellExecute = false,
-					RedirectStandardOutput = true,
-					WorkingDirectory = dir.path
-				};
-				start.EnvironmentVariables["HOME"] = dir.path;
-				using (Process process = Process.Start(start))
-				{
-					string output = process.StandardOutput.ReadToEnd();
-					process.WaitForExit();
-					Assert.Equal(0, process.ExitCode);
-					Assert.Contains("Game mode", output);
-					Assert.Contains("[CommandLine] Raw Command Line:", output);
-					Assert.Contains("--shown-as-given", output);
-					Assert.Contains("UIView: 2 draw calls, 8 triangles, 2 components rendered", output);
-					Assert.Contains("Button label \"OK\": 2 glyph quads", output);
-				}
+				string output = Run(dir, "--shown-as-given");
+				Assert.Contains("Game mode", output);
+				Assert.Contains("[CommandLine] Raw Command Line:", output);
+				Assert.Contains("--shown-as-given", output);
+				Assert.Contains("UIView: 2 draw calls, 8 triangles, 2 components rendered", output);
+				Assert.Contains("Button label \"OK\": 2 glyph quads", output);
+			}
+		}
+
+		[Fact]
+		public void Example_ToolModeImportsLocalesAndQuits()
+		{
+			using (var dir = new TempDir())
+			{
+				Directory.CreateDirectory(dir["in"]);
+				LocalisationTests.WriteXml(dir["in/en.xml"], "LANGUAGE", "English", "HELLO", "Hello");
+				string output = Run(dir, "-t ColossalFramework.Globalization.LocaleImporter.BatchImport -i in -o out");
+				Assert.Contains("Tool mode: ColossalFramework.Globalization.LocaleImporter.BatchImport", output);
+				Assert.True(File.Exists(dir["out/en.locale"]));
+				Assert.DoesNotContain("UIView:", output);
 			}
 		}
 	}

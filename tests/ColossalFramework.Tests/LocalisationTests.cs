@@ -41,7 +41,7 @@ namespace ColossalFramework.Tests
 		}
 
 		// An Excel 2003 XML workbook with one sheet of ID/value rows.
-		static void WriteXml(string path, params string[] pairs)
+		internal static void WriteXml(string path, params string[] pairs)
 		{
 			File.WriteAllText(path, "<?xml version=\"1.0\"?><Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\"><Worksheet ss:Name=\"Main\"><Table>"
 				+ Rows(pairs, "<Row>{0}</Row>", "<Cell><Data ss:Type=\"String\">{0}</Data></Cell>") + "</Table></Worksheet></Workbook>");

@@ -154,12 +154,14 @@ namespace ColossalFramework.Tests
 					Assert.All(key, c => Assert.Equal('\0', c));
 					Assert.Same(assembly, loaded.Single());
 
+					// A file that is no URL is not downloaded, whatever the key.
+					EncryptedAssemblyUtils.LoadFromURL(dir["Secret.enc"], "https://127.0.0.1/key");
+					Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == "Download");
 					byte[] encrypted = File.ReadAllBytes(dir["Secret.enc"]);
 					using (var server = new LocalServer(path => path == "/mod.enc" ? encrypted : path == "/key" ? Encoding.UTF8.GetBytes(keyCopy) : path == "/mod.dll" ? File.ReadAllBytes(dll) : null))
 					{
 						EncryptedAssemblyUtils.LoadFromURL(server.prefix + "mod.enc", server.prefix + "key");
 						EncryptedAssemblyUtils.LoadFromURL(server.prefix + "mod.dll", null);
-						EncryptedAssemblyUtils.LoadFromURL(dir["Secret.enc"], server.prefix + "key");
 						for (int i = 0; i < 1000 && loaded.Count < 3; i++)
 						{
 							PlayerLoop.RunFrame();
@@ -189,6 +191,9 @@ namespace ColossalFramework.Tests
 				DataLocation.localApplicationData = dir.path;
 				CODebugBase<InternalLogChannel>.EnableChannels(InternalLogChannel.None);
 				UnhandledExceptionEventHandler handler = (sender, e) => { };
+				// Another test may have made the package manager already: Boot must make its own.
+				if (Singleton<PackageManager>.exists)
+					UnityEngine.Object.DestroyImmediate(Singleton<PackageManager>.instance.gameObject);
 				BootStrapper.Boot(handler, InternalLogChannel.CommandLine | InternalLogChannel.Core, true);
 
 				Assert.NotNull(GameSettings.FindSettingsFileByName("system"));
@@ -197,28 +202,22 @@ namespace ColossalFramework.Tests
 				Assert.Contains("[Core] Local application data: " + dir.path, log.text);
 				Assert.True(CODebugBase<InternalLogChannel>.verbose);
 				Assert.True(Singleton<PackageManager>.exists);
+				var hooked = (Delegate)typeof(AppDomain).GetField("UnhandledException", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
+				Assert.Contains(handler, hooked.GetInvocationList());
 				CODebugBase<InternalLogChannel>.verbose = false;
 				CODebugBase<InternalLogChannel>.EnableChannels(InternalLogChannel.All);
 			}
 		}
 
 		[Fact]
-		public void RunTools_RunsTheNamedMethodOrFallsBackToGameMode()
+		public void RunTools_UnknownToolOrGameMode()
 		{
-			using (var dir = new TempDir())
 			using (var log = new LogCapture())
 			{
-				Directory.CreateDirectory(dir["in"]);
-				File.WriteAllText(dir["in/en.xml"], "<?xml version=\"1.0\"?><Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\"><Worksheet ss:Name=\"Main\"><Table>"
-					+ "<Row><Cell><Data ss:Type=\"String\">LANGUAGE</Data></Cell><Cell><Data ss:Type=\"String\">English</Data></Cell></Row>"
-					+ "<Row><Cell><Data ss:Type=\"String\">HELLO</Data></Cell><Cell><Data ss:Type=\"String\">Hello</Data></Cell></Row></Table></Worksheet></Workbook>");
-
 				Assert.False(BootStrapper.RunTools(new[] { "-x" }));
 				Assert.Contains("Game mode", log.text);
 				Assert.True(BootStrapper.RunTools(new[] { "-t", "No.Such.Type", "-i", "in" }));
 				Assert.Contains("Applet not found...", log.text);
-				Assert.True(BootStrapper.RunTools(new[] { "-t", "ColossalFramework.Globalization.LocaleImporter.BatchImport", "-i", dir["in"], "-o", dir["out"] }));
-				Assert.True(File.Exists(dir["out/en.locale"]));
 				Assert.True(Application.quitRequested);
 			}
 		}
