@@ -70,16 +70,6 @@ namespace ColossalFramework.Importers
             }
         }
 
-        public int width
-        {
-            get { return m_Width; }
-        }
-
-        public int height
-        {
-            get { return m_Height; }
-        }
-
         public void Compress()
         {
             m_Compress = true;

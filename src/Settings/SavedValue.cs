@@ -19,20 +19,6 @@ namespace ColossalFramework
             m_AutoUpdate = autoUpdate;
         }
 
-        public string name
-        {
-            get { return m_Name; }
-        }
-
-        public bool exists
-        {
-            get
-            {
-                Sync();
-                return m_Exists;
-            }
-        }
-
         protected SettingsFile settingsFile
         {
             get { return GameSettings.FindSettingsFileByName(m_FileName); }

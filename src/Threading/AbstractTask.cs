@@ -22,13 +22,6 @@ namespace ColossalFramework.Threading
 		/// </summary>
 		public int priority;
 
-		public Exception exception;
-
-		public bool hasStarted
-		{
-			get { return m_HasStarted; }
-		}
-
 		public bool isEnding
 		{
 			get { return m_IsEnding; }
@@ -76,7 +69,6 @@ namespace ColossalFramework.Threading
 			}
 			catch (Exception e)
 			{
-				exception = e;
 				UnityEngine.Debug.LogError("Task failed: " + e);
 			}
 			finally
