@@ -54,6 +54,8 @@ namespace ColossalFramework.Packaging
     /// </summary>
     public class FilePackage : PackageImplementation
     {
+        private byte[] m_Saved;
+
         public FilePackage()
         {
         }
@@ -65,18 +67,22 @@ namespace ColossalFramework.Packaging
 
         public override Stream GetStream()
         {
-            return new FileStream(m_PackagePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            return m_Saved != null ? (Stream)new MemoryStream(m_Saved, false) : new FileStream(m_PackagePath, FileMode.Open, FileAccess.Read, FileShare.Read);
         }
 
         /// <summary>
-        /// A new package takes the path it is first saved to. An opened one keeps reading its own file,
-        /// since its assets' offsets are those of that file.
+        /// A new package takes the path it is first saved to. An opened one keeps reading the bytes it was
+        /// opened from, since its assets' offsets are those of that file: saved over that file, it keeps them.
         /// </summary>
         public override void OnSave(string path)
         {
             if (m_PackagePath == null)
             {
                 m_PackagePath = path;
+            }
+            else if (m_Saved == null && Path.GetFullPath(path) == Path.GetFullPath(m_PackagePath))
+            {
+                m_Saved = File.ReadAllBytes(path);
             }
         }
 

@@ -245,6 +245,8 @@ namespace ColossalFramework.Tests
 			opened.AddAsset("extra", new byte[] { 42 }, AssetType.Data);
 			opened.Save(m_Dir["full.crp"]);
 
+			// Saved over its own file, the opened package still reads its assets.
+			Assert.Equal(new[] { 2, 1, 3 }, opened.Instantiate<Mesh>("mesh").GetTriangles(1));
 			var again = new Package(null, m_Dir["full.crp"]);
 			Assert.Equal(before.Count + 1, again.Cast<Asset>().Count());
 			foreach (var pair in before)
