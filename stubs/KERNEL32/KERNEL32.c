@@ -2,7 +2,7 @@
    bytes at the address. Built as libKERNEL32.so. */
 #include <string.h>
 
-void RtlZeroMemory(void *destination, size_t length)
+void RtlZeroMemory(void *destination, int length)
 {
-	memset(destination, 0, length);
+	memset(destination, 0, (size_t)length);
 }
