@@ -128,9 +128,8 @@ namespace ColossalFramework.Tests
 				new SavedString("Linux.OpenInBrowser", "system", "xdg-open").value = script;
 
 				Utils.OpenInFileBrowser("/tmp/it's a \"$path\"");
-				for (int i = 0; i < 100 && !File.Exists(record); i++)
+				for (int i = 0; i < 100 && !(File.Exists(record) && new FileInfo(record).Length > 0); i++)
 					Thread.Sleep(50);
-				Thread.Sleep(100);
 				Assert.Equal("/tmp/it's a \"$path\"", File.ReadAllText(record));
 			}
 		}
