@@ -150,11 +150,6 @@ namespace UnityEngine
 			return coroutine;
 		}
 
-		public void StopAllCoroutines()
-		{
-			m_Coroutines.Clear();
-		}
-
 		internal void StepCoroutines()
 		{
 			foreach (Coroutine coroutine in m_Coroutines.ToArray())

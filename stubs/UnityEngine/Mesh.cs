@@ -18,11 +18,6 @@ namespace UnityEngine
 
 		public Vector4[] tangents { get; set; } = new Vector4[0];
 
-		public int vertexCount
-		{
-			get { return vertices.Length; }
-		}
-
 		public int subMeshCount
 		{
 			get { return m_Triangles.Count; }
