@@ -1170,7 +1170,7 @@ namespace ColossalFramework.UI
 			return HitTest(ray, out point, out distance, out pixel);
 		}
 
-		/// <summary>Adds this component, when the ray hits it, and the hit children to the list.</summary>
+		/// <summary>Adds this component, when it is interactive and the ray hits it, and the hit children to the list.</summary>
 		public void Raycast(Ray ray, PoolList<UIHitInfo> hits)
 		{
 			if (!isVisible || !enabled || !gameObject.activeInHierarchy)
@@ -1178,7 +1178,7 @@ namespace ColossalFramework.UI
 			Vector3 point;
 			float distance;
 			Vector2 pixel;
-			if (HitTest(ray, out point, out distance, out pixel))
+			if (m_IsInteractive && HitTest(ray, out point, out distance, out pixel))
 				hits.Add(new UIHitInfo { component = this, point = point, distance = distance });
 			for (int i = 0; i < m_ChildComponents.Count; i++)
 				m_ChildComponents[i].Raycast(ray, hits);

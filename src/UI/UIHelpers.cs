@@ -80,9 +80,10 @@ namespace ColossalFramework.UI
 			return new Vector3(Mathf.Round(vector.x / step) * step, Mathf.Round(vector.y / step) * step, Mathf.Round(vector.z / step) * step);
 		}
 
+		/// <summary>A step of 0 (or less) means no step: the value is kept as it is.</summary>
 		public static float Quantize(this float value, float step)
 		{
-			return Mathf.Round(value / step) * step;
+			return step > 0f ? Mathf.Round(value / step) * step : value;
 		}
 
 		public static Vector3 RoundToInt(this Vector3 vector)

@@ -368,9 +368,12 @@ namespace ColossalFramework.UI
                         // ignore backspace
                         case (char)0x08:
                             continue;
+
+                        // ignore newline
+                        case (char)0x0a:
+                            continue;
                     }
-                    // a newline is how Return comes in the input string
-                    var key = c == '\n' ? KeyCode.Return : (KeyCode)c;
+                    var key = (KeyCode)c;
                     var eventParameter = new UIKeyEventParameter(activeComponent, key, c, false, false, false);
                     if(activeComponent.isEnabled)
                         activeComponent.OnKeyPress(eventParameter);

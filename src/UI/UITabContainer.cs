@@ -152,6 +152,8 @@ namespace ColossalFramework.UI
 			tabPage.atlas = atlas;
 			tabPage.anchor = UIAnchorStyle.All;
 			tabPage.clipChildren = true;
+			// Like the GameObject overload's pages, a new page shows only when it is the selected one.
+			tabPage.isVisible = m_ChildComponents.Count - 1 == m_SelectedIndex;
 
 			if (template != null)
 			{

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ColossalFramework.UI;
 using UnityEngine;
 using Xunit;
@@ -170,9 +171,10 @@ namespace ColossalFramework.Tests
 				Assert.Equal(new[] { "Hovered", "Pressed", "click", "panel UIButton", "Hovered" }, seen);
 				Assert.True(button.hasFocus);
 
-				// Return on the focused button clicks it; two quick clicks are a double click
+				// Return on the focused button clicks it, a newline typed does nothing; two quick clicks are a double click
 				seen.Clear();
-				person.Key(KeyCode.Return, typed: "\n");
+				person.Type("\n");
+				person.Key(KeyCode.Return, typed: "\r");
 				person.Wait(0.5f);
 				person.Press();
 				person.Release();
@@ -250,9 +252,14 @@ namespace ColossalFramework.Tests
 					boxes[i].size = new Vector2(20, 20);
 				}
 				boxes[0].group = boxes[1].group = group;
+				// a sprite that is not interactive lets the click through to its box, which takes the focus
+				UISprite sprite = boxes[2].AddUIComponent<UISprite>();
+				sprite.size = boxes[2].size;
+				sprite.isInteractive = false;
 				person.Frames();
 				person.Click(boxes[2]);
 				Assert.True(boxes[2].isChecked);
+				Assert.True(boxes[2].hasFocus);
 				person.Key(KeyCode.Space, typed: " ");
 				Assert.False(boxes[2].isChecked);
 				person.Click(boxes[2]);
@@ -296,6 +303,12 @@ namespace ColossalFramework.Tests
 				// the arrows step by the wheel amount on the focused slider
 				person.Key(KeyCode.LeftArrow);
 				Assert.Equal(6f, slider.value);
+				// step 0 keeps the value where it is dragged; a step set again snaps it
+				slider.stepSize = 0;
+				person.Drag(140, 110, 174, 110);
+				Assert.Equal(3.7f, slider.value, 3);
+				slider.stepSize = 1;
+				Assert.Equal(4f, slider.value);
 
 				UIProgressBar bar = person.Add<UIProgressBar>("Bar", 100, 200, 100, 10);
 				bar.performAsSlider = true;
@@ -327,10 +340,10 @@ namespace ColossalFramework.Tests
 				int shortcutRuns = 0;
 				shortcuts.SetShortcut(KeyCode.RightArrow, EventModifiers.Control, () => shortcutRuns++);
 				person.Frames();
+				Assert.Equal(new[] { true, false, false }, pages.components.Select(page => page.isVisible));
 				person.Click(third);
 				Assert.Equal(2, strip.selectedIndex);
-				Assert.True(pages.components[2].isVisible);
-				Assert.False(pages.components[0].isVisible);
+				Assert.Equal(new[] { false, false, true }, pages.components.Select(page => page.isVisible));
 				person.Key(KeyCode.LeftArrow);
 				person.Key(KeyCode.LeftArrow);
 				Assert.Equal(0, strip.selectedIndex);
@@ -389,7 +402,7 @@ namespace ColossalFramework.Tests
 				Assert.Equal("ellell", field.text);
 				person.Type("12345");
 				Assert.Equal("ellell1234", field.text);
-				person.Key(KeyCode.Return, typed: "\n");
+				person.Key(KeyCode.Return, typed: "\r");
 				Assert.Equal(new[] { "submitted ellell1234" }, seen);
 				Assert.False(field.hasFocus);
 
