@@ -1,7 +1,9 @@
 // The start: does the engine player's part for the library and no more. It hands its command line to the
-// library's start and keeps the frame loop going.
+// library's start and keeps the frame loop going, with the platform's callbacks once a frame, and quits.
+using System.Collections.Generic;
 using System.Linq;
 using ColossalFramework;
+using ColossalFramework.PlatformServices;
 using ColossalFramework.UI;
 using UnityEngine;
 
@@ -11,21 +13,44 @@ namespace Example
 	{
 		const int kFrames = 3;
 
+		const uint kAppID = 255710;
+
 		public static int Main(string[] args)
 		{
 			BootStrapper.Preload();
-			if (BootStrapper.RunTools(args))
+			PlatformService.desiredAppID = kAppID;
+			if (BootStrapper.RunTools(null))
 				return 0;
+			return Run();
+		}
+
+		/// <summary>
+		/// The game's part, kept out of Main: the platform's internal calls are bound when a method that makes them
+		/// is compiled, so after Preload.
+		/// </summary>
+		static int Run()
+		{
+			PlatformService.eventPlatformServiceInit += () => Debug.Log("Platform session started: " + PlatformService.personaName);
+			PlatformService.achievements.eventRefresh += () => Debug.Log("Achievements refreshed");
 			BootStrapper.Boot();
+			var achievements = new Dictionary<string, string> { { "FIRST_STEPS", "First steps" }, { "MAYOR", "Mayor" } };
+			PlatformService.achievements.Register(achievements);
+			PlatformService.achievements["FIRST_STEPS"].Unlock();
 			UIView view = CreateView();
 			for (int i = 0; i < kFrames && !Application.quitRequested; i++)
+			{
+				PlatformService.RunCallbacks();
 				PlayerLoop.RunFrame();
+			}
+			foreach (var entry in achievements)
+				Debug.Log(string.Format("Achievement {0}: {1}", entry.Value, PlatformService.achievements[entry.Key].achieved ? "unlocked" : "locked"));
 			Debug.Log(string.Format("UIView: {0} draw calls, {1} triangles, {2} components rendered",
 				view.totalDrawCalls, view.totalTriangles, view.renderedComponentsCount));
 			UIButton button = view.FindUIComponent<UIButton>("Button");
 			int text = System.Array.IndexOf(view.GetComponent<MeshRenderer>().sharedMaterials, button.font.material);
 			Debug.Log(string.Format("Button label \"{0}\": {1} glyph quads", button.text,
 				text < 0 ? 0 : view.GetComponent<MeshFilter>().sharedMesh.GetTriangles(text).Length / 6));
+			Application.Quit();
 			return 0;
 		}
 

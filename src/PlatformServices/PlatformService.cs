@@ -65,8 +65,8 @@ namespace ColossalFramework.PlatformServices
         public static extern PersonaState personaState { [MethodImpl(MethodImplOptions.InternalCall)] get; }
 
         /// <summary>
-        /// Held on the managed side only and not passed to Initialize by anything shown here, so it
-        /// can differ from appID.
+        /// The game sets it before BootStrapper.Boot, which opens the session with it. appID is what
+        /// the native layer reports, so the two can differ.
         /// </summary>
         public static uint desiredAppID { get; set; }
 

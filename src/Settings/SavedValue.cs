@@ -24,9 +24,12 @@ namespace ColossalFramework
             get { return GameSettings.FindSettingsFileByName(m_FileName); }
         }
 
+        /// <summary>
+        /// An entry counts as synced only once its file is registered, so it reads the file from then on.
+        /// </summary>
         protected void Sync()
         {
-            m_Synced = true;
+            m_Synced = settingsFile != null;
             SyncImpl();
         }
 

@@ -705,9 +705,20 @@ static const struct { const char *name; const void *fn; } kCalls[] = {
 	{ "ColossalFramework.Clipboard::set_files", clip_set_files },
 };
 
+/* The player's runtime hands programs it starts the system's own search paths as SYSTEM_PATH and
+   SYSTEM_LD_LIBRARY_PATH (Utils.OpenInLinuxFileBrowser runs its opener with them); here they are the
+   process's own. */
+static void system_path(const char *name, const char *from)
+{
+	const char *value = getenv(from);
+	setenv(name, value ? value : "", 0);
+}
+
 void Preload(void)
 {
 	size_t i;
+	system_path("SYSTEM_PATH", "PATH");
+	system_path("SYSTEM_LD_LIBRARY_PATH", "LD_LIBRARY_PATH");
 	for (i = 0; i < sizeof(kCalls) / sizeof(kCalls[0]); i++)
 		mono_dangerous_add_raw_internal_call(kCalls[i].name, kCalls[i].fn);
 }

@@ -49,16 +49,24 @@ namespace UnityEngine
 		/// </summary>
 		public static bool quitRequested { get; private set; }
 
+		/// <summary>Raised as the application quits.</summary>
+		public static event System.Action quitting;
+
 		public static void Quit()
 		{
 			quitRequested = true;
+			System.Action callback = quitting;
+			if (callback != null)
+				callback();
 		}
 
-		internal static void RaiseLog(string condition, string stackTrace, LogType type)
+		/// <summary>False when no handler took the message.</summary>
+		internal static bool RaiseLog(string condition, string stackTrace, LogType type)
 		{
 			LogCallback callback = logMessageReceived;
 			if (callback != null)
 				callback(condition, stackTrace, type);
+			return callback != null;
 		}
 	}
 }

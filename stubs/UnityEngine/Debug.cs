@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Debug: writes to the console and raises Application.logMessageReceived.
+// Stand-in for the Unity engine's Debug: raises Application.logMessageReceived, and writes the line to the console, the
+// player's log, when no handler takes it (tool mode's console prints it then).
 using System;
 
 namespace UnityEngine
@@ -57,8 +58,8 @@ namespace UnityEngine
 		static void Write(object message, LogType type)
 		{
 			string text = message != null ? message.ToString() : "Null";
-			Console.WriteLine(text);
-			Application.RaiseLog(text, Environment.StackTrace, type);
+			if (!Application.RaiseLog(text, Environment.StackTrace, type))
+				Console.WriteLine(text);
 		}
 	}
 }

@@ -103,16 +103,25 @@ namespace UnityEngine
 		{
 			name = source.name;
 			shader = source.shader;
-			mainTexture = source.mainTexture;
-			color = source.color;
+			m_Properties = new Dictionary<string, object>(source.m_Properties);
 			renderQueue = source.renderQueue;
 		}
 
 		public Shader shader { get; set; }
 
-		public Texture mainTexture { get; set; }
+		/// <summary>The _MainTex property.</summary>
+		public Texture mainTexture
+		{
+			get { return GetTexture("_MainTex"); }
+			set { SetTexture("_MainTex", value); }
+		}
 
-		public Color color { get; set; } = Color.white;
+		/// <summary>The _Color property, white until it is set.</summary>
+		public Color color
+		{
+			get { return HasProperty("_Color") ? GetColor("_Color") : Color.white; }
+			set { SetColor("_Color", value); }
+		}
 
 		public int renderQueue { get; set; } = 3000;
 

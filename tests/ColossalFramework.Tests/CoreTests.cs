@@ -92,6 +92,13 @@ namespace ColossalFramework.Tests
 				Assert.True(new SavedBool("flag", "persist", false));
 				Assert.Equal(when, new SavedDateTime("when", "persist", DateTime.MinValue).value.ToUniversalTime());
 
+				// An entry read before its file is registered reads the file once it is.
+				var early = new SavedString("name", "later", "none");
+				Assert.Equal("none", early.value);
+				File.Copy(dir["persist.cgs"], dir["later.cgs"]);
+				GameSettings.AddSettingsFile(new SettingsFile { systemFileName = "later" });
+				Assert.Equal("a=b\nc", early.value);
+
 				var unregistered = new SavedString("name", "nowhere", "fallback");
 				unregistered.value = "kept in memory";
 				Assert.Equal("fallback", new SavedString("name", "nowhere", "fallback").value);
@@ -127,10 +134,32 @@ namespace ColossalFramework.Tests
 				GameSettings.AddSettingsFile(new SettingsFile { systemFileName = "system" });
 				new SavedString("Linux.OpenInBrowser", "system", "xdg-open").value = script;
 
+				string Opened()
+				{
+					for (int i = 0; i < 100 && !(File.Exists(record) && new FileInfo(record).Length > 0); i++)
+						Thread.Sleep(50);
+					return File.ReadAllText(record);
+				}
 				Utils.OpenInFileBrowser("/tmp/it's a \"$path\"");
-				for (int i = 0; i < 100 && !(File.Exists(record) && new FileInfo(record).Length > 0); i++)
-					Thread.Sleep(50);
-				Assert.Equal("/tmp/it's a \"$path\"", File.ReadAllText(record));
+				Assert.Equal("/tmp/it's a \"$path\"", Opened());
+
+				// The default opener is found on the system's PATH, which the player hands on.
+				File.Delete(record);
+				File.Move(script, dir["xdg-open"]);
+				new SavedString("Linux.OpenInBrowser", "system", "xdg-open").value = "xdg-open";
+				string path = Environment.GetEnvironmentVariable("PATH");
+				Environment.SetEnvironmentVariable("SYSTEM_PATH", null);
+				Environment.SetEnvironmentVariable("PATH", dir.path + ":" + path);
+				try
+				{
+					BootStrapper.Preload();
+					Utils.OpenInFileBrowser(dir.path);
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("PATH", path);
+				}
+				Assert.Equal(dir.path, Opened());
 			}
 		}
 

@@ -128,10 +128,10 @@ namespace ColossalFramework.Tests
 			p.AddAsset("tex", tex);
 			var mat = new Material(Shader.Find("Custom/Props"));
 			mat.name = "mat";
-			mat.SetColor("_Color", new Color(0.25f, 0.5f, 0.75f, 1f));
+			mat.color = new Color(0.25f, 0.5f, 0.75f, 1f);
 			mat.SetVector("_TilingOffset", new Vector4(1, 2, 3, 4));
 			mat.SetFloat("_Cutoff", 0.5f);
-			mat.SetTexture("_MainTex", tex);
+			mat.mainTexture = tex;
 			mat.SetTexture("_BumpMap", null);
 			p.AddAsset("mat", mat);
 			var mesh = MakeMesh("mesh");
@@ -197,10 +197,10 @@ namespace ColossalFramework.Tests
 
 			var mat = q.Instantiate<Material>("mat");
 			Assert.Equal("Custom/Props", mat.shader.name);
-			Assert.Equal(new Color(0.25f, 0.5f, 0.75f, 1f), mat.GetColor("_Color"));
+			Assert.Equal(new Color(0.25f, 0.5f, 0.75f, 1f), mat.color);
 			Assert.Equal(new Vector4(1, 2, 3, 4).ToString(), mat.GetVector("_TilingOffset").ToString());
 			Assert.Equal(0.5f, mat.GetFloat("_Cutoff"));
-			Assert.Equal(kPixels[0], ((Texture2D)mat.GetTexture("_MainTex")).GetPixels32()[0]);
+			Assert.Equal(kPixels[0], ((Texture2D)mat.mainTexture).GetPixels32()[0]);
 			Assert.True(mat.HasProperty("_BumpMap"));
 			Assert.Null(mat.GetTexture("_BumpMap"));
 			Assert.False(mat.HasProperty("_EmissionColor"));
@@ -452,7 +452,7 @@ namespace ColossalFramework.Tests
 
 		public void Dispose()
 		{
-			PlatformService.Release();
+			Application.Quit();
 			Environment.SetEnvironmentVariable("TELLAREL_CLOUD", null);
 			m_Cloud.Dispose();
 		}
@@ -460,13 +460,18 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void Job5_SaveToCloudAndOpenFromACloudPath()
 		{
-			Assert.True(PlatformService.Initialize(255710));
+			PlayerFixture.Boot(255710);
+			PlatformService.cloud.WriteAllBytes("notes.txt", new byte[] { 1, 2, 3 });
 			var p = new Package("Clouded");
 			p.AddAsset("mesh", new Mesh { name = "m", vertices = new[] { new Vector3(1, 2, 3) } });
 			p.AddAsset("big", new byte[20000], AssetType.Data);
 			p.SaveToCloud("clouded.crp");
 			Assert.Equal(PackageManager.kCloudIdentifier + "clouded.crp", p.packagePath);
-			Assert.True(PlatformService.cloud.Exists("clouded.crp"));
+
+			// the next run
+			Application.Quit();
+			PlayerFixture.Boot(255710);
+			Assert.Equal(new byte[] { 1, 2, 3 }, PlatformService.cloud.ReadAllBytes("notes.txt"));
 
 			var q = new Package(null, PackageManager.kCloudIdentifier + "clouded.crp");
 			Assert.Equal("Clouded", q.packageName);

@@ -21,6 +21,13 @@ namespace ColossalFramework.Tests
 			BootStrapper.Preload();
 		}
 
+		/// <summary>The game's start: the session opens with the desired app id.</summary>
+		public static void Boot(uint appID)
+		{
+			PlatformService.desiredAppID = appID;
+			BootStrapper.Boot();
+		}
+
 		public static string lastCall
 		{
 			get { return Marshal.PtrToStringAnsi(TellaRel_LastCall()); }
@@ -39,16 +46,13 @@ namespace ColossalFramework.Tests
 
 		public void Dispose()
 		{
-			PlatformService.Release();
-			PlatformService.RemoveAllEventHandlers();
-			PlatformService.achievements.RemoveAllEventHandlers();
-			PlatformService.cloud.RemoveAllEventHandlers();
+			UnityEngine.Application.Quit();
 			Environment.SetEnvironmentVariable("TELLAREL_CLOUD", null);
 			m_Cloud.Dispose();
 		}
 
 		[Fact]
-		public void Session_InitializeOpensAndReleaseCloses()
+		public void Session_BootOpensAndQuitCloses()
 		{
 			Assert.False(PlatformService.active);
 			Assert.Throws<PlatformServiceNotRunningException>(() => PlatformService.userID);
@@ -59,7 +63,7 @@ namespace ColossalFramework.Tests
 			Environment.SetEnvironmentVariable("TELLAREL_PERSONA_NAME", "Ada");
 			try
 			{
-				Assert.True(PlatformService.Initialize(kAppID));
+				PlayerFixture.Boot(346791);
 			}
 			finally
 			{
@@ -69,12 +73,13 @@ namespace ColossalFramework.Tests
 			Assert.True(PlatformService.active && PlatformService.loggedOn);
 			Assert.Equal(76561UL, PlatformService.userID.AsUInt64);
 			Assert.Equal("Ada", PlatformService.personaName);
-			Assert.Equal(kAppID, PlatformService.appID);
+			Assert.Equal(346791u, PlatformService.appID);
 			Assert.Equal(0, inits);
 			PlatformService.RunCallbacks();
 			PlatformService.RunCallbacks();
 			Assert.Equal(1, inits);
-			PlatformService.Release();
+			Assert.False(PlatformService.IsForceQuitting());
+			UnityEngine.Application.Quit();
 			Assert.False(PlatformService.loggedOn);
 			Assert.Throws<PlatformServiceNotRunningException>(() => PlatformService.personaName);
 		}
@@ -82,7 +87,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void OverlayPresenceAndWordFilter_ReachThePlayer()
 		{
-			PlatformService.Initialize(kAppID);
+			PlayerFixture.Boot(kAppID);
 			PlatformService.ActivateGameOverlay(GameOverlayDialog.Achievements);
 			Assert.Equal("ActivateGameOverlay(Achievements)", PlayerFixture.lastCall);
 			PlatformService.ActivateGameOverlayToUser(GameOverlayOption.Steamid, PlatformService.user);
@@ -99,7 +104,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void Store_AnswersUnpaid()
 		{
-			PlatformService.Initialize(kAppID);
+			PlayerFixture.Boot(kAppID);
 			Assert.False(PlatformService.IsAppOwned(kAppID));
 			Assert.False(PlatformService.IsDlcInstalled(346791));
 			Assert.False(PlatformService.IsDlcAvailable(346791));
@@ -111,7 +116,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void Achievements_RegisterUnlockClearAndRefresh()
 		{
-			PlatformService.Initialize(kAppID);
+			PlayerFixture.Boot(kAppID);
 			var achievements = PlatformService.achievements;
 			int refreshed = 0;
 			achievements.eventRefresh += () => refreshed++;
@@ -123,7 +128,7 @@ namespace ColossalFramework.Tests
 			Assert.Equal(new[] { false, true }, achievements.Cast<Achievement>().Select(a => a.achieved));
 			achievements.ClearAll();
 			Assert.False(achievements["MAYOR"].achieved);
-			achievements.RequestStatus();
+			// the start asked for the status; the answer comes with the callbacks
 			Assert.Equal(0, refreshed);
 			PlatformService.RunCallbacks();
 			Assert.Equal(1, refreshed);
@@ -132,7 +137,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void Cloud_StoresListsAndDeletesFiles()
 		{
-			PlatformService.Initialize(kAppID);
+			PlayerFixture.Boot(kAppID);
 			var cloud = PlatformService.cloud;
 			cloud.WriteAllBytes("save.crp", new byte[] { 1, 2, 3 });
 			cloud.WriteAllBytes("a.txt", new byte[5]);
@@ -155,7 +160,7 @@ namespace ColossalFramework.Tests
 			Assert.Equal(1, cloud.fileCount);
 
 			// Names and data are checked before the player is asked, even with no session.
-			PlatformService.Release();
+			UnityEngine.Application.Quit();
 			Assert.Throws<ArgumentNullException>(() => cloud.Exists(null));
 			Assert.Throws<ArgumentException>(() => cloud.Exists(""));
 			Assert.Throws<ArgumentException>(() => cloud.Exists("saves/a.crp"));
@@ -165,7 +170,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void CloudStream_WritesInPiecesAndCancelLeavesNoFile()
 		{
-			PlatformService.Initialize(kAppID);
+			PlayerFixture.Boot(kAppID);
 			string created = null;
 			PlatformService.cloud.eventCloudFileCreated += name => created = name;
 			var data = Enumerable.Range(0, 100).Select(i => (byte)i).ToArray();

@@ -206,6 +206,7 @@ namespace ColossalFramework.Tests
 				Assert.Contains(handler, hooked.GetInvocationList());
 				CODebugBase<InternalLogChannel>.verbose = false;
 				CODebugBase<InternalLogChannel>.EnableChannels(InternalLogChannel.All);
+				Application.Quit();
 			}
 		}
 

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using NDesk.Options;
+using ColossalFramework.PlatformServices;
 
 namespace ColossalFramework.HTTP.Paradox {
 	public class Feed : IEnumerable {
@@ -289,6 +290,14 @@ namespace ColossalFramework {
 			CommandLine.DisplayStatus();
 			if(verbose)
 				ColossalFramework.IO.DataLocation.DisplayStatus();
+			// The platform session opens here and closes when the application quits; a session that
+			// fails to open forces a quit.
+			if(PlatformService.Initialize(PlatformService.desiredAppID)) {
+				PlatformService.achievements.RequestStatus();
+				Application.quitting += PlatformService.Release;
+			}
+			else
+				PlatformService.SetQuitState();
 			// The package manager is not created while the platform forces a quit.
 			if(!ColossalFramework.PlatformServices.PlatformService.IsForceQuitting())
 				Singleton<ColossalFramework.Packaging.PackageManager>.Ensure();
