@@ -72,7 +72,7 @@ namespace ColossalFramework.Packaging
 
         /// <summary>
         /// A new package takes the path it is first saved to. An opened one keeps reading the bytes it was
-        /// opened from, since its assets' offsets are those of that file: saved over that file, it keeps them.
+        /// opened from, since its assets' offsets are those of that file: saved over that local file, it keeps them.
         /// </summary>
         public override void OnSave(string path)
         {
@@ -80,7 +80,7 @@ namespace ColossalFramework.Packaging
             {
                 m_PackagePath = path;
             }
-            else if (m_Saved == null && Path.GetFullPath(path) == Path.GetFullPath(m_PackagePath))
+            else if (m_Saved == null && !PackageManager.IsCloudPath(m_PackagePath) && Path.GetFullPath(path) == Path.GetFullPath(m_PackagePath))
             {
                 m_Saved = File.ReadAllBytes(path);
             }

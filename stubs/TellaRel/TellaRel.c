@@ -143,10 +143,25 @@ static MonoBoolean ps_Initialize(uint32_t appID)
 	return 1;
 }
 
+/* Calls the library's method by name on obj (NULL for a static one); its exception goes on to the caller. */
+static MonoObject *cf_invoke(MonoClass *klass, const char *method, MonoObject *obj)
+{
+	MonoObject *exc = NULL;
+	MonoObject *result = mono_runtime_invoke(mono_class_get_method_from_name(klass, method, 0), obj, NULL, &exc);
+	if (exc)
+		mono_raise_exception((MonoException *)exc);
+	return result;
+}
+
+/* Ends the session: the service, its achievements and its cloud lose their handlers. */
 static void ps_Release(void)
 {
+	MonoClass *ps = cf_class(NS, "PlatformService");
 	s_Active = 0;
 	s_Queued = 0;
+	cf_invoke(ps, "RemoveAllEventHandlers", NULL);
+	cf_invoke(cf_class(NS, "Achievements"), "RemoveAllEventHandlers", cf_invoke(ps, "get_achievements", NULL));
+	cf_invoke(cf_class(NS, "Cloud"), "RemoveAllEventHandlers", cf_invoke(ps, "get_cloud", NULL));
 }
 
 /* Delivers the queued events in order; a handler's exception goes on to the caller. */

@@ -49,12 +49,13 @@ namespace UnityEngine
 		/// </summary>
 		public static bool quitRequested { get; private set; }
 
-		/// <summary>Raised as the application quits.</summary>
+		/// <summary>Raised as the application quits, after the behaviours have had OnApplicationQuit.</summary>
 		public static event System.Action quitting;
 
 		public static void Quit()
 		{
 			quitRequested = true;
+			PlayerLoop.SendQuit();
 			System.Action callback = quitting;
 			if (callback != null)
 				callback();

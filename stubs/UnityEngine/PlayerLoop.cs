@@ -20,6 +20,19 @@ namespace UnityEngine
 			s_Events.Add(e);
 		}
 
+		/// <summary>Sends OnApplicationQuit to every live behaviour whose game object is active, as the application quits.</summary>
+		internal static void SendQuit()
+		{
+			MonoBehaviour[] behaviours;
+			lock (s_Behaviours)
+				behaviours = s_Behaviours.ToArray();
+			foreach (MonoBehaviour behaviour in behaviours)
+			{
+				if (behaviour != null && behaviour.gameObject.activeInHierarchy)
+					behaviour.SendLifecycle("OnApplicationQuit");
+			}
+		}
+
 		/// <summary>
 		/// Runs one frame: Start for new behaviours, then Update, coroutines and LateUpdate on every active and
 		/// enabled one, then OnGUI once for each queued event with Event.current set; then clears the per-frame

@@ -96,7 +96,7 @@ namespace ColossalFramework.Tests
 			return mesh;
 		}
 
-		static byte[] Bytes(Asset asset)
+		internal static byte[] Bytes(Asset asset)
 		{
 			using (var stream = asset.GetStream())
 			using (var reader = new BinaryReader(stream))
@@ -467,6 +467,9 @@ namespace ColossalFramework.Tests
 			p.AddAsset("big", new byte[20000], AssetType.Data);
 			p.SaveToCloud("clouded.crp");
 			Assert.Equal(PackageManager.kCloudIdentifier + "clouded.crp", p.packagePath);
+			// the game saves again
+			p.AddAsset("more", new byte[] { 7, 8 }, AssetType.Data);
+			p.SaveToCloud("clouded.crp");
 
 			// the next run
 			Application.Quit();
@@ -478,6 +481,7 @@ namespace ColossalFramework.Tests
 			Assert.True(q.Find("mesh").isCloudAsset);
 			Assert.Equal(new[] { new Vector3(1, 2, 3) }, q.Instantiate<Mesh>("mesh").vertices);
 			Assert.Equal(20000, q.Find("big").size);
+			Assert.Equal(new byte[] { 7, 8 }, PackageTests.Bytes(q.Find("more")));
 		}
 	}
 }

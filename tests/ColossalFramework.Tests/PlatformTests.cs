@@ -82,6 +82,10 @@ namespace ColossalFramework.Tests
 			UnityEngine.Application.Quit();
 			Assert.False(PlatformService.loggedOn);
 			Assert.Throws<PlatformServiceNotRunningException>(() => PlatformService.personaName);
+			// the session's handlers ended with it
+			PlayerFixture.Boot(346791);
+			PlatformService.RunCallbacks();
+			Assert.Equal(1, inits);
 		}
 
 		[Fact]

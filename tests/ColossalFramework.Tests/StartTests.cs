@@ -187,6 +187,7 @@ namespace ColossalFramework.Tests
 		{
 			using (var dir = new TempDir())
 			using (var log = new LogCapture())
+			using (var ui = new ViewScope("Boot"))
 			{
 				DataLocation.localApplicationData = dir.path;
 				CODebugBase<InternalLogChannel>.EnableChannels(InternalLogChannel.None);
@@ -207,6 +208,7 @@ namespace ColossalFramework.Tests
 				CODebugBase<InternalLogChannel>.verbose = false;
 				CODebugBase<InternalLogChannel>.EnableChannels(InternalLogChannel.All);
 				Application.Quit();
+				Assert.True(ui.view.isShuttingDown);
 			}
 		}
 
