@@ -168,12 +168,9 @@ static void ps_Release(void)
 static void ps_RunCallbacks(void)
 {
 	while (s_Queued > 0) {
-		MonoObject *exc = NULL;
 		int ev = s_Queue[0];
 		memmove(s_Queue, s_Queue + 1, --s_Queued * sizeof(s_Queue[0]));
-		mono_runtime_invoke(mono_class_get_method_from_name(cf_class(NS, "PlatformService"), kTriggers[ev], 0), NULL, NULL, &exc);
-		if (exc)
-			mono_raise_exception((MonoException *)exc);
+		cf_invoke(cf_class(NS, "PlatformService"), kTriggers[ev], NULL);
 	}
 }
 
