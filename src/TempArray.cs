@@ -47,7 +47,9 @@ internal class TempArray<T>
 
 	public static void Clear()
 	{
-		// Runs without the lock that Obtain takes.
-		TempArray<T>.sCache.Clear();
+		lock (TempArray<T>.sCache)
+		{
+			TempArray<T>.sCache.Clear();
+		}
 	}
 }

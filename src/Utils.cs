@@ -247,7 +247,7 @@ namespace ColossalFramework {
 					param = "-R ";
 
 				realPath = SurroundWithDoubleQuotes(realPath);
-				Process.Start("open", param + realPath);
+				Process.Start(openInBrowserPath, param + realPath);
 			} catch (Exception e) {
 				var win32Exception = e as Win32Exception;
 				// Looks up a non-public static method by reflection to get readable text for the

@@ -652,7 +652,7 @@ namespace ColossalFramework.Globalization
                     balance--;
                 }
 
-                if (balance < -1 || balance > 1)
+                if (balance < 0 || balance > 1)
                 {
                     errorType |= ErrorType.FormatSyntaxError;
                 }

@@ -18,7 +18,8 @@ namespace ColossalFramework.PlatformServices
         }
         public override bool CanRead
         {
-            get { return (m_Access == FileAccess.Read) || (m_Access == FileAccess.ReadWrite); }
+            // The stream cannot read yet, whatever access it was opened with.
+            get { return false; }
         }
         public override bool CanWrite
         {
@@ -201,10 +202,13 @@ namespace ColossalFramework.PlatformServices
                 }
                 if (!PlatformService.cloud.WriteStreamClose(m_Handle))
                 {
-                    throw new PlatformServiceIOException("error closing the stream");
+                    // A failed close still closes the stream; a held flush error wins.
+                    ex = ex ?? new PlatformServiceIOException("error closing the stream");
                 }
-
-                PlatformService.TriggerCloudFileCreatedEvent(m_Name);
+                else
+                {
+                    PlatformService.TriggerCloudFileCreatedEvent(m_Name);
+                }
                 
                 // An invalid handle marks the stream as closed: Write and Length then throw
                 // ObjectDisposedException, and a second Dispose skips the close and event.

@@ -28,7 +28,10 @@ namespace ColossalFramework.Plugins
             if(!File.Exists(newPath))
             {
                 // For a process named "Game" this is applicationBase/Game_Data/Managed/Foo.dll.
-                newPath = Path.Combine(Path.Combine(Path.Combine(DataLocation.applicationBase, Process.GetCurrentProcess().ProcessName + "_Data"), "Managed"), new AssemblyName(args.Name).Name + ".dll");
+                using (var process = Process.GetCurrentProcess())
+                {
+                    newPath = Path.Combine(Path.Combine(Path.Combine(DataLocation.applicationBase, process.ProcessName + "_Data"), "Managed"), new AssemblyName(args.Name).Name + ".dll");
+                }
             }
 
             if(!File.Exists(newPath))
@@ -74,8 +77,8 @@ namespace ColossalFramework.Plugins
 
             // Enables every channel so the Mods messages written here are shown.
             CODebug.EnableChannels(InternalLogChannel.All);
-            // The handler is static, so this subscription does not keep the loader reachable, but
-            // each new loader adds one more handler.
+            // The handler is static, so this subscription does not keep the loader reachable; each
+            // loader adds one more handler and Dispose takes it off again.
             AppDomain.CurrentDomain.AssemblyResolve += ResolveInterface;
         }
 
@@ -244,7 +247,10 @@ namespace ColossalFramework.Plugins
                         if (type.IsClass && !type.IsAbstract && type.GetInterfaces().Contains(t))
                         {
                             var constructor = type.GetConstructor(Type.EmptyTypes);
-                            constructors.AddLast(constructor);
+                            if (constructor != null)
+                            {
+                                constructors.AddLast(constructor);
+                            }
                         }
                     }
                 }
@@ -271,7 +277,10 @@ namespace ColossalFramework.Plugins
                         if (type.IsClass && !type.IsAbstract && type.GetInterfaces().Contains(t))
                         {
                             var constructor = type.GetConstructor(Type.EmptyTypes);
-                            constructors.AddLast(constructor);
+                            if (constructor != null)
+                            {
+                                constructors.AddLast(constructor);
+                            }
                         }
                     }
                 }
@@ -300,7 +309,10 @@ namespace ColossalFramework.Plugins
                         if (type.IsClass && !type.IsAbstract && type.GetInterfaces().Contains(typeof(TInterface)))
                         {
                             var constructor = type.GetConstructor(Type.EmptyTypes);
-                            constructors.AddLast(constructor);
+                            if (constructor != null)
+                            {
+                                constructors.AddLast(constructor);
+                            }
                         }
                     }
                 }
@@ -323,7 +335,10 @@ namespace ColossalFramework.Plugins
                     var module = default(TInterface);
                     var constructorInfo = type.GetConstructor(Type.EmptyTypes);
                     
-                    module = CreateInstance<TInterface>(constructorInfo);
+                    if (constructorInfo != null)
+                    {
+                        module = CreateInstance<TInterface>(constructorInfo);
+                    }
 
                     // Unlike the object overload, failed instances are left out here.
                     if (module != null)
@@ -401,6 +416,7 @@ namespace ColossalFramework.Plugins
             if (disposing)
             {
                 Uninit();
+                AppDomain.CurrentDomain.AssemblyResolve -= ResolveInterface;
                 if (m_Log != null)
                 {
                     m_Log.Dispose();

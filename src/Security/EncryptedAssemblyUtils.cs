@@ -53,10 +53,16 @@ namespace ColossalFramework.Security
 
 						var handle = GCHandle.Alloc(keytext, GCHandleType.Pinned);
 
-						byte[] decryptedAssemblyBuf = Encryption.DecryptFile(www.bytes, keytext);
-
-						Encryption.ZeroMemory(handle.AddrOfPinnedObject(), keytext.Length * 2);
-						handle.Free();
+						byte[] decryptedAssemblyBuf;
+						try
+						{
+							decryptedAssemblyBuf = Encryption.DecryptFile(www.bytes, keytext);
+						}
+						finally
+						{
+							Encryption.ZeroMemory(handle.AddrOfPinnedObject(), keytext.Length * 2);
+							handle.Free();
+						}
 
 						var assembly = Assembly.Load(decryptedAssemblyBuf);
 
@@ -92,7 +98,8 @@ namespace ColossalFramework.Security
 
 		public static void LoadFromURL(string inputFilename, string key)
 		{
-			if ((inputFilename.StartsWith("http://") || inputFilename.StartsWith("https://")) && (string.IsNullOrEmpty(key) || key.StartsWith("http://") || key.StartsWith("https://")))
+			// An assembly that comes with no key is loaded only over https, where the transport vouches for its bytes.
+			if ((inputFilename.StartsWith("https://") || (inputFilename.StartsWith("http://") && !string.IsNullOrEmpty(key))) && (string.IsNullOrEmpty(key) || key.StartsWith("http://") || key.StartsWith("https://")))
 			{
 				GameObject myObject = new GameObject("Download", typeof(DummyMono));
 				DummyMono mono = myObject.GetComponent<DummyMono>();
@@ -106,10 +113,16 @@ namespace ColossalFramework.Security
 			{
 				var handle = GCHandle.Alloc(key, GCHandleType.Pinned);
 
-				byte[] decryptedAssemblyBuf = Encryption.DecryptFile(inputFilename, key);
-
-				Encryption.ZeroMemory(handle.AddrOfPinnedObject(), key.Length * 2);
-				handle.Free();
+				byte[] decryptedAssemblyBuf;
+				try
+				{
+					decryptedAssemblyBuf = Encryption.DecryptFile(inputFilename, key);
+				}
+				finally
+				{
+					Encryption.ZeroMemory(handle.AddrOfPinnedObject(), key.Length * 2);
+					handle.Free();
+				}
 
 				var assembly = Assembly.Load(decryptedAssemblyBuf);
 

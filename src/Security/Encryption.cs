@@ -43,12 +43,10 @@ namespace ColossalFramework.Security
 				ICryptoTransform cryptoTransform = DESCryptoServiceProvider.CreateDecryptor();
 				using (var cryptoStream = new CryptoStream(fileStream, cryptoTransform, CryptoStreamMode.Read))
 				{
-					using (StreamWriter streamWriter = new StreamWriter(outputFilename))
+					using (var fileStream2 = new FileStream(outputFilename, FileMode.Create, FileAccess.Write))
 					{
-						string value = new StreamReader(cryptoStream).ReadToEnd();
-						streamWriter.Write(value);
-						streamWriter.Flush();
-						streamWriter.Close();
+						byte[] value = ReadFully(cryptoStream);
+						fileStream2.Write(value, 0, value.Length);
 					}
 				}
 			}

@@ -111,7 +111,8 @@ namespace ColossalFramework.Tests
 			using (var dir = new TempDir())
 			{
 				DataLocation.localApplicationData = dir.path;
-				string enabled = Compile(dir, "EnabledMod", "public class EnabledMod : ColossalFramework.Tests.ITestMod { public string Name { get { return \"enabled\"; } } }");
+				string enabled = Compile(dir, "EnabledMod", "public class EnabledMod : ColossalFramework.Tests.ITestMod { public string Name { get { return \"enabled\"; } } }" +
+					" public class NeedsArgs : ColossalFramework.Tests.ITestMod { public NeedsArgs(int n) { } public string Name { get { return null; } } }");
 				string disabled = Compile(dir, "DisabledMod", "public class DisabledMod : ColossalFramework.Tests.ITestMod { public string Name { get { return \"disabled\"; } } }");
 
 				string broken = dir["Broken_src"];
@@ -161,14 +162,15 @@ namespace ColossalFramework.Tests
 					using (var server = new LocalServer(path => path == "/mod.enc" ? encrypted : path == "/key" ? Encoding.UTF8.GetBytes(keyCopy) : path == "/mod.dll" ? File.ReadAllBytes(dll) : null))
 					{
 						EncryptedAssemblyUtils.LoadFromURL(server.prefix + "mod.enc", server.prefix + "key");
+						// With no key, only https is trusted to deliver code.
 						EncryptedAssemblyUtils.LoadFromURL(server.prefix + "mod.dll", null);
-						for (int i = 0; i < 1000 && loaded.Count < 3; i++)
+						for (int i = 0; i < 1000 && UnityEngine.Object.FindObjectsOfType<GameObject>().Any(g => g.name == "Download"); i++)
 						{
 							PlayerLoop.RunFrame();
 							Thread.Sleep(10);
 						}
 					}
-					Assert.Equal(3, loaded.Count);
+					Assert.Equal(2, loaded.Count);
 					Assert.All(loaded, a => Assert.NotNull(a.GetType("Secret")));
 					Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == "Download");
 				}

@@ -225,6 +225,9 @@ namespace ColossalFramework {
 							return true;
 						}
 						catch(Exception ex) {
+							// The tool's own exception comes wrapped by the invoke.
+							if(ex is TargetInvocationException && ex.InnerException != null)
+								ex = ex.InnerException;
 							Debug.Log("An error occurred. " + ex.GetType() + " " + ex.Message);
 							return false;
 						}
