@@ -163,10 +163,12 @@ namespace ColossalFramework.DataBinding {
             ILGenerator il = method.GetILGenerator();
 
             // The wrapper's first argument is the closed-over target, so loading argument 0 and
-            // calling the handler drops every event argument; the handler must take no parameters
-            // and return void, or the stack is left unbalanced.
+            // calling the handler drops every event argument; the handler must take no parameters,
+            // and a value it returns is popped so the stack is left balanced.
             il.Emit(OpCodes.Ldarg_0);
             il.Emit(OpCodes.Callvirt, eventHandler);
+            if (eventHandler.ReturnType != typeof(void))
+                il.Emit(OpCodes.Pop);
             il.Emit(OpCodes.Ret);
 
             return method.CreateDelegate(delegateType, target);

@@ -221,19 +221,19 @@ namespace ColossalFramework.DataBinding
 		// Are the two parameters assignment-compatible?
 		private bool AreTypesCompatible( ParameterInfo lhs, ParameterInfo rhs) {
 			if( lhs.ParameterType.Equals( rhs.ParameterType)) return true;
-			// Parameters are compared by position, and each event parameter type must accept the
-			// handler's type. For example, an event taking object matches a handler taking object,
+			// Parameters are compared by position, and each handler parameter type must accept the
+			// event's type. For example, an event taking object matches a handler taking object,
 			// but not one taking string.
-			if( lhs.ParameterType.IsAssignableFrom( rhs.ParameterType)) return true;
+			if( rhs.ParameterType.IsAssignableFrom( lhs.ParameterType)) return true;
 
 			return false;
 		}
 
 		// string override
 		public override string ToString() {
-			// Example output: "Reference(Panel):m_Text". Reference mode reads the component's
-			// name, and Proxy mode prints the type.
-			return string.Format( "{1}({0}):{2}", m_BindingType, (m_BindingType==BindingReference.BindingType.Proxy)? type.ToString() : m_Component.name, m_MemberName);
+			// Example output: "Panel(Reference):m_Text". Reference mode reads the component's
+			// name, and Proxy mode prints the type; either is empty while unassigned.
+			return string.Format( "{1}({0}):{2}", m_BindingType, (m_BindingType==BindingReference.BindingType.Proxy)? (object)type : (m_Component != null)? m_Component.name : null, m_MemberName);
 		}
 
 	}

@@ -500,6 +500,15 @@ namespace ColossalFramework.Tests
 			{
 				clicks++;
 			}
+
+			public int Counted()
+			{
+				return ++clicks;
+			}
+
+			public void ButtonClicked(UIButton button, UIMouseEventParameter p)
+			{
+			}
 		}
 
 		[Fact]
@@ -519,10 +528,20 @@ namespace ColossalFramework.Tests
 				BindProperty bindProperty = binder.AddComponent<BindProperty>();
 				bindProperty.dataSource = new BindingReference { component = receiver, memberName = "level" };
 				bindProperty.dataTarget = new BindingReference { component = bar, memberName = "value" };
+				BindEvent bindCount = binder.AddComponent<BindEvent>();
+				bindCount.dataSource = new BindingReference { component = bar, memberName = "eventDoubleClick" };
+				bindCount.dataTarget = new BindingReference { component = receiver, memberName = "Counted" };
 				binder.SetActive(true);
 
 				bar.OnClick(new UIMouseEventParameter(bar));
 				Assert.Equal(1, receiver.clicks);
+				// a handler's return value is dropped
+				bar.OnDoubleClick(new UIMouseEventParameter(bar));
+				Assert.Equal(2, receiver.clicks);
+				receiver.clicks = 1;
+				// a handler that takes a button cannot take any component's click
+				Assert.Equal(new[] { "Clicked" }, bindEvent.dataTarget.GetEventHandlers(typeof(MouseEventHandler), true).Select(m => m.Name));
+				Assert.Equal("(Reference):level", new BindingReference { memberName = "level" }.ToString());
 				Assert.Equal(0.5f, bar.value);
 				receiver.level = 0.75f;
 				scope.Frames(1);
