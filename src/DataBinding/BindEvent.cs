@@ -50,6 +50,7 @@ namespace ColossalFramework.DataBinding {
                 MethodInfo method = this.m_DataTarget.GetMethod();
                 if (method == null) {
                     Debug.LogError("No event handler: " + this.m_DataTarget.type.Name + "." + this.m_DataTarget.memberName);
+                    this.AttachEvent();
                     return;
                 }
                 else {
@@ -58,6 +59,7 @@ namespace ColossalFramework.DataBinding {
                     this.m_EventField = this.GetField(this.m_DataSource);
                     if (this.m_EventField == null) {
                         Debug.LogError("No event definition: " + this.m_DataSource.type.Name + "." + this.m_DataSource.memberName);
+                        this.AttachEvent();
                         return;
                     }
                     else {
@@ -82,6 +84,7 @@ namespace ColossalFramework.DataBinding {
                         }
                         catch (Exception ex) {
                             Debug.LogError("Event binding failed - Failed to create event handler: " + ex.ToString());
+                            this.AttachEvent();
                             return;
                         }
                         // The new handler is combined in front of whatever the field already
