@@ -684,10 +684,6 @@ namespace ColossalFramework.UI
 				if (!base.transform.IsChildOf(this.group.transform))
 				{
 					this.group.OnClick(p);
-					base.Invoke(this.group.gameObject, "OnClick", new object[]
-					{
-						p
-					});
 				}
 			}
 			base.OnClick(p);

@@ -194,10 +194,14 @@ namespace ColossalFramework.Tests
 				cover.relativePosition = new Vector3(30, 20);
 				cover.size = new Vector2(80, 30);
 				cover.eventClick += (c, p) => p.Use();
+				// its group lies outside its parents and hears the click once
+				cover.group = person.Add<UIPanel>("Radio", 500, 100, 10, 10);
+				UITests.Receiver radio = cover.group.gameObject.AddComponent<UITests.Receiver>();
 				person.Frames();
 				seen.Clear();
 				person.Click(cover);
 				Assert.Empty(seen);
+				Assert.Equal(1, radio.clicks);
 				Assert.Same(cover, UIInput.hoveredComponent);
 				person.Click(panel);
 				Assert.Equal(new[] { "panel Panel" }, seen);

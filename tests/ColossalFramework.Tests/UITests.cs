@@ -509,6 +509,11 @@ namespace ColossalFramework.Tests
 			public void ButtonClicked(UIButton button, UIMouseEventParameter p)
 			{
 			}
+
+			void OnClick()
+			{
+				clicks++;
+			}
 		}
 
 		[Fact]
