@@ -1770,7 +1770,7 @@ namespace ColossalFramework.UI
 
             if (m_PreserveSizes && Application.isPlaying)
             {
-                var cam = GetComponent<Camera>();
+                var cam = uiCamera;
                 // The orthographic size is pixel height over fixedHeight. Example: 1080 / 600 =
                 // 1.8, so one UI unit stays one screen pixel.
                 var sizeFactor = (float)cam.pixelHeight / fixedHeight;

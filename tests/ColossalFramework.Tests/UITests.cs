@@ -135,6 +135,14 @@ namespace ColossalFramework.Tests
 				mesh = scope.Frames(1);
 				Assert.Equal(4, mesh.vertices.Length);
 				Assert.Equal(1, scope.view.totalDrawCalls);
+
+				// a camera on another object renders the view as well
+				Camera elsewhere = new GameObject("Camera job1").AddComponent<Camera>();
+				scope.view.uiCamera = elsewhere;
+				UnityEngine.Object.DestroyImmediate(scope.view.GetComponent<Camera>());
+				other.isVisible = false;
+				Assert.Empty(scope.Frames(1).vertices);
+				UnityEngine.Object.DestroyImmediate(elsewhere.gameObject);
 			}
 		}
 
