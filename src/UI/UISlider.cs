@@ -239,10 +239,10 @@ namespace ColossalFramework.UI
 			}
 			set
 			{
-				// Clamping comes first, then rounding to the step. Storing and notifying happen
-				// only when the result differs beyond float tolerance, so tiny drags raise no
-				// events.
-				value = Mathf.Max(this.minValue, Mathf.Min(this.maxValue, value)).Quantize(this.stepSize);
+				// Rounding to the step comes first, then clamping, so the result stays in range.
+				// Storing and notifying happen only when the result differs beyond float
+				// tolerance, so tiny drags raise no events.
+				value = Mathf.Max(this.minValue, Mathf.Min(this.maxValue, value.Quantize(this.stepSize)));
                 if (!Mathf.Approximately(value, this.m_RawValue))
                 {
                     this.m_RawValue = value;

@@ -307,6 +307,11 @@ namespace ColossalFramework.Tests
 				Near(120, thumb.relativePosition.x + thumb.width / 2);
 				Near(0.6f, fill.fillAmount);
 				Assert.Equal(200f, fill.width);
+				// a maximum off the step is still the top
+				slider.maxValue = 11;
+				slider.stepSize = 3;
+				slider.value = 11;
+				Assert.Equal(11f, slider.value);
 			}
 		}
 
