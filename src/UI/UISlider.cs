@@ -467,7 +467,7 @@ namespace ColossalFramework.UI
 			// keys.
 			if (this.builtinKeyNavigation)
 			{
-				// Route to arrow buttons (assumes up=dec,right=inc)
+				// Route to arrow buttons (up and right increase, as a vertical track's values grow upward)
 				if (this.orientation == UIOrientation.Horizontal)
 				{
 					if (p.keycode == KeyCode.LeftArrow)
@@ -487,13 +487,13 @@ namespace ColossalFramework.UI
                 {
                     if (p.keycode == KeyCode.UpArrow)
                     {
-                        this.value -= this.scrollWheelAmount;
+                        this.value += this.scrollWheelAmount;
                         p.Use();
                         return;
                     }
                     else if (p.keycode == KeyCode.DownArrow)
                     {
-                        this.value += this.scrollWheelAmount;
+                        this.value -= this.scrollWheelAmount;
                         p.Use();
                         return;
                     }
