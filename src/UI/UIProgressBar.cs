@@ -389,7 +389,7 @@ namespace ColossalFramework.UI
         {
             var topLeft = pivot.TransformToUpperLeft(size, arbitraryPivotOffset);
             start = new Vector3(topLeft.x + padding.left, topLeft.y - (size.y * 0.5f));
-            end = start + new Vector3(size.x - padding.right, 0);
+            end = start + new Vector3(size.x - padding.horizontal, 0);
 
             if (convertToWorld)
             {
