@@ -614,10 +614,10 @@ namespace ColossalFramework.UI
 			Vector3 b = pivot.TransformToCenter(size, arbitraryPivotOffset) * num;
 			Vector3 a = num * size;
 			float num2 = size.x / size.y;
-			// The vertical axis width is scaled by the aspect ratio so both axes look equally
+			// The vertical axis width is divided by the aspect ratio so both axes look equally
 			// thick on screen.
-			Vector2 corner = new Vector2(-0.5f + m_GraphRect.xMin - num2 * num * AxesWidth, -0.5f + m_GraphRect.yMin);
-			Vector2 corner2 = new Vector2(-0.5f + m_GraphRect.xMin + num2 * num * AxesWidth, corner.y + m_GraphRect.height);
+			Vector2 corner = new Vector2(-0.5f + m_GraphRect.xMin - num * AxesWidth / num2, -0.5f + m_GraphRect.yMin);
+			Vector2 corner2 = new Vector2(-0.5f + m_GraphRect.xMin + num * AxesWidth / num2, corner.y + m_GraphRect.height);
 			AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, AxesColor, vertices, indices, uvs, colors);
 			corner = new Vector2(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.yMin - num * AxesWidth);
 			corner2 = new Vector2(corner.x + m_GraphRect.width, -0.5f + m_GraphRect.yMin + num * AxesWidth);
@@ -691,8 +691,8 @@ namespace ColossalFramework.UI
 					uIFontRenderer.defaultColor = TextColor;
 					uIFontRenderer.Render(str, textRenderData);
 					float num16 = Mathf.Lerp(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.xMax, (num15 - num7) / (num8 - num7));
-					corner = new Vector2(num16 - num * HelpAxesWidth * num2, -0.5f + m_GraphRect.yMin);
-					corner2 = new Vector2(num16 + num * HelpAxesWidth * num2, corner.y + m_GraphRect.height);
+					corner = new Vector2(num16 - num * HelpAxesWidth / num2, -0.5f + m_GraphRect.yMin);
+					corner2 = new Vector2(num16 + num * HelpAxesWidth / num2, corner.y + m_GraphRect.height);
 					AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, HelpAxesColor, vertices, indices, uvs, colors);
 				}
 			}
