@@ -661,7 +661,7 @@ namespace ColossalFramework.UI
 				float num8 = dateTime.Ticks;
 				DateTime dateTime2 = StartTime;
 				long num9 = dateTime2.AddYears(1).Ticks - StartTime.Ticks;
-				dateTime2 = EndTime;
+				dateTime2 = dateTime;
 				long num10 = dateTime2.Ticks - StartTime.Ticks;
 				float num11 = (float)((double)num9 / (double)num10);
 				float num12 = Mathf.Lerp(num4, num5, num11) - num4;
