@@ -388,9 +388,8 @@ namespace ColossalFramework.UI
         {
             base.Invalidate();
 
-            // Without a usable font or any displayed text, only the base invalidation runs and the
-            // size is kept.
-            if (font == null || !font.isValid || string.IsNullOrEmpty(text))
+            // Without a usable font only the base invalidation runs and the size is kept.
+            if (font == null || !font.isValid)
             {
                 return;
             }
