@@ -81,9 +81,13 @@ namespace ColossalFramework.UI {
 		private IEnumerator DownloadTexture() {
 			if (validator.IsMatch(url)) {
 				texture = loadingImage;
+				string requested = url;
 
 				using (WWW www = new WWW(url)) {
 					yield return www;
+					// A url set meanwhile has its own download, so this one's result is dropped.
+					if (url != requested)
+						yield break;
 
 					if (!string.IsNullOrEmpty(www.error)) {
 						Debug.Log ("Error downloading image: " + www.error);
