@@ -15,6 +15,7 @@ namespace ColossalFramework.UI {
 		protected Texture2D m_ErrorTexture;
 		[SerializeField]
 		protected bool m_AutoResize;
+		private Texture2D m_Downloaded;
 
 		/// <summary>
 		/// Accepts only http or https URLs with at least one dot in the host. IsMatch is
@@ -95,7 +96,10 @@ namespace ColossalFramework.UI {
 						// load never leaves the sprite blank unless both images are null.
 						texture = errorImage ?? loadingImage;
 					} else {
-						texture = www.texture;
+						// Each download makes a new texture, so the one shown before is freed.
+						if (m_Downloaded != null)
+							Destroy(m_Downloaded);
+						texture = m_Downloaded = www.texture;
 						// Resizes to the downloaded pixel size. For example, a 256x128 image sets
 						// size to (256, 128).
 						if (autoResize)
