@@ -239,10 +239,10 @@ namespace ColossalFramework.UI
 			}
 			set
 			{
-				// Clamping comes first, then rounding to the step. Storing and notifying happen
-				// only when the result differs beyond float tolerance, so tiny drags raise no
-				// events.
-				value = Mathf.Max(this.minValue, Mathf.Min(this.maxValue, value)).Quantize(this.stepSize);
+				// Rounding to the step comes first, then clamping, so the result stays in range.
+				// Storing and notifying happen only when the result differs beyond float
+				// tolerance, so tiny drags raise no events.
+				value = Mathf.Max(this.minValue, Mathf.Min(this.maxValue, value.Quantize(this.stepSize)));
                 if (!Mathf.Approximately(value, this.m_RawValue))
                 {
                     this.m_RawValue = value;
@@ -467,7 +467,7 @@ namespace ColossalFramework.UI
 			// keys.
 			if (this.builtinKeyNavigation)
 			{
-				// Route to arrow buttons (assumes up=dec,right=inc)
+				// Route to arrow buttons (up and right increase, as a vertical track's values grow upward)
 				if (this.orientation == UIOrientation.Horizontal)
 				{
 					if (p.keycode == KeyCode.LeftArrow)
@@ -487,13 +487,13 @@ namespace ColossalFramework.UI
                 {
                     if (p.keycode == KeyCode.UpArrow)
                     {
-                        this.value -= this.scrollWheelAmount;
+                        this.value += this.scrollWheelAmount;
                         p.Use();
                         return;
                     }
                     else if (p.keycode == KeyCode.DownArrow)
                     {
-                        this.value += this.scrollWheelAmount;
+                        this.value -= this.scrollWheelAmount;
                         p.Use();
                         return;
                     }

@@ -135,6 +135,14 @@ namespace ColossalFramework.Tests
 				mesh = scope.Frames(1);
 				Assert.Equal(4, mesh.vertices.Length);
 				Assert.Equal(1, scope.view.totalDrawCalls);
+
+				// a camera on another object renders the view as well
+				Camera elsewhere = new GameObject("Camera job1").AddComponent<Camera>();
+				scope.view.uiCamera = elsewhere;
+				UnityEngine.Object.DestroyImmediate(scope.view.GetComponent<Camera>());
+				other.isVisible = false;
+				Assert.Empty(scope.Frames(1).vertices);
+				UnityEngine.Object.DestroyImmediate(elsewhere.gameObject);
 			}
 		}
 
@@ -299,6 +307,11 @@ namespace ColossalFramework.Tests
 				Near(120, thumb.relativePosition.x + thumb.width / 2);
 				Near(0.6f, fill.fillAmount);
 				Assert.Equal(200f, fill.width);
+				// a maximum off the step is still the top
+				slider.maxValue = 11;
+				slider.stepSize = 3;
+				slider.value = 11;
+				Assert.Equal(11f, slider.value);
 			}
 		}
 
@@ -500,6 +513,20 @@ namespace ColossalFramework.Tests
 			{
 				clicks++;
 			}
+
+			public int Counted()
+			{
+				return ++clicks;
+			}
+
+			public void ButtonClicked(UIButton button, UIMouseEventParameter p)
+			{
+			}
+
+			void OnClick()
+			{
+				clicks++;
+			}
 		}
 
 		[Fact]
@@ -519,10 +546,20 @@ namespace ColossalFramework.Tests
 				BindProperty bindProperty = binder.AddComponent<BindProperty>();
 				bindProperty.dataSource = new BindingReference { component = receiver, memberName = "level" };
 				bindProperty.dataTarget = new BindingReference { component = bar, memberName = "value" };
+				BindEvent bindCount = binder.AddComponent<BindEvent>();
+				bindCount.dataSource = new BindingReference { component = bar, memberName = "eventDoubleClick" };
+				bindCount.dataTarget = new BindingReference { component = receiver, memberName = "Counted" };
 				binder.SetActive(true);
 
 				bar.OnClick(new UIMouseEventParameter(bar));
 				Assert.Equal(1, receiver.clicks);
+				// a handler's return value is dropped
+				bar.OnDoubleClick(new UIMouseEventParameter(bar));
+				Assert.Equal(2, receiver.clicks);
+				receiver.clicks = 1;
+				// a handler that takes a button cannot take any component's click
+				Assert.Equal(new[] { "Clicked" }, bindEvent.dataTarget.GetEventHandlers(typeof(MouseEventHandler), true).Select(m => m.Name));
+				Assert.Equal("(Reference):level", new BindingReference { memberName = "level" }.ToString());
 				Assert.Equal(0.5f, bar.value);
 				receiver.level = 0.75f;
 				scope.Frames(1);
