@@ -45,8 +45,7 @@ namespace ColossalFramework.Security
 				{
 					using (var fileStream2 = new FileStream(outputFilename, FileMode.Create, FileAccess.Write))
 					{
-						byte[] value = ReadFully(cryptoStream);
-						fileStream2.Write(value, 0, value.Length);
+						cryptoStream.CopyTo(fileStream2);
 					}
 				}
 			}
