@@ -164,7 +164,7 @@ namespace ColossalFramework.Tests
 		}
 
 		[Fact]
-		public void Job1_CreateSaveOpenFindAndInstantiateEveryKind()
+		public void Package_CreateSaveOpenFindAndInstantiateEveryKind()
 		{
 			var p = MakeFullPackage();
 			p.Save(m_Dir["full.crp"]);
@@ -237,7 +237,7 @@ namespace ColossalFramework.Tests
 		}
 
 		[Fact]
-		public void Job2_ResaveAfterAddingKeepsEveryAssetIntact()
+		public void Resave_AfterAddingKeepsEveryAssetIntact()
 		{
 			MakeFullPackage().Save(m_Dir["full.crp"]);
 			var opened = new Package(null, m_Dir["full.crp"]);
@@ -257,7 +257,7 @@ namespace ColossalFramework.Tests
 		}
 
 		[Fact]
-		public void Job3_OpenFromBytesAndNested()
+		public void Open_FromBytesAndNested()
 		{
 			MakeFullPackage().Save(m_Dir["full.crp"]);
 			var known = PackageManager.allPackages.ToList();
@@ -279,7 +279,7 @@ namespace ColossalFramework.Tests
 		}
 
 		[Fact]
-		public void Job4_ExtractStaysInsideTheFolderAndDeployRenames()
+		public void Extract_StaysInsideTheFolderAndDeployRenames()
 		{
 			var p = new Package("Extractable");
 			p.AddAsset("a", new byte[] { 1 });
@@ -307,7 +307,7 @@ namespace ColossalFramework.Tests
 		}
 
 		[Fact]
-		public void Job6_AssetStateAndSubscriptionPersistInTheSettingsFile()
+		public void AssetStateAndSubscription_PersistInTheSettingsFile()
 		{
 			Singleton<PackageManager>.Ensure();
 			var file = PackageManager.assetStateSettingsFile;
@@ -351,7 +351,7 @@ namespace ColossalFramework.Tests
 		}
 
 		[Fact]
-		public void Job7_CustomSerializerIsAskedFirstAndItsDataReadBack()
+		public void CustomSerializer_IsAskedFirstAndItsDataReadBack()
 		{
 			var asked = new List<object>();
 			PackageSerializer.SetCustomSerializer((pk, o, w) =>
@@ -458,7 +458,7 @@ namespace ColossalFramework.Tests
 		}
 
 		[Fact]
-		public void Job5_SaveToCloudAndOpenFromACloudPath()
+		public void SaveToCloud_AndOpenFromACloudPath()
 		{
 			PlayerFixture.Boot(255710);
 			PlatformService.cloud.WriteAllBytes("notes.txt", new byte[] { 1, 2, 3 });
