@@ -89,9 +89,9 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void ViewRegistersFindsAndRendersItsTreeIntoOneMesh()
 		{
-			using (ViewScope scope = new ViewScope("job1", "bg", "icon"))
+			using (ViewScope scope = new ViewScope("ui1", "bg", "icon"))
 			{
-				Assert.Same(scope.view, UIView.GetView("job1"));
+				Assert.Same(scope.view, UIView.GetView("ui1"));
 				UIPanel panel = scope.Add<UIPanel>("Root");
 				panel.size = new Vector2(100, 50);
 				panel.relativePosition = new Vector3(10, 20);
@@ -108,7 +108,7 @@ namespace ColossalFramework.Tests
 				Assert.Same(scope.view.transform, panel.transform.parent);
 				Assert.Same(panel, icon.parent);
 				Assert.Same(icon, UIView.Find("Icon"));
-				Assert.Same(icon, UIView.Find<UISprite>("job1", "Icon"));
+				Assert.Same(icon, UIView.Find<UISprite>("ui1", "Icon"));
 				Assert.Same(other, scope.view.FindUIComponent("Other"));
 				Assert.Null(UIView.Find<UIPanel>("Icon"));
 
@@ -137,7 +137,7 @@ namespace ColossalFramework.Tests
 				Assert.Equal(1, scope.view.totalDrawCalls);
 
 				// a camera on another object renders the view as well
-				Camera elsewhere = new GameObject("Camera job1").AddComponent<Camera>();
+				Camera elsewhere = new GameObject("Camera ui1").AddComponent<Camera>();
 				scope.view.uiCamera = elsewhere;
 				UnityEngine.Object.DestroyImmediate(scope.view.GetComponent<Camera>());
 				other.isVisible = false;
@@ -149,7 +149,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void SpritesFlipAndFillAndPanelsLayOutTheirChildren()
 		{
-			using (ViewScope scope = new ViewScope("job2", "bg", "s"))
+			using (ViewScope scope = new ViewScope("ui2", "bg", "s"))
 			{
 				UISprite sprite = scope.Add<UISprite>("Sprite");
 				sprite.spriteName = "s";
@@ -204,7 +204,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void ButtonsDrawTheirStateAndCheckBoxesToggle()
 		{
-			using (ViewScope scope = new ViewScope("job3", "n", "h", "p", "f", "mark"))
+			using (ViewScope scope = new ViewScope("ui3", "n", "h", "p", "f", "mark"))
 			{
 				UIButton button = scope.Add<UIButton>("Button");
 				button.size = new Vector2(40, 20);
@@ -267,7 +267,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void ProgressBarsAndSlidersClampStepAndPlaceTheirIndicators()
 		{
-			using (ViewScope scope = new ViewScope("job4", "bg", "fill", "thumb"))
+			using (ViewScope scope = new ViewScope("ui4", "bg", "fill", "thumb"))
 			{
 				UIProgressBar bar = scope.Add<UIProgressBar>("Bar");
 				bar.size = new Vector2(100, 10);
@@ -318,7 +318,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void TabstripAddsTabsFromItsFirstAndShowsTheSelectedPage()
 		{
-			using (ViewScope scope = new ViewScope("job5", "n", "f"))
+			using (ViewScope scope = new ViewScope("ui5", "n", "f"))
 			{
 				UITabstrip strip = scope.Add<UITabstrip>("Strip");
 				UITabContainer pages = scope.Add<UITabContainer>("Pages");
@@ -351,7 +351,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void AnchoredChildrenKeepTheirMarginsAndClippingCutsAtTheEdges()
 		{
-			using (ViewScope scope = new ViewScope("job6", "bg"))
+			using (ViewScope scope = new ViewScope("ui6", "bg"))
 			{
 				UIPanel parent = scope.Add<UIPanel>("Parent");
 				parent.size = new Vector2(200, 100);
@@ -407,7 +407,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void FocusZOrderAndTheModalStack()
 		{
-			using (ViewScope scope = new ViewScope("job7"))
+			using (ViewScope scope = new ViewScope("ui7"))
 			{
 				UIPanel outer = scope.Add<UIPanel>("Outer");
 				UIPanel a = outer.AddUIComponent<UIPanel>();
@@ -461,7 +461,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void TemplatesAreCopiedAndAtlasesPackNewSpritesBesideOldOnes()
 		{
-			using (ViewScope scope = new ViewScope("job8", "dot", "old"))
+			using (ViewScope scope = new ViewScope("ui8", "dot", "old"))
 			{
 				GameObject row = new GameObject("Row");
 				UIPanel template = row.AddComponent<UIPanel>();
@@ -532,7 +532,7 @@ namespace ColossalFramework.Tests
 		[Fact]
 		public void BindingsCallCopyAndFindTheirComponents()
 		{
-			using (ViewScope scope = new ViewScope("job9"))
+			using (ViewScope scope = new ViewScope("ui9"))
 			{
 				UIProgressBar bar = scope.Add<UIProgressBar>("Bar");
 				GameObject go = new GameObject("Model");
