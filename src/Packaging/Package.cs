@@ -816,29 +816,29 @@ namespace ColossalFramework.Packaging
         private int Calculate7BitEncodingIntSize(int value)
         {
             var length = 1;
-            var num = (uint)value;
-            while (num >= 128u)
+            var remaining = (uint)value;
+            while (remaining >= 128u)
             {
                 length++;
-                num >>= 7;
+                remaining >>= 7;
             }
             return length;
         }
 
         private int CalculateStringLength(string value)
         {
-            var num = 0;
-            num += Calculate7BitEncodingIntSize(Encoding.UTF8.GetByteCount(value));
-            var num2 = 0;
-            var num3 = value.Length;
-            while (num3 > 0)
+            var length = 0;
+            length += Calculate7BitEncodingIntSize(Encoding.UTF8.GetByteCount(value));
+            var charIndex = 0;
+            var charsLeft = value.Length;
+            while (charsLeft > 0)
             {
-                var num4 = (num3 <= maxCharsPerRound) ? num3 : maxCharsPerRound;
-                num += Encoding.UTF8.GetBytes(value, num2, num4, strBuf, 0);
-                num2 += num4;
-                num3 -= num4;
+                var charCount = (charsLeft <= maxCharsPerRound) ? charsLeft : maxCharsPerRound;
+                length += Encoding.UTF8.GetBytes(value, charIndex, charCount, strBuf, 0);
+                charIndex += charCount;
+                charsLeft -= charCount;
             }
-            return num;
+            return length;
         }
 
         private long CalculateDataStartOffset(Stream stream)
