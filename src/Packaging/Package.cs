@@ -905,7 +905,7 @@ namespace ColossalFramework.Packaging
                     }
                     else if (asset.data != null)
                     {
-                        size = (long) asset.data.Length;
+                        size = asset.data.Length;
                     }
                     else if (asset.offset != -1 && asset.offset > 0)
                     {
