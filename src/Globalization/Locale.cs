@@ -57,13 +57,13 @@ namespace ColossalFramework.Globalization
 
 			public override int GetHashCode()
 			{
-				var num = 1;
+				var hash = 1;
 				// m_Key may be null and is guarded, but m_Identifier is hashed directly, so every
 				// key stored in the tables carries an identifier.
-				num = num * 31 + m_Identifier.GetHashCode();
-				num = num * 17 + m_Index.GetHashCode();
-				num = num * 13 + (m_Key == null ? 0 : m_Key.GetHashCode());
-				return num;
+				hash = hash * 31 + m_Identifier.GetHashCode();
+				hash = hash * 17 + m_Index.GetHashCode();
+				hash = hash * 13 + (m_Key == null ? 0 : m_Key.GetHashCode());
+				return hash;
 			}
 
 			public override string ToString()
@@ -571,13 +571,13 @@ namespace ColossalFramework.Globalization
 				return;
 			}
 
-			var num = s.ReadInt32();
+			var entryCount = s.ReadInt32();
 
 			// number of indexed string counts
-			m_LocalizedStringsCount = new Dictionary<Key, int>(num);
+			m_LocalizedStringsCount = new Dictionary<Key, int>(entryCount);
 
 			// read indexed string counts
-			for (var i = 0; i < num; i++)
+			for (var i = 0; i < entryCount; i++)
 			{
 				var k = new Key();
 				k.Deserialize(s);
@@ -587,12 +587,12 @@ namespace ColossalFramework.Globalization
 			}
 
 
-			num = s.ReadInt32();
+			entryCount = s.ReadInt32();
 			// number of localized strings
-			m_LocalizedStrings = new Dictionary<Key, string>(num);
+			m_LocalizedStrings = new Dictionary<Key, string>(entryCount);
 
 			// read localized strings
-			for (var i = 0; i < num; i++)
+			for (var i = 0; i < entryCount; i++)
 			{
 				var k = new Key();
 				k.Deserialize(s);
@@ -790,10 +790,10 @@ namespace ColossalFramework.Globalization
             }
 
 			str = null;
-			string result2;
-			if (m_LocalizedStrings.TryGetValue(id, out result2))
+			string localString;
+			if (m_LocalizedStrings.TryGetValue(id, out localString))
 			{
-				str = result2;
+				str = localString;
 				return true;
 			}
 
