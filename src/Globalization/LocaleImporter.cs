@@ -1402,8 +1402,8 @@ namespace ColossalFramework.Globalization
             }
 
             // A foreign ID key should contain a not-allowed-to-be-in-keys character
-            bool anptbik = text.Contains("_") || text.Contains("[") || text.Contains(":");
-            if (!anptbik)
+            bool hasKeyCharacter = text.Contains("_") || text.Contains("[") || text.Contains(":");
+            if (!hasKeyCharacter)
             {
                 return false;
             }
@@ -1420,8 +1420,8 @@ namespace ColossalFramework.Globalization
             }
 
             // A foreign ID key should contain a not-allowed-to-be-in-keys character
-            bool anptbik = text.Contains("_") || text.Contains("[") || text.Contains(":");
-            if (!anptbik)
+            bool hasKeyCharacter = text.Contains("_") || text.Contains("[") || text.Contains(":");
+            if (!hasKeyCharacter)
             {
                 return false;
             }
@@ -1433,9 +1433,9 @@ namespace ColossalFramework.Globalization
         private static string FormatSubstitutes(List<string> substitutes)
         {
             string text = string.Empty;
-            foreach (string checkinput in substitutes)
+            foreach (string substitute in substitutes)
             {
-                text += checkinput + Environment.NewLine;
+                text += substitute + Environment.NewLine;
             }
             return text;
         }
