@@ -209,13 +209,13 @@ namespace ColossalFramework.Packaging
                 }
             }
 
-            var obj = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : Activator.CreateInstance(type, true);
-            if (obj is Object)
+            var instance = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : Activator.CreateInstance(type, true);
+            if (instance is Object)
             {
-                ((Object)obj).name = name;
+                ((Object)instance).name = name;
             }
-            DeserializeFields(package, obj, reader);
-            return obj;
+            DeserializeFields(package, instance, reader);
+            return instance;
         }
 
         /// <summary>
@@ -241,12 +241,12 @@ namespace ColossalFramework.Packaging
                 if (fieldType.IsArray)
                 {
                     var elementType = fieldType.GetElementType();
-                    var array = Array.CreateInstance(elementType, reader.ReadInt32());
-                    for (var j = 0; j < array.Length; ++j)
+                    var elements = Array.CreateInstance(elementType, reader.ReadInt32());
+                    for (var j = 0; j < elements.Length; ++j)
                     {
-                        array.SetValue(DeserializeSingleObject(package, elementType, reader), j);
+                        elements.SetValue(DeserializeSingleObject(package, elementType, reader), j);
                     }
-                    value = array;
+                    value = elements;
                 }
                 else
                 {
