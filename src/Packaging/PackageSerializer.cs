@@ -56,8 +56,8 @@ namespace ColossalFramework.Packaging
             writer.Write(material.shader.name);
             // The count goes first, so the reader expects exactly this many tagged entries from
             // the four loops below.
-            var cnt = ShaderUtil.CountBoundProperties(material);
-            writer.Write(cnt);
+            var count = ShaderUtil.CountBoundProperties(material);
+            writer.Write(count);
 
             // Colour properties
             for (int i = 0; i < ShaderUtil.colorProps.Length; ++i)
@@ -343,12 +343,12 @@ namespace ColossalFramework.Packaging
         // Both public and private instance fields are found. The filter below keeps the same rules
         // as Unity's own serialization.
         var fields = obj.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        var sf = fields.Where(field => IsSerializable(field));
+        var serializedFields = fields.Where(field => IsSerializable(field));
 
                 // The filtered query is enumerated twice, once for the count and once for the
                 // loop, so both passes see the same fields in reflection order.
-                writer.Write(sf.Count());
-                foreach (var field in sf)
+                writer.Write(serializedFields.Count());
+                foreach (var field in serializedFields)
                 {
                     var value = field.GetValue(obj);
                     if (AssetSerializer.SerializeHeader(field.Name, value, writer))
@@ -357,10 +357,10 @@ namespace ColossalFramework.Packaging
                         // a three-element array writes 3 and then three values.
                         if (field.FieldType.IsArray)
                         {
-                            var list = (Array)value;
-                            writer.Write(list.Length);
-                            for (var i = 0; i < list.Length; ++i)
-                                SerializeSingleObject(package, field.Name, field.FieldType.GetElementType(), list.GetValue(i), writer);
+                            var elements = (Array)value;
+                            writer.Write(elements.Length);
+                            for (var i = 0; i < elements.Length; ++i)
+                                SerializeSingleObject(package, field.Name, field.FieldType.GetElementType(), elements.GetValue(i), writer);
                         }
                         else
                         {
@@ -379,20 +379,20 @@ namespace ColossalFramework.Packaging
         internal static void Serialize(Package package, MonoBehaviour monoBehaviour, PackageWriter writer)
         {
             var fields = monoBehaviour.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            var sf = fields.Where(field => IsSerializable(field));
+            var serializedFields = fields.Where(field => IsSerializable(field));
 
-            writer.Write(sf.Count());
-            foreach (var field in sf)
+            writer.Write(serializedFields.Count());
+            foreach (var field in serializedFields)
             {
                 var value = field.GetValue(monoBehaviour);
                 if (AssetSerializer.SerializeHeader(field.Name, value, writer))
                 {
                     if (field.FieldType.IsArray)
                     {
-                        var list = (Array)value;
-                        writer.Write(list.Length);
-                        for (var i = 0; i < list.Length; ++i)
-                            SerializeSingleObject(package, monoBehaviour.name, field.FieldType.GetElementType(), list.GetValue(i), writer);
+                        var elements = (Array)value;
+                        writer.Write(elements.Length);
+                        for (var i = 0; i < elements.Length; ++i)
+                            SerializeSingleObject(package, monoBehaviour.name, field.FieldType.GetElementType(), elements.GetValue(i), writer);
                     }
                     else
                     {
@@ -413,20 +413,20 @@ namespace ColossalFramework.Packaging
       if (!hasCustomSerializer || !customSerializer(package, scriptableObject, writer))
       {
         var fields = scriptableObject.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        var sf = fields.Where(field => IsSerializable(field));
+        var serializedFields = fields.Where(field => IsSerializable(field));
 
-                writer.Write(sf.Count());
-                foreach (var field in sf)
+                writer.Write(serializedFields.Count());
+                foreach (var field in serializedFields)
                 {
                     var value = field.GetValue(scriptableObject);
                     if (AssetSerializer.SerializeHeader(field.Name, value, writer))
                     {
                         if (field.FieldType.IsArray)
                         {
-                            var list = (Array)value;
-                            writer.Write(list.Length);
-                            for (var i = 0; i < list.Length; ++i)
-                                SerializeSingleObject(package, scriptableObject.name, field.FieldType.GetElementType(), list.GetValue(i), writer);
+                            var elements = (Array)value;
+                            writer.Write(elements.Length);
+                            for (var i = 0; i < elements.Length; ++i)
+                                SerializeSingleObject(package, scriptableObject.name, field.FieldType.GetElementType(), elements.GetValue(i), writer);
                         }
                         else
                         {
