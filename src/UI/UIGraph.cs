@@ -204,12 +204,12 @@ namespace ColossalFramework.UI
 				{
 					return 0f;
 				}
-				float num = m_Curves[0].min;
+				float lowest = m_Curves[0].min;
 				for (int i = 1; i < m_Curves.Count; i++)
 				{
-					num = Mathf.Min(num, m_Curves[i].min);
+					lowest = Mathf.Min(lowest, m_Curves[i].min);
 				}
-				return num;
+				return lowest;
 			}
 		}
 
@@ -221,12 +221,12 @@ namespace ColossalFramework.UI
 				{
 					return 0f;
 				}
-				float num = m_Curves[0].max;
+				float highest = m_Curves[0].max;
 				for (int i = 1; i < m_Curves.Count; i++)
 				{
-					num = Mathf.Max(num, m_Curves[i].max);
+					highest = Mathf.Max(highest, m_Curves[i].max);
 				}
-				return num;
+				return highest;
 			}
 		}
 
@@ -355,8 +355,8 @@ namespace ColossalFramework.UI
 		public override void Start()
 		{
 			base.Start();
-			bool flag = font != null && font.isValid;
-			if (Application.isPlaying && !flag)
+			bool fontValid = font != null && font.isValid;
+			if (Application.isPlaying && !fontValid)
 			{
 				font = GetUIView().defaultFont;
 			}
@@ -445,13 +445,13 @@ namespace ColossalFramework.UI
 
 		protected override void OnRebuildRenderData()
 		{
-			bool flag = font != null && font.isValid;
-			if (!flag)
+			bool fontValid = font != null && font.isValid;
+			if (!fontValid)
 			{
 				font = GetUIView().defaultFont;
 			}
-			bool flag2 = atlas != null && atlas.material != null && font != null && font.isValid && isVisible;
-			if (!flag2)
+			bool canRender = atlas != null && atlas.material != null && font != null && font.isValid && isVisible;
+			if (!canRender)
 			{
 				return;
 			}
@@ -467,8 +467,7 @@ namespace ColossalFramework.UI
 			}
 			else
 			{
-				UIRenderData item = UIRenderData.Obtain();
-				m_RenderData.Add(item);
+				m_RenderData.Add(UIRenderData.Obtain());
 			}
 			renderData.material = atlas.material;
 			textRenderData.material = atlas.material;
