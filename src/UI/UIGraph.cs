@@ -367,68 +367,67 @@ namespace ColossalFramework.UI
 			if (m_Curves.Count > 0)
 			{
 				Vector2 position = p.position;
-				Vector2 vector = Vector2.zero;
-				UIView uIView = GetUIView();
-				Vector2 screenResolution = uIView.GetScreenResolution();
-				position /= uIView.inputScale;
+				Vector2 tooltipPosition = Vector2.zero;
+				UIView view = GetUIView();
+				Vector2 screenResolution = view.GetScreenResolution();
+				position /= view.inputScale;
 				// Keeps the tooltip box inside the screen after placing it at the cursor.
-				Vector3 vector2 = tooltipBox.pivot.UpperLeftToTransform(tooltipBox.size, tooltipBox.arbitraryPivotOffset);
-				Vector2 b = uIView.ScreenPointToGUI(position);
-				vector = b + new Vector2(vector2.x, vector2.y);
-				if (vector.x < 0f)
+				Vector3 pivotOffset = tooltipBox.pivot.UpperLeftToTransform(tooltipBox.size, tooltipBox.arbitraryPivotOffset);
+				tooltipPosition = view.ScreenPointToGUI(position) + new Vector2(pivotOffset.x, pivotOffset.y);
+				if (tooltipPosition.x < 0f)
 				{
-					vector.x = 0f;
+					tooltipPosition.x = 0f;
 				}
-				if (vector.y < 0f)
+				if (tooltipPosition.y < 0f)
 				{
-					vector.y = 0f;
+					tooltipPosition.y = 0f;
 				}
-				if (vector.x + tooltipBox.width > screenResolution.x)
+				if (tooltipPosition.x + tooltipBox.width > screenResolution.x)
 				{
-					vector.x = screenResolution.x - tooltipBox.width;
+					tooltipPosition.x = screenResolution.x - tooltipBox.width;
 				}
-				if (vector.y + tooltipBox.height > screenResolution.y)
+				if (tooltipPosition.y + tooltipBox.height > screenResolution.y)
 				{
-					vector.y = screenResolution.y - tooltipBox.height;
+					tooltipPosition.y = screenResolution.y - tooltipBox.height;
 				}
-				tooltipBox.relativePosition = vector;
+				tooltipBox.relativePosition = tooltipPosition;
 				PixelsToUnits();
 				Vector2 hitPosition = GetHitPosition(p);
 				hitPosition.x /= size.x;
 				hitPosition.y /= size.y;
 				hitPosition.x = (hitPosition.x - m_GraphRect.xMin) / m_GraphRect.width;
 				hitPosition.y = 1f - hitPosition.y;
-				int num = -1;
-				int num2 = 0;
+				int nearestCurve = -1;
+				int column = 0;
 				if (hitPosition.x >= 0f && hitPosition.x <= 1f && hitPosition.y >= 0f && hitPosition.y <= 1f)
 				{
 					// The column is chosen from the same padded sample count used when drawing, so
 					// hover lines up with the drawn points.
-					int val = System.Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
-					Vector3 vector3 = CalculateViewRange(min, max);
-					num2 = Mathf.FloorToInt(hitPosition.x * (float)val);
+					int sampleCount = System.Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
+					Vector3 viewRange = CalculateViewRange(min, max);
+					column = Mathf.FloorToInt(hitPosition.x * sampleCount);
 					// Only a curve within a tenth of the graph height is reported; the closest one
 					// wins.
-					float num3 = MIN_TOOLTIP_DISTANCE;
+					float nearestDistance = MIN_TOOLTIP_DISTANCE;
 					for (int i = 0; i < m_Curves.Count; i++)
 					{
-						if (num2 < m_Curves[i].data.Length)
+						if (column < m_Curves[i].data.Length)
 						{
 							// NormalizeY is centred on zero, so 0.5 is added to compare with the
 							// 0..1 hit position.
-							float num4 = 0.5f + NormalizeY(m_Curves[i].data[num2], vector3.x, vector3.y);
-							float num5 = Mathf.Abs(num4 - hitPosition.y);
-							if (num5 < num3)
+							float curveY = 0.5f + NormalizeY(m_Curves[i].data[column], viewRange.x, viewRange.y);
+							float distance = Mathf.Abs(curveY - hitPosition.y);
+							if (distance < nearestDistance)
 							{
-								num = i;
-								num3 = num5;
+								nearestCurve = i;
+								nearestDistance = distance;
 							}
 						}
 					}
 				}
-				if (num >= 0)
+				if (nearestCurve >= 0)
 				{
-					m_Tooltip = Locale.Get(m_Curves[num].localeID) + "(" + m_Curves[num].data[num2] + ")";
+					m_Tooltip = Locale.Get(m_Curves[nearestCurve].localeID) + "(" + m_Curves[nearestCurve].data[column] + ")";
 				}
 				else
 				{
