@@ -506,28 +506,28 @@ namespace ColossalFramework.UI
 			}
 			// The tick step is a power of ten no larger than half the span. Example: span 0..730
 			// gives log10(365) = 2.56, floored to 2, so a step of 100 and bounds 0..800.
-			float num = Mathf.Pow(10f, Mathf.FloorToInt(Mathf.Log10(0.5f * (themax - themin))));
-			if (MinDelta > 0f && MinDelta > num)
+			float step = Mathf.Pow(10f, Mathf.FloorToInt(Mathf.Log10(0.5f * (themax - themin))));
+			if (MinDelta > 0f && MinDelta > step)
 			{
-				num = MinDelta;
+				step = MinDelta;
 			}
-			float num2 = num * Mathf.FloorToInt(themin / num);
-			float num3 = num * Mathf.CeilToInt(themax / num);
+			float lower = step * Mathf.FloorToInt(themin / step);
+			float upper = step * Mathf.CeilToInt(themax / step);
 			// When the step would give more than MaxLabels - 1 intervals, it is multiplied up and
 			// the bounds recomputed. Example: 9 intervals with MaxLabels 4 gives a step three
 			// times larger.
 			if (MaxLabels >= 2)
 			{
-				int num4 = Mathf.CeilToInt((num3 - num2) / num);
-				if (num4 > MaxLabels - 1)
+				int intervals = Mathf.CeilToInt((upper - lower) / step);
+				if (intervals > MaxLabels - 1)
 				{
-					num *= Mathf.CeilToInt((float)num4 / (MaxLabels - 1));
-					num2 = num * Mathf.FloorToInt(themin / num);
-					num3 = num * Mathf.CeilToInt(themax / num);
+					step *= Mathf.CeilToInt((float)intervals / (MaxLabels - 1));
+					lower = step * Mathf.FloorToInt(themin / step);
+					upper = step * Mathf.CeilToInt(themax / step);
 				}
 			}
 			// Packs the lower bound, upper bound and step into x, y and z.
-			return new Vector3(num2, num3, num);
+			return new Vector3(lower, upper, step);
 		}
 
 		/// <summary>
@@ -543,12 +543,10 @@ namespace ColossalFramework.UI
 			{
 				return MIN_DATA;
 			}
-			DateTime dateTime = m_StartTime.AddYears(MIN_YEARS).AddMonths(MIN_MONTHS);
-			long num = dateTime.Ticks - m_StartTime.Ticks;
+			long minSpanTicks = m_StartTime.AddYears(MIN_YEARS).AddMonths(MIN_MONTHS).Ticks - m_StartTime.Ticks;
 			// The last curve defines the sampling interval; other curves are assumed to share it.
-			long num2 = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
-			int val = Mathf.CeilToInt((float)num / (float)num2);
-			return System.Math.Max(MIN_DATA, val);
+			long sampleTicks = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
+			return System.Math.Max(MIN_DATA, Mathf.CeilToInt((float)minSpanTicks / (float)sampleTicks));
 		}
 
 		/// <summary>
@@ -561,9 +559,9 @@ namespace ColossalFramework.UI
 			{
 				return new DateTime(1, 1, 1);
 			}
-			int val = System.Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
-			long num = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
-			return new DateTime(m_StartTime.Ticks + (val - 1) * num);
+			int sampleCount = System.Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
+			long sampleTicks = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
+			return new DateTime(m_StartTime.Ticks + (sampleCount - 1) * sampleTicks);
 		}
 
 		private void AddSolidQuad(Vector2 corner1, Vector2 corner2, Color32 col, PoolList<Vector3> vertices, PoolList<int> indices, PoolList<Vector2> uvs, PoolList<Color32> colors)
