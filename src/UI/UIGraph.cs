@@ -604,92 +604,89 @@ namespace ColossalFramework.UI
 			{
 				return;
 			}
-			Vector3 vector = CalculateViewRange(min, max);
-			float num = PixelsToUnits();
+			Vector3 viewRange = CalculateViewRange(min, max);
+			float pixelRatio = PixelsToUnits();
 			Vector2 maxSize = new Vector2(size.x, size.y);
-			Vector3 b = pivot.TransformToCenter(size, arbitraryPivotOffset) * num;
-			Vector3 a = num * size;
-			float num2 = size.x / size.y;
+			Vector3 centerOffset = pivot.TransformToCenter(size, arbitraryPivotOffset) * pixelRatio;
+			Vector3 scale = pixelRatio * size;
+			float aspect = size.x / size.y;
 			// The vertical axis width is divided by the aspect ratio so both axes look equally
 			// thick on screen.
-			Vector2 corner = new Vector2(-0.5f + m_GraphRect.xMin - num * AxesWidth / num2, -0.5f + m_GraphRect.yMin);
-			Vector2 corner2 = new Vector2(-0.5f + m_GraphRect.xMin + num * AxesWidth / num2, corner.y + m_GraphRect.height);
-			AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, AxesColor, vertices, indices, uvs, colors);
-			corner = new Vector2(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.yMin - num * AxesWidth);
-			corner2 = new Vector2(corner.x + m_GraphRect.width, -0.5f + m_GraphRect.yMin + num * AxesWidth);
-			AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, AxesColor, vertices, indices, uvs, colors);
-			using (UIFontRenderer uIFontRenderer = font.ObtainRenderer())
+			Vector2 corner1 = new Vector2(-0.5f + m_GraphRect.xMin - pixelRatio * AxesWidth / aspect, -0.5f + m_GraphRect.yMin);
+			Vector2 corner2 = new Vector2(-0.5f + m_GraphRect.xMin + pixelRatio * AxesWidth / aspect, corner1.y + m_GraphRect.height);
+			AddSolidQuad(Vector3.Scale(corner1, scale) + centerOffset, Vector3.Scale(corner2, scale) + centerOffset, AxesColor, vertices, indices, uvs, colors);
+			corner1 = new Vector2(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.yMin - pixelRatio * AxesWidth);
+			corner2 = new Vector2(corner1.x + m_GraphRect.width, -0.5f + m_GraphRect.yMin + pixelRatio * AxesWidth);
+			AddSolidQuad(Vector3.Scale(corner1, scale) + centerOffset, Vector3.Scale(corner2, scale) + centerOffset, AxesColor, vertices, indices, uvs, colors);
+			using (UIFontRenderer fontRenderer = font.ObtainRenderer())
 			{
-				int val;
-				if (vector.z > 0f)
+				int decimals;
+				if (viewRange.z > 0f)
 				{
 					// Decimal places follow the step size. Example: a step of 0.01 gives two
 					// decimals, and any step of 1 or more gives none.
-					val = System.Math.Max(0, Mathf.RoundToInt(Mathf.Log10(1f / vector.z)));
+					decimals = System.Math.Max(0, Mathf.RoundToInt(Mathf.Log10(1f / viewRange.z)));
 				}
 				else
 				{
-					val = 0;
+					decimals = 0;
 				}
-				float num3 = vector.x;
+				float labelValue = viewRange.x;
 				string text;
-				while (num3 <= vector.y)
+				while (labelValue <= viewRange.y)
 				{
-					text = num3.ToString("N" + val);
-					uIFontRenderer.textScale = 1f;
-					uIFontRenderer.vectorOffset = new Vector3(0f, (0f - height) * num * (0.5f - NormalizeY(num3, vector.x, vector.y)) + num * 8f, 0f);
-					uIFontRenderer.pixelRatio = num;
-					uIFontRenderer.maxSize = maxSize;
-					uIFontRenderer.defaultColor = TextColor;
-					uIFontRenderer.Render(text, textRenderData);
-					corner = new Vector2(-0.5f + m_GraphRect.xMin, NormalizeY(num3, vector.x, vector.y) - num * HelpAxesWidth);
-					corner2 = new Vector2(corner.x + m_GraphRect.width, NormalizeY(num3, vector.x, vector.y) + num * HelpAxesWidth);
-					AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, HelpAxesColor, vertices, indices, uvs, colors);
-					num3 += vector.z;
+					text = labelValue.ToString("N" + decimals);
+					fontRenderer.textScale = 1f;
+					fontRenderer.vectorOffset = new Vector3(0f, (0f - height) * pixelRatio * (0.5f - NormalizeY(labelValue, viewRange.x, viewRange.y)) + pixelRatio * 8f, 0f);
+					fontRenderer.pixelRatio = pixelRatio;
+					fontRenderer.maxSize = maxSize;
+					fontRenderer.defaultColor = TextColor;
+					fontRenderer.Render(text, textRenderData);
+					corner1 = new Vector2(-0.5f + m_GraphRect.xMin, NormalizeY(labelValue, viewRange.x, viewRange.y) - pixelRatio * HelpAxesWidth);
+					corner2 = new Vector2(corner1.x + m_GraphRect.width, NormalizeY(labelValue, viewRange.x, viewRange.y) + pixelRatio * HelpAxesWidth);
+					AddSolidQuad(Vector3.Scale(corner1, scale) + centerOffset, Vector3.Scale(corner2, scale) + centerOffset, HelpAxesColor, vertices, indices, uvs, colors);
+					labelValue += viewRange.z;
 				}
-				float num4 = num * width * (-0.5f + m_GraphRect.xMin);
-				float num5 = num * width * (-0.5f + m_GraphRect.xMax);
-				// Year labels need about 64 pixels each; num13 is how many years to skip between
+				float plotLeft = pixelRatio * width * (-0.5f + m_GraphRect.xMin);
+				float plotRight = pixelRatio * width * (-0.5f + m_GraphRect.xMax);
+				// Year labels need about 64 pixels each; yearStep is how many years to skip between
 				// labels so they do not overlap.
-				float num6 = 64f * num;
-				float num7 = StartTime.Ticks;
-				DateTime dateTime = GetVisibleEndTime();
-				float num8 = dateTime.Ticks;
-				DateTime dateTime2 = StartTime;
-				long num9 = dateTime2.AddYears(1).Ticks - StartTime.Ticks;
-				dateTime2 = dateTime;
-				long num10 = dateTime2.Ticks - StartTime.Ticks;
-				float num11 = (float)((double)num9 / (double)num10);
-				float num12 = Mathf.Lerp(num4, num5, num11) - num4;
-				int num13;
-				if ((double)num12 > 0.0001)
+				float minLabelSpacing = 64f * pixelRatio;
+				float startTicks = StartTime.Ticks;
+				DateTime visibleEnd = GetVisibleEndTime();
+				float endTicks = visibleEnd.Ticks;
+				long ticksPerYear = StartTime.AddYears(1).Ticks - StartTime.Ticks;
+				long visibleTicks = visibleEnd.Ticks - StartTime.Ticks;
+				float yearFraction = (float)((double)ticksPerYear / (double)visibleTicks);
+				float yearWidth = Mathf.Lerp(plotLeft, plotRight, yearFraction) - plotLeft;
+				int yearStep;
+				if (yearWidth > 0.0001)
 				{
-					num13 = Mathf.CeilToInt(num6 / num12);
+					yearStep = Mathf.CeilToInt(minLabelSpacing / yearWidth);
 				}
 				else
 				{
 					// A near-zero year width means one label at most.
-					num13 = 10000;
+					yearStep = 10000;
 				}
 				// Labels start at the first whole year after StartTime and stop at the visible end
 				// time.
-				for (int num14 = StartTime.Year + 1; num14 <= dateTime.Year; num14 += num13)
+				for (int year = StartTime.Year + 1; year <= visibleEnd.Year; year += yearStep)
 				{
-					dateTime2 = new DateTime(num14, 1, 1);
-					float num15 = dateTime2.Ticks;
-					float x = Mathf.Lerp(num4, num5, (num15 - num7) / (num8 - num7));
-					string str = num14.ToString();
-					uIFontRenderer.textScale = 1f;
-					uIFontRenderer.vectorOffset = new Vector3(x, height * num * -0.95f, 0f);
-					uIFontRenderer.pixelRatio = num;
-					uIFontRenderer.maxSize = maxSize;
-					uIFontRenderer.textAlign = UIHorizontalAlignment.Center;
-					uIFontRenderer.defaultColor = TextColor;
-					uIFontRenderer.Render(str, textRenderData);
-					float num16 = Mathf.Lerp(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.xMax, (num15 - num7) / (num8 - num7));
-					corner = new Vector2(num16 - num * HelpAxesWidth / num2, -0.5f + m_GraphRect.yMin);
-					corner2 = new Vector2(num16 + num * HelpAxesWidth / num2, corner.y + m_GraphRect.height);
-					AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, HelpAxesColor, vertices, indices, uvs, colors);
+					float labelTicks = new DateTime(year, 1, 1).Ticks;
+					float x = Mathf.Lerp(plotLeft, plotRight, (labelTicks - startTicks) / (endTicks - startTicks));
+					string yearText = year.ToString();
+					fontRenderer.textScale = 1f;
+					fontRenderer.vectorOffset = new Vector3(x, height * pixelRatio * -0.95f, 0f);
+					fontRenderer.pixelRatio = pixelRatio;
+					fontRenderer.maxSize = maxSize;
+					fontRenderer.textAlign = UIHorizontalAlignment.Center;
+					fontRenderer.defaultColor = TextColor;
+					fontRenderer.Render(yearText, textRenderData);
+					float lineX = Mathf.Lerp(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.xMax, (labelTicks - startTicks) / (endTicks - startTicks));
+					corner1 = new Vector2(lineX - pixelRatio * HelpAxesWidth / aspect, -0.5f + m_GraphRect.yMin);
+					corner2 = new Vector2(lineX + pixelRatio * HelpAxesWidth / aspect, corner1.y + m_GraphRect.height);
+					AddSolidQuad(Vector3.Scale(corner1, scale) + centerOffset, Vector3.Scale(corner2, scale) + centerOffset, HelpAxesColor, vertices, indices, uvs, colors);
 				}
 			}
 		}
