@@ -566,7 +566,7 @@ namespace ColossalFramework.UI
 
 		private void AddSolidQuad(Vector2 corner1, Vector2 corner2, Color32 col, PoolList<Vector3> vertices, PoolList<int> indices, PoolList<Vector2> uvs, PoolList<Color32> colors)
 		{
-			using (PoolList<Vector2> poolList = PoolList<Vector2>.Obtain())
+			using (PoolList<Vector2> quadUVs = PoolList<Vector2>.Obtain())
 			{
 				UITextureAtlas.SpriteInfo spriteInfo = this.spriteInfo;
 				if (spriteInfo == null)
@@ -576,11 +576,11 @@ namespace ColossalFramework.UI
 				Rect region = spriteInfo.region;
 				// UVs are taken from the inner half of the sprite region so edge filtering does
 				// not bleed into solid fills.
-				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
-				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
-				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
-				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
-				uvs.AddRange(poolList);
+				quadUVs.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				quadUVs.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				quadUVs.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				quadUVs.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				uvs.AddRange(quadUVs);
 				vertices.Add(new Vector3(corner1.x, corner1.y));
 				vertices.Add(new Vector3(corner2.x, corner1.y));
 				vertices.Add(new Vector3(corner2.x, corner2.y));
@@ -698,7 +698,7 @@ namespace ColossalFramework.UI
 			{
 				return;
 			}
-			using (PoolList<Vector2> poolList = PoolList<Vector2>.Obtain())
+			using (PoolList<Vector2> segmentUVs = PoolList<Vector2>.Obtain())
 			{
 				UITextureAtlas.SpriteInfo spriteInfo = this.spriteInfo;
 				if (spriteInfo == null)
@@ -706,42 +706,42 @@ namespace ColossalFramework.UI
 					return;
 				}
 				Rect region = spriteInfo.region;
-				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
-				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
-				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
-				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
-				poolList.Add(new Vector2(region.xMin, region.yMin));
-				poolList.Add(new Vector2(region.xMax, region.yMin));
-				poolList.Add(new Vector2(region.xMax, region.yMax));
-				poolList.Add(new Vector2(region.xMin, region.yMax));
-				Vector3 vector = default(Vector3);
-				Vector3 vector2 = default(Vector3);
-				Vector3 vector3 = CalculateViewRange(min, max);
+				segmentUVs.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				segmentUVs.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				segmentUVs.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				segmentUVs.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				segmentUVs.Add(new Vector2(region.xMin, region.yMin));
+				segmentUVs.Add(new Vector2(region.xMax, region.yMin));
+				segmentUVs.Add(new Vector2(region.xMax, region.yMax));
+				segmentUVs.Add(new Vector2(region.xMin, region.yMax));
+				Vector3 segmentStart = default(Vector3);
+				Vector3 segmentEnd = default(Vector3);
+				Vector3 viewRange = CalculateViewRange(min, max);
 				// Horizontal spacing per sample uses the padded count so every curve shares the
 				// same x scale.
-				float num = m_GraphRect.width / (float)(System.Math.Max(GetMinDataPoints(), curve.data.Length) - 1);
-				vector.x = -0.5f + m_GraphRect.xMin;
-				vector.y = NormalizeY(curve.data[0], vector3.x, vector3.y);
+				float stepX = m_GraphRect.width / (System.Math.Max(GetMinDataPoints(), curve.data.Length) - 1);
+				segmentStart.x = -0.5f + m_GraphRect.xMin;
+				segmentStart.y = NormalizeY(curve.data[0], viewRange.x, viewRange.y);
 				for (int i = 1; i < curve.data.Length; i++)
 				{
-					uvs.AddRange(poolList);
-					vector2.x = vector.x + num;
-					vector2.y = NormalizeY(curve.data[i], vector3.x, vector3.y);
-					float num2 = vector2.y - vector.y;
-					float num3 = Mathf.Sqrt(num * num + num2 * num2);
-					float num4 = PixelsToUnits();
-					Vector3 vector4 = num4 * size;
-					Vector3 vector5 = pivot.TransformToCenter(size, arbitraryPivotOffset) * num4;
-					float num5 = size.x / size.y;
-					Vector3 lhs = default(Vector3);
+					uvs.AddRange(segmentUVs);
+					segmentEnd.x = segmentStart.x + stepX;
+					segmentEnd.y = NormalizeY(curve.data[i], viewRange.x, viewRange.y);
+					float deltaY = segmentEnd.y - segmentStart.y;
+					float length = Mathf.Sqrt(stepX * stepX + deltaY * deltaY);
+					float pixelRatio = PixelsToUnits();
+					Vector3 scale = pixelRatio * size;
+					Vector3 centerOffset = pivot.TransformToCenter(size, arbitraryPivotOffset) * pixelRatio;
+					float aspect = size.x / size.y;
+					Vector3 perpendicular = default(Vector3);
 					// Offset perpendicular to the segment, with x divided by the aspect ratio so
 					// the drawn thickness is even in pixels.
-					lhs.x = num4 * curve.width * num2 / (num3 * num5);
-					lhs.y = (0f - num4) * curve.width * num / num3;
-					vertices.Add(Vector3.Scale(vector + lhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector2 + lhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector2 - lhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector - lhs, vector4) + vector5);
+					perpendicular.x = pixelRatio * curve.width * deltaY / (length * aspect);
+					perpendicular.y = (0f - pixelRatio) * curve.width * stepX / length;
+					vertices.Add(Vector3.Scale(segmentStart + perpendicular, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentEnd + perpendicular, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentEnd - perpendicular, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentStart - perpendicular, scale) + centerOffset);
 					indices.Add(vertices.Count - 4);
 					indices.Add(vertices.Count - 3);
 					indices.Add(vertices.Count - 2);
@@ -750,18 +750,18 @@ namespace ColossalFramework.UI
 					indices.Add(vertices.Count - 1);
 					// The segment quad gets the linear-space color while the joint square keeps
 					// the raw color.
-					Color32 item = (Color32)((Color)curve.color).linear;
-					colors.Add(item);
-					colors.Add(item);
-					colors.Add(item);
-					colors.Add(item);
+					Color32 segmentColor = (Color32)((Color)curve.color).linear;
+					colors.Add(segmentColor);
+					colors.Add(segmentColor);
+					colors.Add(segmentColor);
+					colors.Add(segmentColor);
 					// A square at each segment start covers the gaps between joined segments.
-					Vector3 mhs = new Vector3(num4 * curve.width / num5, 0f, 0f);
-					Vector3 rhs = new Vector3(0f, num4 * curve.width, 0f);
-					vertices.Add(Vector3.Scale(vector - mhs - rhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector + mhs - rhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector + mhs + rhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector - mhs + rhs, vector4) + vector5);
+					Vector3 jointHalfX = new Vector3(pixelRatio * curve.width / aspect, 0f, 0f);
+					Vector3 jointHalfY = new Vector3(0f, pixelRatio * curve.width, 0f);
+					vertices.Add(Vector3.Scale(segmentStart - jointHalfX - jointHalfY, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentStart + jointHalfX - jointHalfY, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentStart + jointHalfX + jointHalfY, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentStart - jointHalfX + jointHalfY, scale) + centerOffset);
 					indices.Add(vertices.Count - 4);
 					indices.Add(vertices.Count - 3);
 					indices.Add(vertices.Count - 2);
@@ -772,7 +772,7 @@ namespace ColossalFramework.UI
 					colors.Add(curve.color);
 					colors.Add(curve.color);
 					colors.Add(curve.color);
-					vector = vector2;
+					segmentStart = segmentEnd;
 				}
 			}
 		}
