@@ -105,10 +105,10 @@ namespace ColossalFramework.UI
 
 		private void UpdateHotSpot(UIMouseEventParameter p)
 		{
-			Vector2 vector;
-			if (this.m_HSBField.GetHitPosition(p.ray, out vector))
+			Vector2 hitPosition;
+			if (this.m_HSBField.GetHitPosition(p.ray, out hitPosition))
 			{
-				this.m_Indicator.relativePosition = vector - (this.m_Indicator.size * 0.5f);
+				this.m_Indicator.relativePosition = hitPosition - (this.m_Indicator.size * 0.5f);
 				this.UpdateSelectedColor();
 			}
 		}
@@ -117,8 +117,8 @@ namespace ColossalFramework.UI
 		{
 			// Adding back half the indicator size undoes the centring offset, giving the picked
 			// point.
-			Vector2 vector = ((Vector2) this.m_Indicator.relativePosition) + (this.m_Indicator.size * 0.5f);
-			this.m_Color = this.GetColor(vector.x, vector.y, this.m_HSBField.width, this.m_HSBField.height, this.m_Hue);
+			Vector2 picked = ((Vector2) this.m_Indicator.relativePosition) + (this.m_Indicator.size * 0.5f);
+			this.m_Color = this.GetColor(picked.x, picked.y, this.m_HSBField.width, this.m_HSBField.height, this.m_Hue);
 			if (this.eventColorUpdated != null)
 			{
 				this.eventColorUpdated(this.m_Color);
@@ -134,9 +134,9 @@ namespace ColossalFramework.UI
 			darkness = Mathf.Clamp01(darkness);
 			// With hue red, t=0.5 and darkness=0.5: (1,0.5,0.5)*0.5 = (0.5,0.25,0.25). The
 			// multiply also scales alpha, so alpha is reset to 1.
-			Color a = Color.Lerp(Color.white, hue, t) * (1f - darkness);
-			a.a = 1f;
-			return a;
+			Color result = Color.Lerp(Color.white, hue, t) * (1f - darkness);
+			result.a = 1f;
+			return result;
 		}
 
 		public Vector2 size
@@ -167,7 +167,7 @@ namespace ColossalFramework.UI
 		{
 			base.component.Focus();
 			// int.MaxValue as zOrder places the picker after every sibling.
-			base.component.zOrder = 0x7fffffff;
+			base.component.zOrder = int.MaxValue;
 		}
 
 		public bool Raycast(Ray ray)
