@@ -691,7 +691,7 @@ namespace ColossalFramework.UI
             var padding = this.fillPadding;
 			var percent = (rawValue - this.minValue) / (this.maxValue - this.minValue);
 
-            var position2 = new Vector3(padding.left, padding.top);
+            var fillPosition = new Vector3(padding.left, padding.top);
 			var size = this.size - new Vector2(padding.horizontal, padding.vertical);
 
             var fillIndicatorSprite = this.fillIndicatorObject as UISprite;
@@ -724,7 +724,7 @@ namespace ColossalFramework.UI
             }
 
             this.fillIndicatorObject.size = size;
-            this.fillIndicatorObject.relativePosition = position2;
+            this.fillIndicatorObject.relativePosition = fillPosition;
 		}
 
 		private float GetValueFromMouseEvent(UIMouseEventParameter p)
