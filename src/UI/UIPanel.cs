@@ -345,7 +345,7 @@ namespace ColossalFramework.UI
 				}
 				else if (autoLayoutStart.StartsAtRight())
 				{
-					x = size.x - (float)padding.right - (float)autoLayoutPadding.right;
+					x = size.x - padding.right - autoLayoutPadding.right;
 				}
 				float y = 0f;
 				// With centring, y stays 0 and each child keeps its own vertical position.
@@ -357,7 +357,7 @@ namespace ColossalFramework.UI
 					}
 					else if (autoLayoutStart.StartsAtBottom())
 					{
-						y = height - (float)padding.bottom - (float)autoLayoutPadding.bottom;
+						y = height - padding.bottom - autoLayoutPadding.bottom;
 					}
 				}
 				float columnWidth = 0f;
@@ -385,7 +385,7 @@ namespace ColossalFramework.UI
 								// Wraps when the child would reach the padded edge; >= means
 								// exactly touching also wraps. Example: width 200, padding.right
 								// 4, x 150, child 46 gives 196 >= 196.
-								if ((autoLayoutStart.StartsAtLeft() && x + child.width >= size.x - (float)padding.right) || (autoLayoutStart.StartsAtRight() && x - child.width <= (float)padding.left))
+								if ((autoLayoutStart.StartsAtLeft() && x + child.width >= size.x - padding.right) || (autoLayoutStart.StartsAtRight() && x - child.width <= padding.left))
 								{
 									if (autoLayoutStart.StartsAtLeft())
 									{
@@ -393,7 +393,7 @@ namespace ColossalFramework.UI
 									}
 									else if (autoLayoutStart.StartsAtRight())
 									{
-										x = size.x - (float)padding.right - (float)autoLayoutPadding.right;
+										x = size.x - padding.right - autoLayoutPadding.right;
 									}
 									if (autoLayoutStart.StartsAtTop())
 									{
@@ -408,7 +408,7 @@ namespace ColossalFramework.UI
 									rowHeight = 0f;
 								}
 							}
-							else if ((autoLayoutStart.StartsAtTop() && y + child.height + (float)autoLayoutPadding.vertical >= size.y - (float)padding.bottom) || (autoLayoutStart.StartsAtBottom() && y - child.height - (float)autoLayoutPadding.vertical <= (float)padding.top))
+							else if ((autoLayoutStart.StartsAtTop() && y + child.height + autoLayoutPadding.vertical >= size.y - padding.bottom) || (autoLayoutStart.StartsAtBottom() && y - child.height - autoLayoutPadding.vertical <= padding.top))
 							{
 								if (autoLayoutStart.StartsAtTop())
 								{
@@ -416,7 +416,7 @@ namespace ColossalFramework.UI
 								}
 								else if (autoLayoutStart.StartsAtBottom())
 								{
-									y = height - (float)padding.bottom - (float)autoLayoutPadding.bottom;
+									y = height - padding.bottom - autoLayoutPadding.bottom;
 								}
 								if (autoLayoutStart.StartsAtLeft())
 								{
@@ -466,8 +466,8 @@ namespace ColossalFramework.UI
 						child.relativePosition = position;
 						// Step includes both sides of autoLayoutPadding: a 50-wide child with 2
 						// left and 2 right advances x by 54.
-						float childWidth = child.width + (float)autoLayoutPadding.horizontal;
-						float childHeight = child.height + (float)autoLayoutPadding.vertical;
+						float childWidth = child.width + autoLayoutPadding.horizontal;
+						float childHeight = child.height + autoLayoutPadding.vertical;
 						columnWidth = Mathf.Max(childWidth, columnWidth);
 						rowHeight = Mathf.Max(childHeight, rowHeight);
 						if (autoLayoutDirection == LayoutDirection.Horizontal)
@@ -554,9 +554,9 @@ namespace ColossalFramework.UI
 			RectOffset panelPadding = padding;
 			// Corners are moved inward by the padding, converted from pixels to world units, so
 			// content is clipped to the padded area.
-			corners[0] += right * (float)panelPadding.left * unitsPerPixel + down * (float)panelPadding.top * unitsPerPixel;
-			corners[1] += left * (float)panelPadding.right * unitsPerPixel + down * (float)panelPadding.top * unitsPerPixel;
-			corners[2] += left * (float)panelPadding.right * unitsPerPixel + up * (float)panelPadding.bottom * unitsPerPixel;
+			corners[0] += right * panelPadding.left * unitsPerPixel + down * panelPadding.top * unitsPerPixel;
+			corners[1] += left * panelPadding.right * unitsPerPixel + down * panelPadding.top * unitsPerPixel;
+			corners[2] += left * panelPadding.right * unitsPerPixel + up * panelPadding.bottom * unitsPerPixel;
 			// Each plane's normal points into the panel: left, right, bottom and top padded edges.
 			m_CachedClippingPlanes[0] = new Plane(right, corners[0]);
 			m_CachedClippingPlanes[1] = new Plane(left, corners[1]);
