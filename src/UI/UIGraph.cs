@@ -204,12 +204,12 @@ namespace ColossalFramework.UI
 				{
 					return 0f;
 				}
-				float num = m_Curves[0].min;
+				float lowest = m_Curves[0].min;
 				for (int i = 1; i < m_Curves.Count; i++)
 				{
-					num = Mathf.Min(num, m_Curves[i].min);
+					lowest = Mathf.Min(lowest, m_Curves[i].min);
 				}
-				return num;
+				return lowest;
 			}
 		}
 
@@ -221,12 +221,12 @@ namespace ColossalFramework.UI
 				{
 					return 0f;
 				}
-				float num = m_Curves[0].max;
+				float highest = m_Curves[0].max;
 				for (int i = 1; i < m_Curves.Count; i++)
 				{
-					num = Mathf.Max(num, m_Curves[i].max);
+					highest = Mathf.Max(highest, m_Curves[i].max);
 				}
-				return num;
+				return highest;
 			}
 		}
 
@@ -355,8 +355,8 @@ namespace ColossalFramework.UI
 		public override void Start()
 		{
 			base.Start();
-			bool flag = font != null && font.isValid;
-			if (Application.isPlaying && !flag)
+			bool fontValid = font != null && font.isValid;
+			if (Application.isPlaying && !fontValid)
 			{
 				font = GetUIView().defaultFont;
 			}
@@ -367,68 +367,67 @@ namespace ColossalFramework.UI
 			if (m_Curves.Count > 0)
 			{
 				Vector2 position = p.position;
-				Vector2 vector = Vector2.zero;
-				UIView uIView = GetUIView();
-				Vector2 screenResolution = uIView.GetScreenResolution();
-				position /= uIView.inputScale;
+				Vector2 tooltipPosition = Vector2.zero;
+				UIView view = GetUIView();
+				Vector2 screenResolution = view.GetScreenResolution();
+				position /= view.inputScale;
 				// Keeps the tooltip box inside the screen after placing it at the cursor.
-				Vector3 vector2 = tooltipBox.pivot.UpperLeftToTransform(tooltipBox.size, tooltipBox.arbitraryPivotOffset);
-				Vector2 b = uIView.ScreenPointToGUI(position);
-				vector = b + new Vector2(vector2.x, vector2.y);
-				if (vector.x < 0f)
+				Vector3 pivotOffset = tooltipBox.pivot.UpperLeftToTransform(tooltipBox.size, tooltipBox.arbitraryPivotOffset);
+				tooltipPosition = view.ScreenPointToGUI(position) + new Vector2(pivotOffset.x, pivotOffset.y);
+				if (tooltipPosition.x < 0f)
 				{
-					vector.x = 0f;
+					tooltipPosition.x = 0f;
 				}
-				if (vector.y < 0f)
+				if (tooltipPosition.y < 0f)
 				{
-					vector.y = 0f;
+					tooltipPosition.y = 0f;
 				}
-				if (vector.x + tooltipBox.width > screenResolution.x)
+				if (tooltipPosition.x + tooltipBox.width > screenResolution.x)
 				{
-					vector.x = screenResolution.x - tooltipBox.width;
+					tooltipPosition.x = screenResolution.x - tooltipBox.width;
 				}
-				if (vector.y + tooltipBox.height > screenResolution.y)
+				if (tooltipPosition.y + tooltipBox.height > screenResolution.y)
 				{
-					vector.y = screenResolution.y - tooltipBox.height;
+					tooltipPosition.y = screenResolution.y - tooltipBox.height;
 				}
-				tooltipBox.relativePosition = vector;
+				tooltipBox.relativePosition = tooltipPosition;
 				PixelsToUnits();
 				Vector2 hitPosition = GetHitPosition(p);
 				hitPosition.x /= size.x;
 				hitPosition.y /= size.y;
 				hitPosition.x = (hitPosition.x - m_GraphRect.xMin) / m_GraphRect.width;
 				hitPosition.y = 1f - hitPosition.y;
-				int num = -1;
-				int num2 = 0;
+				int nearestCurve = -1;
+				int column = 0;
 				if (hitPosition.x >= 0f && hitPosition.x <= 1f && hitPosition.y >= 0f && hitPosition.y <= 1f)
 				{
 					// The column is chosen from the same padded sample count used when drawing, so
 					// hover lines up with the drawn points.
-					int val = System.Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
-					Vector3 vector3 = CalculateViewRange(min, max);
-					num2 = Mathf.FloorToInt(hitPosition.x * (float)val);
+					int sampleCount = System.Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
+					Vector3 viewRange = CalculateViewRange(min, max);
+					column = Mathf.FloorToInt(hitPosition.x * sampleCount);
 					// Only a curve within a tenth of the graph height is reported; the closest one
 					// wins.
-					float num3 = MIN_TOOLTIP_DISTANCE;
+					float nearestDistance = MIN_TOOLTIP_DISTANCE;
 					for (int i = 0; i < m_Curves.Count; i++)
 					{
-						if (num2 < m_Curves[i].data.Length)
+						if (column < m_Curves[i].data.Length)
 						{
 							// NormalizeY is centred on zero, so 0.5 is added to compare with the
 							// 0..1 hit position.
-							float num4 = 0.5f + NormalizeY(m_Curves[i].data[num2], vector3.x, vector3.y);
-							float num5 = Mathf.Abs(num4 - hitPosition.y);
-							if (num5 < num3)
+							float curveY = 0.5f + NormalizeY(m_Curves[i].data[column], viewRange.x, viewRange.y);
+							float distance = Mathf.Abs(curveY - hitPosition.y);
+							if (distance < nearestDistance)
 							{
-								num = i;
-								num3 = num5;
+								nearestCurve = i;
+								nearestDistance = distance;
 							}
 						}
 					}
 				}
-				if (num >= 0)
+				if (nearestCurve >= 0)
 				{
-					m_Tooltip = Locale.Get(m_Curves[num].localeID) + "(" + m_Curves[num].data[num2] + ")";
+					m_Tooltip = Locale.Get(m_Curves[nearestCurve].localeID) + "(" + m_Curves[nearestCurve].data[column] + ")";
 				}
 				else
 				{
@@ -445,13 +444,13 @@ namespace ColossalFramework.UI
 
 		protected override void OnRebuildRenderData()
 		{
-			bool flag = font != null && font.isValid;
-			if (!flag)
+			bool fontValid = font != null && font.isValid;
+			if (!fontValid)
 			{
 				font = GetUIView().defaultFont;
 			}
-			bool flag2 = atlas != null && atlas.material != null && font != null && font.isValid && isVisible;
-			if (!flag2)
+			bool canRender = atlas != null && atlas.material != null && font != null && font.isValid && isVisible;
+			if (!canRender)
 			{
 				return;
 			}
@@ -467,8 +466,7 @@ namespace ColossalFramework.UI
 			}
 			else
 			{
-				UIRenderData item = UIRenderData.Obtain();
-				m_RenderData.Add(item);
+				m_RenderData.Add(UIRenderData.Obtain());
 			}
 			renderData.material = atlas.material;
 			textRenderData.material = atlas.material;
@@ -508,28 +506,28 @@ namespace ColossalFramework.UI
 			}
 			// The tick step is a power of ten no larger than half the span. Example: span 0..730
 			// gives log10(365) = 2.56, floored to 2, so a step of 100 and bounds 0..800.
-			float num = Mathf.Pow(10f, Mathf.FloorToInt(Mathf.Log10(0.5f * (themax - themin))));
-			if (MinDelta > 0f && MinDelta > num)
+			float step = Mathf.Pow(10f, Mathf.FloorToInt(Mathf.Log10(0.5f * (themax - themin))));
+			if (MinDelta > 0f && MinDelta > step)
 			{
-				num = MinDelta;
+				step = MinDelta;
 			}
-			float num2 = num * Mathf.FloorToInt(themin / num);
-			float num3 = num * Mathf.CeilToInt(themax / num);
+			float lower = step * Mathf.FloorToInt(themin / step);
+			float upper = step * Mathf.CeilToInt(themax / step);
 			// When the step would give more than MaxLabels - 1 intervals, it is multiplied up and
 			// the bounds recomputed. Example: 9 intervals with MaxLabels 4 gives a step three
 			// times larger.
 			if (MaxLabels >= 2)
 			{
-				int num4 = Mathf.CeilToInt((num3 - num2) / num);
-				if (num4 > MaxLabels - 1)
+				int intervals = Mathf.CeilToInt((upper - lower) / step);
+				if (intervals > MaxLabels - 1)
 				{
-					num *= Mathf.CeilToInt((float)num4 / (MaxLabels - 1));
-					num2 = num * Mathf.FloorToInt(themin / num);
-					num3 = num * Mathf.CeilToInt(themax / num);
+					step *= Mathf.CeilToInt((float)intervals / (MaxLabels - 1));
+					lower = step * Mathf.FloorToInt(themin / step);
+					upper = step * Mathf.CeilToInt(themax / step);
 				}
 			}
 			// Packs the lower bound, upper bound and step into x, y and z.
-			return new Vector3(num2, num3, num);
+			return new Vector3(lower, upper, step);
 		}
 
 		/// <summary>
@@ -545,12 +543,10 @@ namespace ColossalFramework.UI
 			{
 				return MIN_DATA;
 			}
-			DateTime dateTime = m_StartTime.AddYears(MIN_YEARS).AddMonths(MIN_MONTHS);
-			long num = dateTime.Ticks - m_StartTime.Ticks;
+			long minSpanTicks = m_StartTime.AddYears(MIN_YEARS).AddMonths(MIN_MONTHS).Ticks - m_StartTime.Ticks;
 			// The last curve defines the sampling interval; other curves are assumed to share it.
-			long num2 = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
-			int val = Mathf.CeilToInt((float)num / (float)num2);
-			return System.Math.Max(MIN_DATA, val);
+			long sampleTicks = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
+			return System.Math.Max(MIN_DATA, Mathf.CeilToInt((float)minSpanTicks / (float)sampleTicks));
 		}
 
 		/// <summary>
@@ -563,14 +559,14 @@ namespace ColossalFramework.UI
 			{
 				return new DateTime(1, 1, 1);
 			}
-			int val = System.Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
-			long num = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
-			return new DateTime(m_StartTime.Ticks + (val - 1) * num);
+			int sampleCount = System.Math.Max(GetMinDataPoints(), m_Curves[m_Curves.Count - 1].data.Length);
+			long sampleTicks = (m_EndTime.Ticks - m_StartTime.Ticks) / (m_Curves[m_Curves.Count - 1].data.Length - 1);
+			return new DateTime(m_StartTime.Ticks + (sampleCount - 1) * sampleTicks);
 		}
 
 		private void AddSolidQuad(Vector2 corner1, Vector2 corner2, Color32 col, PoolList<Vector3> vertices, PoolList<int> indices, PoolList<Vector2> uvs, PoolList<Color32> colors)
 		{
-			using (PoolList<Vector2> poolList = PoolList<Vector2>.Obtain())
+			using (PoolList<Vector2> quadUVs = PoolList<Vector2>.Obtain())
 			{
 				UITextureAtlas.SpriteInfo spriteInfo = this.spriteInfo;
 				if (spriteInfo == null)
@@ -580,11 +576,11 @@ namespace ColossalFramework.UI
 				Rect region = spriteInfo.region;
 				// UVs are taken from the inner half of the sprite region so edge filtering does
 				// not bleed into solid fills.
-				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
-				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
-				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
-				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
-				uvs.AddRange(poolList);
+				quadUVs.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				quadUVs.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				quadUVs.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				quadUVs.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				uvs.AddRange(quadUVs);
 				vertices.Add(new Vector3(corner1.x, corner1.y));
 				vertices.Add(new Vector3(corner2.x, corner1.y));
 				vertices.Add(new Vector3(corner2.x, corner2.y));
@@ -608,92 +604,89 @@ namespace ColossalFramework.UI
 			{
 				return;
 			}
-			Vector3 vector = CalculateViewRange(min, max);
-			float num = PixelsToUnits();
+			Vector3 viewRange = CalculateViewRange(min, max);
+			float pixelRatio = PixelsToUnits();
 			Vector2 maxSize = new Vector2(size.x, size.y);
-			Vector3 b = pivot.TransformToCenter(size, arbitraryPivotOffset) * num;
-			Vector3 a = num * size;
-			float num2 = size.x / size.y;
+			Vector3 centerOffset = pivot.TransformToCenter(size, arbitraryPivotOffset) * pixelRatio;
+			Vector3 scale = pixelRatio * size;
+			float aspect = size.x / size.y;
 			// The vertical axis width is divided by the aspect ratio so both axes look equally
 			// thick on screen.
-			Vector2 corner = new Vector2(-0.5f + m_GraphRect.xMin - num * AxesWidth / num2, -0.5f + m_GraphRect.yMin);
-			Vector2 corner2 = new Vector2(-0.5f + m_GraphRect.xMin + num * AxesWidth / num2, corner.y + m_GraphRect.height);
-			AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, AxesColor, vertices, indices, uvs, colors);
-			corner = new Vector2(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.yMin - num * AxesWidth);
-			corner2 = new Vector2(corner.x + m_GraphRect.width, -0.5f + m_GraphRect.yMin + num * AxesWidth);
-			AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, AxesColor, vertices, indices, uvs, colors);
-			using (UIFontRenderer uIFontRenderer = font.ObtainRenderer())
+			Vector2 corner1 = new Vector2(-0.5f + m_GraphRect.xMin - pixelRatio * AxesWidth / aspect, -0.5f + m_GraphRect.yMin);
+			Vector2 corner2 = new Vector2(-0.5f + m_GraphRect.xMin + pixelRatio * AxesWidth / aspect, corner1.y + m_GraphRect.height);
+			AddSolidQuad(Vector3.Scale(corner1, scale) + centerOffset, Vector3.Scale(corner2, scale) + centerOffset, AxesColor, vertices, indices, uvs, colors);
+			corner1 = new Vector2(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.yMin - pixelRatio * AxesWidth);
+			corner2 = new Vector2(corner1.x + m_GraphRect.width, -0.5f + m_GraphRect.yMin + pixelRatio * AxesWidth);
+			AddSolidQuad(Vector3.Scale(corner1, scale) + centerOffset, Vector3.Scale(corner2, scale) + centerOffset, AxesColor, vertices, indices, uvs, colors);
+			using (UIFontRenderer fontRenderer = font.ObtainRenderer())
 			{
-				int val;
-				if (vector.z > 0f)
+				int decimals;
+				if (viewRange.z > 0f)
 				{
 					// Decimal places follow the step size. Example: a step of 0.01 gives two
 					// decimals, and any step of 1 or more gives none.
-					val = System.Math.Max(0, Mathf.RoundToInt(Mathf.Log10(1f / vector.z)));
+					decimals = System.Math.Max(0, Mathf.RoundToInt(Mathf.Log10(1f / viewRange.z)));
 				}
 				else
 				{
-					val = 0;
+					decimals = 0;
 				}
-				float num3 = vector.x;
+				float labelValue = viewRange.x;
 				string text;
-				while (num3 <= vector.y)
+				while (labelValue <= viewRange.y)
 				{
-					text = num3.ToString("N" + val);
-					uIFontRenderer.textScale = 1f;
-					uIFontRenderer.vectorOffset = new Vector3(0f, (0f - height) * num * (0.5f - NormalizeY(num3, vector.x, vector.y)) + num * 8f, 0f);
-					uIFontRenderer.pixelRatio = num;
-					uIFontRenderer.maxSize = maxSize;
-					uIFontRenderer.defaultColor = TextColor;
-					uIFontRenderer.Render(text, textRenderData);
-					corner = new Vector2(-0.5f + m_GraphRect.xMin, NormalizeY(num3, vector.x, vector.y) - num * HelpAxesWidth);
-					corner2 = new Vector2(corner.x + m_GraphRect.width, NormalizeY(num3, vector.x, vector.y) + num * HelpAxesWidth);
-					AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, HelpAxesColor, vertices, indices, uvs, colors);
-					num3 += vector.z;
+					text = labelValue.ToString("N" + decimals);
+					fontRenderer.textScale = 1f;
+					fontRenderer.vectorOffset = new Vector3(0f, (0f - height) * pixelRatio * (0.5f - NormalizeY(labelValue, viewRange.x, viewRange.y)) + pixelRatio * 8f, 0f);
+					fontRenderer.pixelRatio = pixelRatio;
+					fontRenderer.maxSize = maxSize;
+					fontRenderer.defaultColor = TextColor;
+					fontRenderer.Render(text, textRenderData);
+					corner1 = new Vector2(-0.5f + m_GraphRect.xMin, NormalizeY(labelValue, viewRange.x, viewRange.y) - pixelRatio * HelpAxesWidth);
+					corner2 = new Vector2(corner1.x + m_GraphRect.width, NormalizeY(labelValue, viewRange.x, viewRange.y) + pixelRatio * HelpAxesWidth);
+					AddSolidQuad(Vector3.Scale(corner1, scale) + centerOffset, Vector3.Scale(corner2, scale) + centerOffset, HelpAxesColor, vertices, indices, uvs, colors);
+					labelValue += viewRange.z;
 				}
-				float num4 = num * width * (-0.5f + m_GraphRect.xMin);
-				float num5 = num * width * (-0.5f + m_GraphRect.xMax);
-				// Year labels need about 64 pixels each; num13 is how many years to skip between
+				float plotLeft = pixelRatio * width * (-0.5f + m_GraphRect.xMin);
+				float plotRight = pixelRatio * width * (-0.5f + m_GraphRect.xMax);
+				// Year labels need about 64 pixels each; yearStep is how many years to skip between
 				// labels so they do not overlap.
-				float num6 = 64f * num;
-				float num7 = StartTime.Ticks;
-				DateTime dateTime = GetVisibleEndTime();
-				float num8 = dateTime.Ticks;
-				DateTime dateTime2 = StartTime;
-				long num9 = dateTime2.AddYears(1).Ticks - StartTime.Ticks;
-				dateTime2 = dateTime;
-				long num10 = dateTime2.Ticks - StartTime.Ticks;
-				float num11 = (float)((double)num9 / (double)num10);
-				float num12 = Mathf.Lerp(num4, num5, num11) - num4;
-				int num13;
-				if ((double)num12 > 0.0001)
+				float minLabelSpacing = 64f * pixelRatio;
+				float startTicks = StartTime.Ticks;
+				DateTime visibleEnd = GetVisibleEndTime();
+				float endTicks = visibleEnd.Ticks;
+				long ticksPerYear = StartTime.AddYears(1).Ticks - StartTime.Ticks;
+				long visibleTicks = visibleEnd.Ticks - StartTime.Ticks;
+				float yearFraction = (float)((double)ticksPerYear / (double)visibleTicks);
+				float yearWidth = Mathf.Lerp(plotLeft, plotRight, yearFraction) - plotLeft;
+				int yearStep;
+				if (yearWidth > 0.0001)
 				{
-					num13 = Mathf.CeilToInt(num6 / num12);
+					yearStep = Mathf.CeilToInt(minLabelSpacing / yearWidth);
 				}
 				else
 				{
 					// A near-zero year width means one label at most.
-					num13 = 10000;
+					yearStep = 10000;
 				}
 				// Labels start at the first whole year after StartTime and stop at the visible end
 				// time.
-				for (int num14 = StartTime.Year + 1; num14 <= dateTime.Year; num14 += num13)
+				for (int year = StartTime.Year + 1; year <= visibleEnd.Year; year += yearStep)
 				{
-					dateTime2 = new DateTime(num14, 1, 1);
-					float num15 = dateTime2.Ticks;
-					float x = Mathf.Lerp(num4, num5, (num15 - num7) / (num8 - num7));
-					string str = num14.ToString();
-					uIFontRenderer.textScale = 1f;
-					uIFontRenderer.vectorOffset = new Vector3(x, height * num * -0.95f, 0f);
-					uIFontRenderer.pixelRatio = num;
-					uIFontRenderer.maxSize = maxSize;
-					uIFontRenderer.textAlign = UIHorizontalAlignment.Center;
-					uIFontRenderer.defaultColor = TextColor;
-					uIFontRenderer.Render(str, textRenderData);
-					float num16 = Mathf.Lerp(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.xMax, (num15 - num7) / (num8 - num7));
-					corner = new Vector2(num16 - num * HelpAxesWidth / num2, -0.5f + m_GraphRect.yMin);
-					corner2 = new Vector2(num16 + num * HelpAxesWidth / num2, corner.y + m_GraphRect.height);
-					AddSolidQuad(Vector3.Scale(corner, a) + b, Vector3.Scale(corner2, a) + b, HelpAxesColor, vertices, indices, uvs, colors);
+					float labelTicks = new DateTime(year, 1, 1).Ticks;
+					float x = Mathf.Lerp(plotLeft, plotRight, (labelTicks - startTicks) / (endTicks - startTicks));
+					string yearText = year.ToString();
+					fontRenderer.textScale = 1f;
+					fontRenderer.vectorOffset = new Vector3(x, height * pixelRatio * -0.95f, 0f);
+					fontRenderer.pixelRatio = pixelRatio;
+					fontRenderer.maxSize = maxSize;
+					fontRenderer.textAlign = UIHorizontalAlignment.Center;
+					fontRenderer.defaultColor = TextColor;
+					fontRenderer.Render(yearText, textRenderData);
+					float lineX = Mathf.Lerp(-0.5f + m_GraphRect.xMin, -0.5f + m_GraphRect.xMax, (labelTicks - startTicks) / (endTicks - startTicks));
+					corner1 = new Vector2(lineX - pixelRatio * HelpAxesWidth / aspect, -0.5f + m_GraphRect.yMin);
+					corner2 = new Vector2(lineX + pixelRatio * HelpAxesWidth / aspect, corner1.y + m_GraphRect.height);
+					AddSolidQuad(Vector3.Scale(corner1, scale) + centerOffset, Vector3.Scale(corner2, scale) + centerOffset, HelpAxesColor, vertices, indices, uvs, colors);
 				}
 			}
 		}
@@ -705,7 +698,7 @@ namespace ColossalFramework.UI
 			{
 				return;
 			}
-			using (PoolList<Vector2> poolList = PoolList<Vector2>.Obtain())
+			using (PoolList<Vector2> segmentUVs = PoolList<Vector2>.Obtain())
 			{
 				UITextureAtlas.SpriteInfo spriteInfo = this.spriteInfo;
 				if (spriteInfo == null)
@@ -713,42 +706,42 @@ namespace ColossalFramework.UI
 					return;
 				}
 				Rect region = spriteInfo.region;
-				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
-				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
-				poolList.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
-				poolList.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
-				poolList.Add(new Vector2(region.xMin, region.yMin));
-				poolList.Add(new Vector2(region.xMax, region.yMin));
-				poolList.Add(new Vector2(region.xMax, region.yMax));
-				poolList.Add(new Vector2(region.xMin, region.yMax));
-				Vector3 vector = default(Vector3);
-				Vector3 vector2 = default(Vector3);
-				Vector3 vector3 = CalculateViewRange(min, max);
+				segmentUVs.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				segmentUVs.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.75f * region.yMin + 0.25f * region.yMax));
+				segmentUVs.Add(new Vector2(0.25f * region.xMin + 0.75f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				segmentUVs.Add(new Vector2(0.75f * region.xMin + 0.25f * region.xMax, 0.25f * region.yMin + 0.75f * region.yMax));
+				segmentUVs.Add(new Vector2(region.xMin, region.yMin));
+				segmentUVs.Add(new Vector2(region.xMax, region.yMin));
+				segmentUVs.Add(new Vector2(region.xMax, region.yMax));
+				segmentUVs.Add(new Vector2(region.xMin, region.yMax));
+				Vector3 segmentStart = default(Vector3);
+				Vector3 segmentEnd = default(Vector3);
+				Vector3 viewRange = CalculateViewRange(min, max);
 				// Horizontal spacing per sample uses the padded count so every curve shares the
 				// same x scale.
-				float num = m_GraphRect.width / (float)(System.Math.Max(GetMinDataPoints(), curve.data.Length) - 1);
-				vector.x = -0.5f + m_GraphRect.xMin;
-				vector.y = NormalizeY(curve.data[0], vector3.x, vector3.y);
+				float stepX = m_GraphRect.width / (System.Math.Max(GetMinDataPoints(), curve.data.Length) - 1);
+				segmentStart.x = -0.5f + m_GraphRect.xMin;
+				segmentStart.y = NormalizeY(curve.data[0], viewRange.x, viewRange.y);
 				for (int i = 1; i < curve.data.Length; i++)
 				{
-					uvs.AddRange(poolList);
-					vector2.x = vector.x + num;
-					vector2.y = NormalizeY(curve.data[i], vector3.x, vector3.y);
-					float num2 = vector2.y - vector.y;
-					float num3 = Mathf.Sqrt(num * num + num2 * num2);
-					float num4 = PixelsToUnits();
-					Vector3 vector4 = num4 * size;
-					Vector3 vector5 = pivot.TransformToCenter(size, arbitraryPivotOffset) * num4;
-					float num5 = size.x / size.y;
-					Vector3 lhs = default(Vector3);
+					uvs.AddRange(segmentUVs);
+					segmentEnd.x = segmentStart.x + stepX;
+					segmentEnd.y = NormalizeY(curve.data[i], viewRange.x, viewRange.y);
+					float deltaY = segmentEnd.y - segmentStart.y;
+					float length = Mathf.Sqrt(stepX * stepX + deltaY * deltaY);
+					float pixelRatio = PixelsToUnits();
+					Vector3 scale = pixelRatio * size;
+					Vector3 centerOffset = pivot.TransformToCenter(size, arbitraryPivotOffset) * pixelRatio;
+					float aspect = size.x / size.y;
+					Vector3 perpendicular = default(Vector3);
 					// Offset perpendicular to the segment, with x divided by the aspect ratio so
 					// the drawn thickness is even in pixels.
-					lhs.x = num4 * curve.width * num2 / (num3 * num5);
-					lhs.y = (0f - num4) * curve.width * num / num3;
-					vertices.Add(Vector3.Scale(vector + lhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector2 + lhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector2 - lhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector - lhs, vector4) + vector5);
+					perpendicular.x = pixelRatio * curve.width * deltaY / (length * aspect);
+					perpendicular.y = (0f - pixelRatio) * curve.width * stepX / length;
+					vertices.Add(Vector3.Scale(segmentStart + perpendicular, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentEnd + perpendicular, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentEnd - perpendicular, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentStart - perpendicular, scale) + centerOffset);
 					indices.Add(vertices.Count - 4);
 					indices.Add(vertices.Count - 3);
 					indices.Add(vertices.Count - 2);
@@ -757,18 +750,18 @@ namespace ColossalFramework.UI
 					indices.Add(vertices.Count - 1);
 					// The segment quad gets the linear-space color while the joint square keeps
 					// the raw color.
-					Color32 item = (Color32)((Color)curve.color).linear;
-					colors.Add(item);
-					colors.Add(item);
-					colors.Add(item);
-					colors.Add(item);
+					Color32 segmentColor = (Color32)((Color)curve.color).linear;
+					colors.Add(segmentColor);
+					colors.Add(segmentColor);
+					colors.Add(segmentColor);
+					colors.Add(segmentColor);
 					// A square at each segment start covers the gaps between joined segments.
-					Vector3 mhs = new Vector3(num4 * curve.width / num5, 0f, 0f);
-					Vector3 rhs = new Vector3(0f, num4 * curve.width, 0f);
-					vertices.Add(Vector3.Scale(vector - mhs - rhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector + mhs - rhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector + mhs + rhs, vector4) + vector5);
-					vertices.Add(Vector3.Scale(vector - mhs + rhs, vector4) + vector5);
+					Vector3 jointHalfX = new Vector3(pixelRatio * curve.width / aspect, 0f, 0f);
+					Vector3 jointHalfY = new Vector3(0f, pixelRatio * curve.width, 0f);
+					vertices.Add(Vector3.Scale(segmentStart - jointHalfX - jointHalfY, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentStart + jointHalfX - jointHalfY, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentStart + jointHalfX + jointHalfY, scale) + centerOffset);
+					vertices.Add(Vector3.Scale(segmentStart - jointHalfX + jointHalfY, scale) + centerOffset);
 					indices.Add(vertices.Count - 4);
 					indices.Add(vertices.Count - 3);
 					indices.Add(vertices.Count - 2);
@@ -779,7 +772,7 @@ namespace ColossalFramework.UI
 					colors.Add(curve.color);
 					colors.Add(curve.color);
 					colors.Add(curve.color);
-					vector = vector2;
+					segmentStart = segmentEnd;
 				}
 			}
 		}
