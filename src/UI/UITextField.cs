@@ -2048,7 +2048,7 @@ namespace ColossalFramework.UI
                     {
                         // Each line is drawn on its own. Lines step down by m_LineHeight from the
                         // first visible line, and each line has its own alignment offset.
-                        var textSlice = textToRender.Substring(m_Lines[i], LineLenght(i));
+                        var textSlice = textToRender.Substring(m_Lines[i], LineLength(i));
                         var lineOffset = new Vector3(CalculateLineLeftOffset(i), -(i - m_LineScrollIndex) * m_LineHeight * pixelRatio);
                         var vectorOffset = offset + lineOffset;
                         textRenderer.vectorOffset = vectorOffset;
@@ -2122,9 +2122,9 @@ namespace ColossalFramework.UI
                 float right = 0f;
                 // A selection continuing past this line fills to the line's end. Otherwise the box
                 // stops at the selection end, no wider than the field.
-                if (m_SelectionEnd > m_Lines[line] + LineLenght(line))
+                if (m_SelectionEnd > m_Lines[line] + LineLength(line))
                 {
-                    right = start.x + offset + TextWidth(charIndex, m_Lines[line] + LineLenght(line));
+                    right = start.x + offset + TextWidth(charIndex, m_Lines[line] + LineLength(line));
                 }
                 else
                 {
@@ -2444,7 +2444,7 @@ namespace ColossalFramework.UI
         /// Returns the lenght of line in chars (including line breaks)
         /// </summary>
         /// <param name="line">Index of the line</param>
-        private int LineLenght(int line)
+        private int LineLength(int line)
         {
             // A line's length includes its trailing '\n'. The last line runs to the end of the
             // text. Out-of-range lines have length 0.
@@ -2513,7 +2513,7 @@ namespace ColossalFramework.UI
             for (; result < countLines; result++)
             {
                 //Checking that the index hasn't gone to the next line
-                if (index < m_Lines[result] + LineLenght(result))
+                if (index < m_Lines[result] + LineLength(result))
                 {
                     break;
                 }
@@ -2522,7 +2522,7 @@ namespace ColossalFramework.UI
 
             // When vertical movement left the cursor at the end of a wrapped line, its index
             // equals the next line's start. The flag keeps it on the earlier line.
-            if (cursor && m_CursorAtEndOfLine && index == m_Lines[result] && LineLenght(result) > 0)
+            if (cursor && m_CursorAtEndOfLine && index == m_Lines[result] && LineLength(result) > 0)
             {
                 return Mathf.Max(0, result - 1);
             }
@@ -2547,7 +2547,7 @@ namespace ColossalFramework.UI
                 return m_LeftOffset;
             }
 
-            var textWidth = TextWidth(m_Lines[line], m_Lines[line] + LineLenght(line));
+            var textWidth = TextWidth(m_Lines[line], m_Lines[line] + LineLength(line));
             var fieldSize = (size.x - padding.horizontal) * PixelsToUnits();
             var leftOffset = 0f;
 
@@ -2726,7 +2726,7 @@ namespace ColossalFramework.UI
             //Starting at the padding left border and line start and moving forward until we get to the destination position
             var traveledTo = padding.left + CalculateLineLeftOffset(line) / ratio;
             var index = m_Lines[line];
-            var indexBound = m_Lines[line] + LineLenght(line);
+            var indexBound = m_Lines[line] + LineLength(line);
             // Works in component units, the same units GetHorizontalPositionByIndex uses.
             for (; index < indexBound; index++)
             {
