@@ -447,8 +447,6 @@ namespace ColossalFramework.UI
                 return;
             }
 
-            UIRenderData textData;
-
             // Clears the existing text buffer, or obtains a new one and adds it to m_RenderData.
             if (this.textRenderData != null)
             {
@@ -456,8 +454,7 @@ namespace ColossalFramework.UI
             }
             else
             {
-                textData = UIRenderData.Obtain();
-                this.m_RenderData.Add(textData);
+                this.m_RenderData.Add(UIRenderData.Obtain());
             }
 
             var localRenderData = renderData;

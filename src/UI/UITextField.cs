@@ -1837,8 +1837,7 @@ namespace ColossalFramework.UI
             }
             else
             {
-                var testBuffer = UIRenderData.Obtain();
-                m_RenderData.Add(testBuffer);
+                m_RenderData.Add(UIRenderData.Obtain());
             }
             renderData.material = atlas.material;
             textRenderData.material = atlas.material;
