@@ -1998,14 +1998,14 @@ namespace ColossalFramework.UI
 
                         // The offset places the visible run centered or at the right edge. It
                         // never goes below 0, so overlong text starts at the left padding.
-                        var length = textToRender.Length > 0 ? TextWidth(m_ScrollIndex, m_Text.Length) : 0;
+                        var textWidth = textToRender.Length > 0 ? TextWidth(m_ScrollIndex, m_Text.Length) : 0;
                         if (horizontalAlignment == UIHorizontalAlignment.Center)
                         {
-                            m_LeftOffset = Mathf.Max(0, (renderableSize.x - length) * 0.5f);
+                            m_LeftOffset = Mathf.Max(0, (renderableSize.x - textWidth) * 0.5f);
                         }
                         else if (horizontalAlignment == UIHorizontalAlignment.Right)
                         {
-                            m_LeftOffset = Mathf.Max(0, renderableSize.x - length);
+                            m_LeftOffset = Mathf.Max(0, renderableSize.x - textWidth);
                         }
                         break;
                 }
@@ -2086,18 +2086,18 @@ namespace ColossalFramework.UI
             var start = (tl + new Vector3(padding.left, -padding.top)) * pixelRatio;
             var textSize = new Vector3(size.x - padding.horizontal, size.y - padding.vertical) * pixelRatio;
             // Lines scrolled off above the view are skipped.
-            var selectionStart = Mathf.Max(GetLineByIndex(m_SelectionStart), m_LineScrollIndex);
+            var firstLine = Mathf.Max(GetLineByIndex(m_SelectionStart), m_LineScrollIndex);
 
             //Clamping the selection end point inside visible lines
-            var selectionEnd = Mathf.Min(
+            var lastLine = Mathf.Min(
                 Mathf.FloorToInt((size.y - padding.vertical) / m_LineHeight) + m_LineScrollIndex,
                 m_Lines.Count - 1);
 
             // The last box is limited to the lines that fit in the field and to the line holding
             // the selection end.
-            selectionEnd = Mathf.Min(GetLineByIndex(m_SelectionEnd), selectionEnd);
+            lastLine = Mathf.Min(GetLineByIndex(m_SelectionEnd), lastLine);
 
-            for (var line = selectionStart; line <= selectionEnd; line++)
+            for (var line = firstLine; line <= lastLine; line++)
             {
                 var offset = CalculateLineLeftOffset(line);
                 var charIndex = m_Lines[line] + m_ScrollIndex;
