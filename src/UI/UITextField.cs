@@ -1094,7 +1094,7 @@ namespace ColossalFramework.UI
                 leftOffset += m_CharWidths[i] / ratio;
             }
             var tl = pivot.TransformToUpperLeft(size, arbitraryPivotOffset);
-            var tr = new Vector3(tl.x + padding.left, tl.y - padding.top);
+            var paddedTopLeft = new Vector3(tl.x + padding.left, tl.y - padding.top);
             var textOffset = leftOffset + m_LeftOffset / ratio + padding.left;
 
             var winWidthRatio = (view.uiCamera.pixelWidth * 1F) / view.fixedWidth;
@@ -1104,7 +1104,7 @@ namespace ColossalFramework.UI
             // WorldToScreenPoint counts Y from the bottom of the screen. Flipping it gives a
             // top-down Y for the composition position.
             p.y = Screen.height - p.y;
-            var pos = new Vector2(p.x + (tr.x + textOffset) * winWidthRatio, p.y + (tr.y + size.y * 1.5f) * winHeightRatio);
+            var pos = new Vector2(p.x + (paddedTopLeft.x + textOffset) * winWidthRatio, p.y + (paddedTopLeft.y + size.y * 1.5f) * winHeightRatio);
             Input.compositionCursorPos = pos;
         }
 
