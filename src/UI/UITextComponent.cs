@@ -103,8 +103,7 @@ namespace ColossalFramework.UI
 			// and only dynamic fonts subscribe.
 			if (!this.m_IsFontCallbackAssigned && (this.font != null))
 			{
-				UIDynamicFont font = this.font as UIDynamicFont;
-				if (font != null)
+				if (this.font is UIDynamicFont)
 				{
 					Font.textureRebuilt += new Action<Font>(this.OnFontTextureRebuilt);
 					this.m_IsFontCallbackAssigned = true;
@@ -116,8 +115,7 @@ namespace ColossalFramework.UI
 		{
 			if (this.m_IsFontCallbackAssigned && (this.font != null))
 			{
-				UIDynamicFont font = this.font as UIDynamicFont;
-				if (font != null)
+				if (this.font is UIDynamicFont)
 				{
 					// Delegates compare equal by target and method, so this new instance removes
 					// the earlier subscription.
@@ -131,13 +129,13 @@ namespace ColossalFramework.UI
 
 		protected virtual void RequestCharacterInfo()
 		{
-			UIDynamicFont font = this.font as UIDynamicFont;
-			if (((font != null) && UIFontManager.IsDirty(this.font)) && !string.IsNullOrEmpty(this.text))
+			UIDynamicFont dynamicFont = this.font as UIDynamicFont;
+			if (((dynamicFont != null) && UIFontManager.IsDirty(this.font)) && !string.IsNullOrEmpty(this.text))
 			{
-				float f = this.m_TextScale * this.GetTextScaleMultiplier();
+				float scale = this.m_TextScale * this.GetTextScaleMultiplier();
 				// Requested pixel size is rounded up: size 16 at scale 1.2 gives ceil(19.2) = 20.
-				int pixelRatio = Mathf.CeilToInt(((float) this.font.size) * f);
-				font.AddCharacterRequest(this.text, pixelRatio, FontStyle.Normal);
+				int fontSize = Mathf.CeilToInt(((float) this.font.size) * scale);
+				dynamicFont.AddCharacterRequest(this.text, fontSize, FontStyle.Normal);
 			}
 		}
 
@@ -172,12 +170,12 @@ namespace ColossalFramework.UI
 			{
 				if (this.m_Font == null)
 				{
-					UIView uIView = base.GetUIView();
-					if (uIView != null)
+					UIView view = base.GetUIView();
+					if (view != null)
 					{
 						// The view default is stored in m_Font. Later changes to the view's
 						// default font do not reach this component.
-						this.m_Font = uIView.defaultFont;
+						this.m_Font = view.defaultFont;
 					}
 				}
 				return this.m_Font;
