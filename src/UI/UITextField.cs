@@ -1094,7 +1094,7 @@ namespace ColossalFramework.UI
                 leftOffset += m_CharWidths[i] / ratio;
             }
             var tl = pivot.TransformToUpperLeft(size, arbitraryPivotOffset);
-            var tr = new Vector3(tl.x + padding.left, tl.y - padding.top);
+            var paddedTopLeft = new Vector3(tl.x + padding.left, tl.y - padding.top);
             var textOffset = leftOffset + m_LeftOffset / ratio + padding.left;
 
             var winWidthRatio = (view.uiCamera.pixelWidth * 1F) / view.fixedWidth;
@@ -1104,7 +1104,7 @@ namespace ColossalFramework.UI
             // WorldToScreenPoint counts Y from the bottom of the screen. Flipping it gives a
             // top-down Y for the composition position.
             p.y = Screen.height - p.y;
-            var pos = new Vector2(p.x + (tr.x + textOffset) * winWidthRatio, p.y + (tr.y + size.y * 1.5f) * winHeightRatio);
+            var pos = new Vector2(p.x + (paddedTopLeft.x + textOffset) * winWidthRatio, p.y + (paddedTopLeft.y + size.y * 1.5f) * winHeightRatio);
             Input.compositionCursorPos = pos;
         }
 
@@ -1837,8 +1837,7 @@ namespace ColossalFramework.UI
             }
             else
             {
-                var testBuffer = UIRenderData.Obtain();
-                m_RenderData.Add(testBuffer);
+                m_RenderData.Add(UIRenderData.Obtain());
             }
             renderData.material = atlas.material;
             textRenderData.material = atlas.material;
@@ -1999,14 +1998,14 @@ namespace ColossalFramework.UI
 
                         // The offset places the visible run centered or at the right edge. It
                         // never goes below 0, so overlong text starts at the left padding.
-                        var length = textToRender.Length > 0 ? TextWidth(m_ScrollIndex, m_Text.Length) : 0;
+                        var textWidth = textToRender.Length > 0 ? TextWidth(m_ScrollIndex, m_Text.Length) : 0;
                         if (horizontalAlignment == UIHorizontalAlignment.Center)
                         {
-                            m_LeftOffset = Mathf.Max(0, (renderableSize.x - length) * 0.5f);
+                            m_LeftOffset = Mathf.Max(0, (renderableSize.x - textWidth) * 0.5f);
                         }
                         else if (horizontalAlignment == UIHorizontalAlignment.Right)
                         {
-                            m_LeftOffset = Mathf.Max(0, renderableSize.x - length);
+                            m_LeftOffset = Mathf.Max(0, renderableSize.x - textWidth);
                         }
                         break;
                 }
@@ -2048,7 +2047,7 @@ namespace ColossalFramework.UI
                     {
                         // Each line is drawn on its own. Lines step down by m_LineHeight from the
                         // first visible line, and each line has its own alignment offset.
-                        var textSlice = textToRender.Substring(m_Lines[i], LineLenght(i));
+                        var textSlice = textToRender.Substring(m_Lines[i], LineLength(i));
                         var lineOffset = new Vector3(CalculateLineLeftOffset(i), -(i - m_LineScrollIndex) * m_LineHeight * pixelRatio);
                         var vectorOffset = offset + lineOffset;
                         textRenderer.vectorOffset = vectorOffset;
@@ -2087,18 +2086,18 @@ namespace ColossalFramework.UI
             var start = (tl + new Vector3(padding.left, -padding.top)) * pixelRatio;
             var textSize = new Vector3(size.x - padding.horizontal, size.y - padding.vertical) * pixelRatio;
             // Lines scrolled off above the view are skipped.
-            var selectionStart = Mathf.Max(GetLineByIndex(m_SelectionStart), m_LineScrollIndex);
+            var firstLine = Mathf.Max(GetLineByIndex(m_SelectionStart), m_LineScrollIndex);
 
             //Clamping the selection end point inside visible lines
-            var selectionEnd = Mathf.Min(
+            var lastLine = Mathf.Min(
                 Mathf.FloorToInt((size.y - padding.vertical) / m_LineHeight) + m_LineScrollIndex,
                 m_Lines.Count - 1);
 
             // The last box is limited to the lines that fit in the field and to the line holding
             // the selection end.
-            selectionEnd = Mathf.Min(GetLineByIndex(m_SelectionEnd), selectionEnd);
+            lastLine = Mathf.Min(GetLineByIndex(m_SelectionEnd), lastLine);
 
-            for (var line = selectionStart; line <= selectionEnd; line++)
+            for (var line = firstLine; line <= lastLine; line++)
             {
                 var offset = CalculateLineLeftOffset(line);
                 var charIndex = m_Lines[line] + m_ScrollIndex;
@@ -2122,9 +2121,9 @@ namespace ColossalFramework.UI
                 float right = 0f;
                 // A selection continuing past this line fills to the line's end. Otherwise the box
                 // stops at the selection end, no wider than the field.
-                if (m_SelectionEnd > m_Lines[line] + LineLenght(line))
+                if (m_SelectionEnd > m_Lines[line] + LineLength(line))
                 {
-                    right = start.x + offset + TextWidth(charIndex, m_Lines[line] + LineLenght(line));
+                    right = start.x + offset + TextWidth(charIndex, m_Lines[line] + LineLength(line));
                 }
                 else
                 {
@@ -2444,7 +2443,7 @@ namespace ColossalFramework.UI
         /// Returns the lenght of line in chars (including line breaks)
         /// </summary>
         /// <param name="line">Index of the line</param>
-        private int LineLenght(int line)
+        private int LineLength(int line)
         {
             // A line's length includes its trailing '\n'. The last line runs to the end of the
             // text. Out-of-range lines have length 0.
@@ -2513,7 +2512,7 @@ namespace ColossalFramework.UI
             for (; result < countLines; result++)
             {
                 //Checking that the index hasn't gone to the next line
-                if (index < m_Lines[result] + LineLenght(result))
+                if (index < m_Lines[result] + LineLength(result))
                 {
                     break;
                 }
@@ -2522,7 +2521,7 @@ namespace ColossalFramework.UI
 
             // When vertical movement left the cursor at the end of a wrapped line, its index
             // equals the next line's start. The flag keeps it on the earlier line.
-            if (cursor && m_CursorAtEndOfLine && index == m_Lines[result] && LineLenght(result) > 0)
+            if (cursor && m_CursorAtEndOfLine && index == m_Lines[result] && LineLength(result) > 0)
             {
                 return Mathf.Max(0, result - 1);
             }
@@ -2547,7 +2546,7 @@ namespace ColossalFramework.UI
                 return m_LeftOffset;
             }
 
-            var textWidth = TextWidth(m_Lines[line], m_Lines[line] + LineLenght(line));
+            var textWidth = TextWidth(m_Lines[line], m_Lines[line] + LineLength(line));
             var fieldSize = (size.x - padding.horizontal) * PixelsToUnits();
             var leftOffset = 0f;
 
@@ -2726,7 +2725,7 @@ namespace ColossalFramework.UI
             //Starting at the padding left border and line start and moving forward until we get to the destination position
             var traveledTo = padding.left + CalculateLineLeftOffset(line) / ratio;
             var index = m_Lines[line];
-            var indexBound = m_Lines[line] + LineLenght(line);
+            var indexBound = m_Lines[line] + LineLength(line);
             // Works in component units, the same units GetHorizontalPositionByIndex uses.
             for (; index < indexBound; index++)
             {
