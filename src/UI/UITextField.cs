@@ -2440,7 +2440,7 @@ namespace ColossalFramework.UI
         }
 
         /// <summary>
-        /// Returns the lenght of line in chars (including line breaks)
+        /// Returns the length of line in chars (including line breaks)
         /// </summary>
         /// <param name="line">Index of the line</param>
         private int LineLength(int line)
