@@ -18,31 +18,31 @@ namespace ColossalFramework.UI
     [ExecuteInEditMode]
     public class UIView : MonoBehaviour
     {
-        private static ForwardExceptionHandler jv;
+        private static ForwardExceptionHandler sEventExceptionForwarded;
         public static event ForwardExceptionHandler eventExceptionForwarded {
 
             add {
-                ForwardExceptionHandler handler2;
-                ForwardExceptionHandler handler = jv;
+                ForwardExceptionHandler previous;
+                ForwardExceptionHandler current = sEventExceptionForwarded;
                 // The field is swapped with compare-exchange and retried if another thread changed
                 // it between the read and the swap. Concurrent subscriptions are never lost. The
                 // render events below use the same loop.
                 do {
-                    handler2 = handler;
-                    ForwardExceptionHandler handler3 = (ForwardExceptionHandler) Delegate.Combine(handler2, value);
-                    handler = Interlocked.CompareExchange<ForwardExceptionHandler>(ref jv, handler3, handler2);
+                    previous = current;
+                    ForwardExceptionHandler updated = (ForwardExceptionHandler) Delegate.Combine(previous, value);
+                    current = Interlocked.CompareExchange<ForwardExceptionHandler>(ref sEventExceptionForwarded, updated, previous);
                 }
-                while (handler != handler2);
+                while (current != previous);
             }
             remove {
-                ForwardExceptionHandler handler2;
-                ForwardExceptionHandler handler = jv;
+                ForwardExceptionHandler previous;
+                ForwardExceptionHandler current = sEventExceptionForwarded;
                 do {
-                    handler2 = handler;
-                    ForwardExceptionHandler handler3 = (ForwardExceptionHandler) Delegate.Remove(handler2, value);
-                    handler = Interlocked.CompareExchange<ForwardExceptionHandler>(ref jv, handler3, handler2);
+                    previous = current;
+                    ForwardExceptionHandler updated = (ForwardExceptionHandler) Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange<ForwardExceptionHandler>(ref sEventExceptionForwarded, updated, previous);
                 }
-                while (handler != handler2);
+                while (current != previous);
             }
         }
         /// <summary>
@@ -2904,9 +2904,9 @@ namespace ColossalFramework.UI
                 // is already the top modal.
                 if (GetModalComponent() != exceptionPanel)
                 {
-                    if (UIView.jv != null)
+                    if (UIView.sEventExceptionForwarded != null)
                     {
-                        UIView.jv(exception);
+                        UIView.sEventExceptionForwarded(exception);
                     }
 
                     UIView.library.ShowModal("ExceptionPanel", UIView.OnExceptionClosed);
