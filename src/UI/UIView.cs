@@ -258,8 +258,8 @@ namespace ColossalFramework.UI
         /// <param name="manager">The UIView used for the rendering</param>
         public delegate void RenderCallback(UIView manager);
 
-        private static RenderCallback jw;
-        private static RenderCallback jx;
+        private static RenderCallback sEventBeforeRender;
+        private static RenderCallback sEventAfterRender;
         /// <summary>
         /// Event fired before every render cycle
         /// </summary>
@@ -267,27 +267,27 @@ namespace ColossalFramework.UI
         {
             add
             {
-                RenderCallback callback2;
-                RenderCallback callback = jw;
+                RenderCallback previous;
+                RenderCallback current = sEventBeforeRender;
                 do
                 {
-                    callback2 = callback;
-                    RenderCallback callback3 = (RenderCallback)Delegate.Combine((Delegate)callback2, (Delegate)value);
-                    callback = Interlocked.CompareExchange<RenderCallback>(ref jw, callback3, callback2);
+                    previous = current;
+                    RenderCallback updated = (RenderCallback)Delegate.Combine(previous, value);
+                    current = Interlocked.CompareExchange<RenderCallback>(ref sEventBeforeRender, updated, previous);
                 }
-                while (callback != callback2);
+                while (current != previous);
             }
             remove
             {
-                RenderCallback callback2;
-                RenderCallback callback = jw;
+                RenderCallback previous;
+                RenderCallback current = sEventBeforeRender;
                 do
                 {
-                    callback2 = callback;
-                    RenderCallback callback3 = (RenderCallback)Delegate.Remove((Delegate)callback2, (Delegate)value);
-                    callback = Interlocked.CompareExchange<RenderCallback>(ref jw, callback3, callback2);
+                    previous = current;
+                    RenderCallback updated = (RenderCallback)Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange<RenderCallback>(ref sEventBeforeRender, updated, previous);
                 }
-                while (callback != callback2);
+                while (current != previous);
             }
         }
         /// <summary>
@@ -297,27 +297,27 @@ namespace ColossalFramework.UI
         {
             add
             {
-                RenderCallback callback2;
-                RenderCallback callback = jx;
+                RenderCallback previous;
+                RenderCallback current = sEventAfterRender;
                 do
                 {
-                    callback2 = callback;
-                    RenderCallback callback3 = (RenderCallback)Delegate.Combine((Delegate)callback2, (Delegate)value);
-                    callback = Interlocked.CompareExchange<RenderCallback>(ref jx, callback3, callback2);
+                    previous = current;
+                    RenderCallback updated = (RenderCallback)Delegate.Combine(previous, value);
+                    current = Interlocked.CompareExchange<RenderCallback>(ref sEventAfterRender, updated, previous);
                 }
-                while (callback != callback2);
+                while (current != previous);
             }
             remove
             {
-                RenderCallback callback2;
-                RenderCallback callback = jx;
+                RenderCallback previous;
+                RenderCallback current = sEventAfterRender;
                 do
                 {
-                    callback2 = callback;
-                    RenderCallback callback3 = (RenderCallback)Delegate.Remove((Delegate)callback2, (Delegate)value);
-                    callback = Interlocked.CompareExchange<RenderCallback>(ref jx, callback3, callback2);
+                    previous = current;
+                    RenderCallback updated = (RenderCallback)Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange<RenderCallback>(ref sEventAfterRender, updated, previous);
                 }
-                while (callback != callback2);
+                while (current != previous);
             }
         }
 
@@ -2518,9 +2518,9 @@ namespace ColossalFramework.UI
         {
             // The before-render callbacks run outside the try. The after-render callbacks run in
             // finally, so they also fire on the early returns and on exceptions.
-            if (jw != null)
+            if (sEventBeforeRender != null)
             {
-                jw(this);
+                sEventBeforeRender(this);
             }
 
             try
@@ -2660,9 +2660,9 @@ namespace ColossalFramework.UI
             }
             finally
             {
-                if (jx != null)
+                if (sEventAfterRender != null)
                 {
-                    jx(this);
+                    sEventAfterRender(this);
                 }
             }
         }
