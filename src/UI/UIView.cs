@@ -1072,13 +1072,13 @@ namespace ColossalFramework.UI
                 Invalidate();
             }
 
-            var fY = GetScreenResolution();
+            var resolution = GetScreenResolution();
             // The resolution is compared with epsilon on the squared difference, so any pixel
             // change triggers the resize path.
-            if ((fY - m_CachedScreenResolution).sqrMagnitude > float.Epsilon)
+            if ((resolution - m_CachedScreenResolution).sqrMagnitude > float.Epsilon)
             {
-                OnResolutionChanged(m_CachedScreenResolution, fY);
-                m_CachedScreenResolution = fY;
+                OnResolutionChanged(m_CachedScreenResolution, resolution);
+                m_CachedScreenResolution = resolution;
             }
         }
 
@@ -1206,10 +1206,10 @@ namespace ColossalFramework.UI
 
                 for (int i = 0; i < tlcs.Count; ++i)
                 {
-                    UIComponent uicomponent = tlcs[i].Find(searchName);
-                    if (uicomponent != null)
+                    UIComponent found = tlcs[i].Find(searchName);
+                    if (found != null)
                     {
-                        return uicomponent;
+                        return found;
                     }
                 }
             }
@@ -1354,7 +1354,7 @@ namespace ColossalFramework.UI
         /// <param name="list">The top level list to process</param>
         private void UpdateRenderOrder(PoolList<UIComponent> list)
         {
-            int num = 0;
+            int order = 0;
 
             for (int i = 0; i < list.Count; ++i)
             {
@@ -1362,7 +1362,7 @@ namespace ColossalFramework.UI
 
                 if (topLevel.parent == null)
                 {
-                    topLevel.SetRenderOrder(ref num);
+                    topLevel.SetRenderOrder(ref order);
                 }
             }
         }
@@ -1698,19 +1698,19 @@ namespace ColossalFramework.UI
                 Vector3[] corners = GetCorners();
                 // Corners 0 and 3 are top-left and bottom-left, so this is the view's height in
                 // world units. That height pairs with the camera's vertical field of view.
-                float width = Vector3.Distance(corners[3], corners[0]);
+                float height = Vector3.Distance(corners[3], corners[0]);
                 // This is the distance at which that height fills the view. Example: a height of 2
                 // units at 60° gives 2 / (2·tan 30°) ≈ 1.732.
-                float distance = width / (2f * Mathf.Tan(fov / 2f));
+                float distance = height / (2f * Mathf.Tan(fov / 2f));
 
                 // Move the camera back
-                Vector3 offset = transform.TransformDirection(Vector3.back) * distance;
+                Vector3 cameraOffset = transform.TransformDirection(Vector3.back) * distance;
 
                 // The far plane is only ever pushed out, to twice the camera distance. A larger
                 // existing value is kept.
                 camera.farClipPlane = Mathf.Max(distance * 2f, camera.farClipPlane);
 
-                offsetCenterPoint += offset;
+                offsetCenterPoint += cameraOffset;
             }
 
             // If the screen height is odd, the camera needs to be shifted by half a pixel for all even sized controls
@@ -2133,16 +2133,16 @@ namespace ColossalFramework.UI
                     return null;
                 }
 
-                Cache vector;
-                if (m_Cache.TryGetValue(baseMaterial, out vector))
+                Cache cache;
+                if (m_Cache.TryGetValue(baseMaterial, out cache))
                 {
-                    return vector.Obtain();
+                    return cache.Obtain();
                 }
 
-                vector = new Cache(baseMaterial);
-                m_Cache[baseMaterial] = vector;
+                cache = new Cache(baseMaterial);
+                m_Cache[baseMaterial] = cache;
 
-                return vector.Obtain();
+                return cache.Obtain();
             }
 
             public static void Reset()
@@ -2218,16 +2218,16 @@ namespace ColossalFramework.UI
                     // clear everything but the first instance, which was provided
                     for (int i = 1; i < m_Instances.Count; ++i)
                     {
-                        Material result = m_Instances[i];
-                        if (result != null)
+                        Material instance = m_Instances[i];
+                        if (instance != null)
                         {
                             if (Application.isPlaying)
                             {
-                                Destroy(result);
+                                Destroy(instance);
                             }
                             else
                             {
-                                DestroyImmediate(result);
+                                DestroyImmediate(instance);
                             }
                         }
                     }
@@ -2302,7 +2302,7 @@ namespace ColossalFramework.UI
         {
             // The normal faces the buffer's -Z, toward the camera, and the tangent follows +X with
             // handedness -1. Every vertex of the buffer gets the same values.
-            Vector3 normalized = buffer.trs.MultiplyVector(Vector3.back).normalized;
+            Vector3 normal = buffer.trs.MultiplyVector(Vector3.back).normalized;
 
             // tangent is a directional vector (xyz) and has also a "handedness" (w)
             Vector4 tangent = (Vector4)buffer.trs.MultiplyVector(Vector3.right).normalized;
@@ -2310,7 +2310,7 @@ namespace ColossalFramework.UI
 
             for (int i = 0; i < buffer.vertices.Count; ++i)
             {
-                buffer.normals.Add(normalized);
+                buffer.normals.Add(normal);
                 buffer.tangents.Add(tangent);
             }
         }
@@ -2359,14 +2359,14 @@ namespace ColossalFramework.UI
 
         private Material[] GatherMaterials()
         {
-            int materialIndex = 3000;
+            int renderQueue = 3000;
             MaterialCache.Reset();
 
-            int validationMask = m_DrawCallBuffers.Matching(buff => buff != null && buff.material != null);
+            int materialCount = m_DrawCallBuffers.Matching(buff => buff != null && buff.material != null);
 
             int count = 0;
 
-            var materials = TempArray<Material>.Obtain(validationMask);
+            var materials = TempArray<Material>.Obtain(materialCount);
             for (int i = 0; i < m_DrawCallBuffers.Count; ++i)
             {
                 if (m_DrawCallBuffers[i].material == null)
@@ -2381,7 +2381,7 @@ namespace ColossalFramework.UI
                 Material material = MaterialCache.Lookup(m_DrawCallBuffers[i].material); // Uses a material cache here to get around the fact that Unity screws up rendering if two adjacent draw calls use the exact same material
                 // Render queues rise by one per non-null material in buffer order. In the example
                 // above they are 3000, 3001 and 3002, so the draw order follows the submesh order.
-                material.renderQueue = materialIndex++;
+                material.renderQueue = renderQueue++;
 
                 materials[count++] = material;
             }
