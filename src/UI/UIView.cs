@@ -1727,7 +1727,7 @@ namespace ColossalFramework.UI
 
             // The position is written only when it moved by more than epsilon, to avoid needless
             // transform changes. The flag is cleared after the check either way.
-            if (((Vector3)camera.transform.localPosition - offsetCenterPoint).sqrMagnitude > float.Epsilon)
+            if ((camera.transform.localPosition - offsetCenterPoint).sqrMagnitude > float.Epsilon)
             {
                 camera.transform.localPosition = offsetCenterPoint;
             }
@@ -2305,7 +2305,7 @@ namespace ColossalFramework.UI
             Vector3 normal = buffer.trs.MultiplyVector(Vector3.back).normalized;
 
             // tangent is a directional vector (xyz) and has also a "handedness" (w)
-            Vector4 tangent = (Vector4)buffer.trs.MultiplyVector(Vector3.right).normalized;
+            Vector4 tangent = buffer.trs.MultiplyVector(Vector3.right).normalized;
             tangent.w = -1.0f;
 
             for (int i = 0; i < buffer.vertices.Count; ++i)
