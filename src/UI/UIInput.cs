@@ -163,9 +163,9 @@ namespace ColossalFramework.UI
 
             if (inputTranslator == null)
             {
-                var att = GetComponents(typeof(MonoBehaviour))
+                var translatorComponent = GetComponents(typeof(MonoBehaviour))
                     .Where(c => typeof(IInputTranslator).IsAssignableFrom(c.GetType())).FirstOrDefault();
-                inputTranslator = att as IInputTranslator;
+                inputTranslator = translatorComponent as IInputTranslator;
             }
         }
         public void Update()
@@ -271,8 +271,8 @@ namespace ColossalFramework.UI
             var mousePosition = m_Translator.GetMousePosition();
 
             // see if it is outside the UI camera region:
-            var offset = uiCamera.ScreenToViewportPoint(mousePosition);
-            if (offset.x < 0f || offset.x > 1f || offset.y < 0f || offset.y > 1f)
+            var viewportPoint = uiCamera.ScreenToViewportPoint(mousePosition);
+            if (viewportPoint.x < 0f || viewportPoint.x > 1f || viewportPoint.y < 0f || viewportPoint.y > 1f)
             {
                 return;
             }
@@ -281,7 +281,7 @@ namespace ColossalFramework.UI
 
             using (var hits = view.RaycastAll(ray))
             {
-                m_HoveredComponent = ClipCast(hits);
+                m_HoveredComponent = GetTopmostHitComponent(hits);
             }
 
             m_MouseHandler.ProcessInput(m_Translator, ray, m_HoveredComponent, m_RetainFocus);
@@ -319,13 +319,13 @@ namespace ColossalFramework.UI
         /// <summary>
         /// This function is used when checking for raycast components for mouse events
         /// </summary>
-        private UIComponent ClipCast(IList<UIHitInfo> hits)
+        private UIComponent GetTopmostHitComponent(IList<UIHitInfo> hits)
         {
             if (hits == null || hits.Count == 0)
             {
                 return null;
             }
-            UIComponent previous = null;
+            UIComponent topmost = null;
             var modal = UIView.GetModalComponent();
             for (var i = hits.Count - 1; i >= 0; --i)
             {
@@ -340,14 +340,14 @@ namespace ColossalFramework.UI
                 {
                     if (IsInsideClippingRegion(hit, comp))
                     {
-                        if (previous == null || comp.renderOrder > previous.renderOrder)
+                        if (topmost == null || comp.renderOrder > topmost.renderOrder)
                         {
-                            previous = comp;
+                            topmost = comp;
                         }
                     }
                 }
             }
-            return previous;
+            return topmost;
         }
         private bool ProcessKeyboard()
         {
