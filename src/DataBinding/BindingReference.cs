@@ -29,7 +29,7 @@ namespace ColossalFramework.DataBinding
 		[UnityEngine.SerializeField] protected string m_UserData = ""; //! search string: the tag for FindByTag, the property name for FindBySingleton, the entry name for FindByLibraryPanel
 		[UnityEngine.SerializeField] protected BindingType m_BindingType = BindingType.Reference;
 		[UnityEngine.SerializeField] protected SearchMode m_SearchMode = SearchMode.FindByTag;
-		[UnityEngine.SerializeField] protected Component  m_Component = (Component)null;
+		[UnityEngine.SerializeField] protected Component  m_Component = null;
 		[UnityEngine.SerializeField] protected string m_TypeName = "";
 		[UnityEngine.SerializeField] protected string m_MemberName;				/* need this to be serialized so we can edit it in ObjectSelector */
 
@@ -105,7 +105,7 @@ namespace ColossalFramework.DataBinding
 				// else.
 				PropertyInfo p = this.type.GetProperty(this.searchString, BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
 				if (p != null)
-					return (Component)p.GetValue( (object)null, (object[])null);
+					return (Component)p.GetValue( null, null);
 		    }
 			else if( m_SearchMode == BindingReference.SearchMode.FindByLibraryPanel) {
 				if (UIView.library != null)				{
