@@ -72,20 +72,20 @@ namespace ColossalFramework.DataBinding
 				// never applies then.
 				if(!updateUIHidden)
 				{
-					bool flag = false;
+					bool visible = false;
 					if (m_SourceUIComponent != null)
 					{
-						flag |= m_SourceUIComponent.isVisible;
+						visible |= m_SourceUIComponent.isVisible;
 					}
 					if (m_TargetUIComponent != null)
 					{
-						flag |= m_TargetUIComponent.isVisible;
+						visible |= m_TargetUIComponent.isVisible;
 					}
 					if(m_SourceUIComponent == null || m_TargetUIComponent == null)
 					{
-						flag = true;
+						visible = true;
 					}
-					if(!flag)
+					if(!visible)
 					{
 						return;
 					}
