@@ -64,18 +64,18 @@ namespace ColossalFramework.DataBinding {
                     }
                     else {
                         try {
-                            MethodInfo methodInfo = this.m_EventField.FieldType.GetMethod("Invoke");
+                            MethodInfo invokeMethod = this.m_EventField.FieldType.GetMethod("Invoke");
 
-                            ParameterInfo[] eventParameters = methodInfo.GetParameters();
-                            ParameterInfo[] eventHandlerInfo = method.GetParameters();
+                            ParameterInfo[] eventParameters = invokeMethod.GetParameters();
+                            ParameterInfo[] handlerParameters = method.GetParameters();
 
-                            if (eventParameters.Length == eventHandlerInfo.Length) {
+                            if (eventParameters.Length == handlerParameters.Length) {
                                 // The final true makes CreateDelegate throw on a signature
                                 // mismatch, which the catch below turns into a logged error rather
                                 // than a silent null.
                                 this.m_EventDelegate = Delegate.CreateDelegate(this.m_EventField.FieldType, this.m_TargetComponent, method, true);
                             }
-                            else if (eventParameters.Length > 0 && eventHandlerInfo.Length == 0) {
+                            else if (eventParameters.Length > 0 && handlerParameters.Length == 0) {
                                 this.m_EventDelegate = this.CreateDynamicWrapper(this.m_TargetComponent, this.m_EventField.FieldType, eventParameters, method);
                             }
                             else {
@@ -105,9 +105,9 @@ namespace ColossalFramework.DataBinding {
                 // The flag is cleared first; field and delegate are read before being nulled, so
                 // Remove takes out exactly the instance added in Bind.
                 this.m_IsBound = false;
-                Delegate value = (Delegate)this.m_EventField.GetValue(this.m_SourceComponent);
-                Delegate value2 = Delegate.Remove(value, this.m_EventDelegate);
-                this.m_EventField.SetValue(this.m_SourceComponent, value2);
+                Delegate handlers = (Delegate)this.m_EventField.GetValue(this.m_SourceComponent);
+                Delegate remaining = Delegate.Remove(handlers, this.m_EventDelegate);
+                this.m_EventField.SetValue(this.m_SourceComponent, remaining);
                 this.m_EventField = null;
                 this.m_EventDelegate = null;
                 this.m_SourceComponent = null;
