@@ -610,26 +610,26 @@ namespace ColossalFramework.UI
 			// The minimum size only matters if measuring is skipped; the measured size replaces
 			// it. For example, text 80x20 with padding 4 on every side gives 88x28 before it is
 			// compared with the foreground sprite.
-			Vector2 vector = this.minimumSize;
-			using (UIFontRenderer uIFontRenderer = this.ObtainTextRenderer())
+			Vector2 buttonSize = this.minimumSize;
+			using (UIFontRenderer fontRenderer = this.ObtainTextRenderer())
 			{
-				Vector2 vector2 = uIFontRenderer.MeasureString(this.m_Text);
-				vector = new Vector2(vector2.x + (float)this.textPadding.horizontal, vector2.y + (float)this.textPadding.vertical);
+				Vector2 textSize = fontRenderer.MeasureString(this.m_Text);
+				buttonSize = new Vector2(textSize.x + (float)this.textPadding.horizontal, textSize.y + (float)this.textPadding.vertical);
 			}
 			Vector2 foregroundRenderSize = this.GetForegroundRenderSize(this.GetForegroundSprite());
 			// Each axis takes the larger of text size and sprite size, so the foreground sprite is
 			// never cropped.
-			vector = Vector2.Max(vector, foregroundRenderSize);
-			this.size = vector;
+			buttonSize = Vector2.Max(buttonSize, foregroundRenderSize);
+			this.size = buttonSize;
 		}
 
 		public override void OnEnable()
 		{
 			base.OnEnable();
-			bool flag = this.m_Font != null && this.m_Font.isValid;
+			bool hasValidFont = this.m_Font != null && this.m_Font.isValid;
 			// Only in play mode, so editing a button does not write the default font into its
 			// saved data.
-			if (Application.isPlaying && !flag)
+			if (Application.isPlaying && !hasValidFont)
 			{
 				this.m_Font = base.GetUIView().defaultFont;
 			}
@@ -671,12 +671,12 @@ namespace ColossalFramework.UI
 				// Group members are looked for among the siblings under this button's parent and
 				// their children, not across the whole UI. Each one is reset to Normal so only the
 				// clicked button keeps its look.
-				UIButton[] componentsInChildren = base.transform.parent.GetComponentsInChildren<UIButton>();
-				foreach (UIButton uIButton in componentsInChildren)
+				UIButton[] buttons = base.transform.parent.GetComponentsInChildren<UIButton>();
+				foreach (UIButton button in buttons)
 				{
-					if (uIButton != this && uIButton.group == this.group && uIButton != this && uIButton != this)
+					if (button != this && button.group == this.group && button != this && button != this)
 					{
-						uIButton.state = UIButton.ButtonState.Normal;
+						button.state = UIButton.ButtonState.Normal;
 					}
 				}
 				// When the group is an ancestor the click already bubbles up to it, so it is
@@ -833,15 +833,15 @@ namespace ColossalFramework.UI
 			// Text uses the atlas material, and the dynamic font renderer writes its sprites into
 			// the main buffer.
 			this.textRenderData.material = this.atlas.material;
-			using (UIFontRenderer uIFontRenderer = this.ObtainTextRenderer())
+			using (UIFontRenderer fontRenderer = this.ObtainTextRenderer())
 			{
-				UIDynamicFont.DynamicFontRenderer dynamicFontRenderer = uIFontRenderer as UIDynamicFont.DynamicFontRenderer;
+				UIDynamicFont.DynamicFontRenderer dynamicFontRenderer = fontRenderer as UIDynamicFont.DynamicFontRenderer;
 				if (dynamicFontRenderer != null)
 				{
 					dynamicFontRenderer.spriteAtlas = this.atlas;
 					dynamicFontRenderer.spriteBuffer = this.renderData;
 				}
-				uIFontRenderer.Render(this.m_Text, this.textRenderData);
+				fontRenderer.Render(this.m_Text, this.textRenderData);
 			}
 		}
 
@@ -892,13 +892,13 @@ namespace ColossalFramework.UI
 
 		private Vector3 GetVertAlignOffset(UIFontRenderer fontRenderer)
 		{
-			float num = this.PixelsToUnits();
-			Vector2 vector = fontRenderer.MeasureString(this.m_Text) * num;
+			float pixelRatio = this.PixelsToUnits();
+			Vector2 textSize = fontRenderer.MeasureString(this.m_Text) * pixelRatio;
 			Vector3 vectorOffset = fontRenderer.vectorOffset;
-			float num2 = (this.height - (float)this.textPadding.vertical) * num;
+			float availableHeight = (this.height - (float)this.textPadding.vertical) * pixelRatio;
 			// If the text is at least as tall as the space left after padding it stays
 			// top-aligned, so it is never pushed above the top edge.
-			if (vector.y >= num2)
+			if (textSize.y >= availableHeight)
 			{
 				return vectorOffset;
 			}
@@ -907,10 +907,10 @@ namespace ColossalFramework.UI
 			case UIVerticalAlignment.Middle:
 				// Example: 40 units of space and 16 units of text moves the text down 12 for
 				// Middle and 24 for Bottom.
-				vectorOffset.y -= (num2 - vector.y) * 0.5f;
+				vectorOffset.y -= (availableHeight - textSize.y) * 0.5f;
 				break;
 			case UIVerticalAlignment.Bottom:
-				vectorOffset.y -= num2 - vector.y;
+				vectorOffset.y -= availableHeight - textSize.y;
 				break;
 			}
 			return vectorOffset;
@@ -942,41 +942,41 @@ namespace ColossalFramework.UI
 		/// <returns>A UIFontRenderer instance.</returns>
 		private UIFontRenderer ObtainTextRenderer()
 		{
-			Vector2 a = this.size - new Vector2((float)this.textPadding.horizontal, (float)this.textPadding.vertical);
+			Vector2 paddedSize = this.size - new Vector2((float)this.textPadding.horizontal, (float)this.textPadding.vertical);
 			// When auto-sizing the text is measured without limits (about int.MaxValue per axis),
 			// so it is never wrapped or clipped to the current size.
-			Vector2 vector = this.autoSize ? (Vector2.one * 2.1474836E+09f) : a;
-			float num = this.PixelsToUnits();
+			Vector2 maxSize = this.autoSize ? (Vector2.one * 2.1474836E+09f) : paddedSize;
+			float pixelRatio = this.PixelsToUnits();
 			// Starts at the upper-left corner after padding, in world units; top padding is
 			// negated because y points up.
-			Vector3 vector2 = (this.pivot.TransformToUpperLeft(this.size, this.arbitraryPivotOffset) + new Vector3((float)this.textPadding.left, (float)(-(float)this.textPadding.top))) * num;
+			Vector3 textOffset = (this.pivot.TransformToUpperLeft(this.size, this.arbitraryPivotOffset) + new Vector3((float)this.textPadding.left, -(float)this.textPadding.top)) * pixelRatio;
 			Color32 defaultColor = this.ApplyOpacity(this.GetTextColorForState());
-			UIFontRenderer uIFontRenderer = this.font.ObtainRenderer();
-			uIFontRenderer.wordWrap = this.wordWrap;
-			uIFontRenderer.multiLine = true;
-			uIFontRenderer.maxSize = vector;
-			uIFontRenderer.pixelRatio = num;
-			uIFontRenderer.textScale = this.textScale;
-			uIFontRenderer.vectorOffset = vector2;
-			uIFontRenderer.textAlign = this.textHorizontalAlignment;
-			uIFontRenderer.processMarkup = this.processMarkup;
-			uIFontRenderer.defaultColor = defaultColor;
-			uIFontRenderer.bottomColor = (this.useGradient ? new Color32?(this.GetBottomColorForState()) : null);
-			uIFontRenderer.overrideMarkupColors = false;
-			uIFontRenderer.opacity = this.CalculateOpacity();
-			uIFontRenderer.shadow = this.useDropShadow;
-			uIFontRenderer.shadowColor = this.dropShadowColor;
-			uIFontRenderer.shadowOffset = this.dropShadowOffset;
-			uIFontRenderer.outline = this.useOutline;
-			uIFontRenderer.outlineSize = this.outlineSize;
-			uIFontRenderer.outlineColor = this.outlineColor;
+			UIFontRenderer fontRenderer = this.font.ObtainRenderer();
+			fontRenderer.wordWrap = this.wordWrap;
+			fontRenderer.multiLine = true;
+			fontRenderer.maxSize = maxSize;
+			fontRenderer.pixelRatio = pixelRatio;
+			fontRenderer.textScale = this.textScale;
+			fontRenderer.vectorOffset = textOffset;
+			fontRenderer.textAlign = this.textHorizontalAlignment;
+			fontRenderer.processMarkup = this.processMarkup;
+			fontRenderer.defaultColor = defaultColor;
+			fontRenderer.bottomColor = (this.useGradient ? new Color32?(this.GetBottomColorForState()) : null);
+			fontRenderer.overrideMarkupColors = false;
+			fontRenderer.opacity = this.CalculateOpacity();
+			fontRenderer.shadow = this.useDropShadow;
+			fontRenderer.shadowColor = this.dropShadowColor;
+			fontRenderer.shadowOffset = this.dropShadowOffset;
+			fontRenderer.outline = this.useOutline;
+			fontRenderer.outlineSize = this.outlineSize;
+			fontRenderer.outlineColor = this.outlineColor;
 			// Vertical alignment needs the measured text, so it is applied last, after every other
 			// setting that affects measuring.
 			if (!this.autoSize && this.m_TextVerticalAlign != UIVerticalAlignment.Top)
 			{
-				uIFontRenderer.vectorOffset = this.GetVertAlignOffset(uIFontRenderer);
+				fontRenderer.vectorOffset = this.GetVertAlignOffset(fontRenderer);
 			}
-			return uIFontRenderer;
+			return fontRenderer;
 		}
 	}
 }
