@@ -674,7 +674,7 @@ namespace ColossalFramework.UI
 				UIButton[] buttons = base.transform.parent.GetComponentsInChildren<UIButton>();
 				foreach (UIButton button in buttons)
 				{
-					if (button != this && button.group == this.group && button != this && button != this)
+					if (button != this && button.group == this.group)
 					{
 						button.state = UIButton.ButtonState.Normal;
 					}
