@@ -510,25 +510,19 @@ namespace ColossalFramework.UI
 
 		protected internal override Color32 GetActiveColor()
 		{
-			Color32 result;
 			// Normal and any value outside the enum fall back to the base colour.
 			switch (this.state)
 			{
 			case UIButton.ButtonState.Focused:
-				result = this.focusedColor;
-				return result;
+				return this.focusedColor;
 			case UIButton.ButtonState.Hovered:
-				result = this.hoveredColor;
-				return result;
+				return this.hoveredColor;
 			case UIButton.ButtonState.Pressed:
-				result = this.pressedColor;
-				return result;
+				return this.pressedColor;
 			case UIButton.ButtonState.Disabled:
-				result = this.disabledColor;
-				return result;
+				return this.disabledColor;
 			default:
-				result = this.color;
-				return result;
+				return this.color;
 			}
 		}
 
@@ -827,8 +821,7 @@ namespace ColossalFramework.UI
 			{
 				// The new buffer goes into the render data list, and textRenderData is then
 				// expected to return it.
-				UIRenderData item = UIRenderData.Obtain();
-				this.m_RenderData.Add(item);
+				this.m_RenderData.Add(UIRenderData.Obtain());
 			}
 			// Text uses the atlas material, and the dynamic font renderer writes its sprites into
 			// the main buffer.
