@@ -28,29 +28,29 @@ namespace ColossalFramework.UI
             // not lost.
             add
             {
-                PropertyChangedEventHandler<bool> handler2;
+                PropertyChangedEventHandler<bool> previous;
                 PropertyChangedEventHandler<bool> current = this.checkChangedHandler;
                 do
                 {
-                    handler2 = current;
-                    PropertyChangedEventHandler<bool> handler3 = (PropertyChangedEventHandler<bool>) Delegate.Combine(handler2, value);
-                    current = Interlocked.CompareExchange<PropertyChangedEventHandler<bool>>(ref this.checkChangedHandler, handler3, handler2);
+                    previous = current;
+                    PropertyChangedEventHandler<bool> updated = (PropertyChangedEventHandler<bool>) Delegate.Combine(previous, value);
+                    current = Interlocked.CompareExchange<PropertyChangedEventHandler<bool>>(ref this.checkChangedHandler, updated, previous);
                 }
-                while (current != handler2);
+                while (current != previous);
             }
             // Same retry loop for removal; removing a handler that is not present leaves the list
             // as it was.
             remove
             {
-                PropertyChangedEventHandler<bool> handler2;
+                PropertyChangedEventHandler<bool> previous;
                 PropertyChangedEventHandler<bool> current = this.checkChangedHandler;
                 do
                 {
-                    handler2 = current;
-                    PropertyChangedEventHandler<bool> handler3 = (PropertyChangedEventHandler<bool>) Delegate.Remove(handler2, value);
-                    current = Interlocked.CompareExchange<PropertyChangedEventHandler<bool>>(ref this.checkChangedHandler, handler3, handler2);
+                    previous = current;
+                    PropertyChangedEventHandler<bool> updated = (PropertyChangedEventHandler<bool>) Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange<PropertyChangedEventHandler<bool>>(ref this.checkChangedHandler, updated, previous);
                 }
-                while (current != handler2);
+                while (current != previous);
             }
         }
 
@@ -58,27 +58,27 @@ namespace ColossalFramework.UI
         {
             add
             {
-                PropertyChangedEventHandler<bool> handler2;
+                PropertyChangedEventHandler<bool> previous;
                 PropertyChangedEventHandler<bool> current = this.readOnlyChangedHandler;
                 do
                 {
-                    handler2 = current;
-                    PropertyChangedEventHandler<bool> handler3 = (PropertyChangedEventHandler<bool>) Delegate.Combine(handler2, value);
-                    current = Interlocked.CompareExchange<PropertyChangedEventHandler<bool>>(ref this.readOnlyChangedHandler, handler3, handler2);
+                    previous = current;
+                    PropertyChangedEventHandler<bool> updated = (PropertyChangedEventHandler<bool>) Delegate.Combine(previous, value);
+                    current = Interlocked.CompareExchange<PropertyChangedEventHandler<bool>>(ref this.readOnlyChangedHandler, updated, previous);
                 }
-                while (current != handler2);
+                while (current != previous);
             }
             remove
             {
-                PropertyChangedEventHandler<bool> handler2;
+                PropertyChangedEventHandler<bool> previous;
                 PropertyChangedEventHandler<bool> current = this.readOnlyChangedHandler;
                 do
                 {
-                    handler2 = current;
-                    PropertyChangedEventHandler<bool> handler3 = (PropertyChangedEventHandler<bool>) Delegate.Remove(handler2, value);
-                    current = Interlocked.CompareExchange<PropertyChangedEventHandler<bool>>(ref this.readOnlyChangedHandler, handler3, handler2);
+                    previous = current;
+                    PropertyChangedEventHandler<bool> updated = (PropertyChangedEventHandler<bool>) Delegate.Remove(previous, value);
+                    current = Interlocked.CompareExchange<PropertyChangedEventHandler<bool>>(ref this.readOnlyChangedHandler, updated, previous);
                 }
-                while (current != handler2);
+                while (current != previous);
             }
         }
 
