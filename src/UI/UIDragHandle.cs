@@ -95,39 +95,39 @@ namespace ColossalFramework.UI
 				plane.Raycast(ray, out enter);
 				// Positions are quantized to pixel units so the dragged window stays on whole
 				// pixels.
-				Vector3 vector = (ray.origin + ray.direction * enter).Quantize(m_Target.PixelsToUnits());
-				Vector3 b = vector - m_LastPosition;
+				Vector3 cursorPosition = (ray.origin + ray.direction * enter).Quantize(m_Target.PixelsToUnits());
+				Vector3 delta = cursorPosition - m_LastPosition;
 				Vector3[] corners = GetUIView().GetCorners();
-				Vector3 a = (m_Target.transform.position + b).Quantize(m_Target.PixelsToUnits());
-				Vector3 vector2 = m_Target.pivot.TransformToUpperLeft(m_Target.size, m_Target.arbitraryPivotOffset);
-				Vector3 b2 = vector2 + new Vector3(m_Target.size.x, 0f - m_Target.size.y);
-				vector2 *= m_Target.PixelsToUnits();
-				b2 *= m_Target.PixelsToUnits();
+				Vector3 newPosition = (m_Target.transform.position + delta).Quantize(m_Target.PixelsToUnits());
+				Vector3 upperLeft = m_Target.pivot.TransformToUpperLeft(m_Target.size, m_Target.arbitraryPivotOffset);
+				Vector3 lowerRight = upperLeft + new Vector3(m_Target.size.x, 0f - m_Target.size.y);
+				upperLeft *= m_Target.PixelsToUnits();
+				lowerRight *= m_Target.PixelsToUnits();
 				// Clamping uses the target's upper-left and lower-right offsets from its pivot so
 				// the whole window, not just its pivot, stays within the view corners.
 				if (m_ConstrainToScreen)
 				{
-					if (a.x + vector2.x < corners[0].x)
+					if (newPosition.x + upperLeft.x < corners[0].x)
 					{
-						a.x = corners[0].x - vector2.x;
+						newPosition.x = corners[0].x - upperLeft.x;
 					}
-					if (a.x + b2.x > corners[1].x)
+					if (newPosition.x + lowerRight.x > corners[1].x)
 					{
-						a.x = corners[1].x - b2.x;
+						newPosition.x = corners[1].x - lowerRight.x;
 					}
-					if (a.y + vector2.y > corners[0].y)
+					if (newPosition.y + upperLeft.y > corners[0].y)
 					{
-						a.y = corners[0].y - vector2.y;
+						newPosition.y = corners[0].y - upperLeft.y;
 					}
-					if (a.y + b2.y < corners[2].y)
+					if (newPosition.y + lowerRight.y < corners[2].y)
 					{
-						a.y = corners[2].y - b2.y;
+						newPosition.y = corners[2].y - lowerRight.y;
 					}
 				}
-				m_Target.transform.position = a;
+				m_Target.transform.position = newPosition;
 				// The unclamped cursor point is stored, so after hitting an edge the window
 				// follows again only once the cursor returns.
-				m_LastPosition = vector;
+				m_LastPosition = cursorPosition;
 			}
 			base.OnMouseMove(p);
 		}
