@@ -165,7 +165,7 @@ namespace ColossalFramework.UI
                 if (asT != null)
                     return asT;
                 else
-                    return (T)(object)instance.GetComponent<T>();
+                    return instance.GetComponent<T>();
             }
 
             return null;
