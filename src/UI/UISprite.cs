@@ -154,7 +154,7 @@ namespace ColossalFramework.UI {
 			
 			renderData.material = atlas.material;
 			
-			var color = (Color32)ApplyOpacity(isEnabled ? this.color : disabledColor);
+			var color = ApplyOpacity(isEnabled ? this.color : disabledColor);
 			var options = new RenderOptions {
 				atlas = this.atlas,
 				color = color,
