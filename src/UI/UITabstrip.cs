@@ -71,11 +71,11 @@ namespace ColossalFramework.UI
                 // found, the result stays null.
                 if (m_Atlas == null)
                 {
-                    var components = GetUIView();
+                    var view = GetUIView();
 
-                    if (components != null)
+                    if (view != null)
                     {
-                        m_Atlas = components.defaultAtlas;
+                        m_Atlas = view.defaultAtlas;
                     }
                 }
 
