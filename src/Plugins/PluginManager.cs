@@ -26,7 +26,7 @@ namespace ColossalFramework.Plugins
         /// </summary>
         public static CompilerResults CompileSourceInFolder(string sourceFolder, string outputDll, params string[] references)
         {
-            using (CodeDomProvider provider = new LanvoRix())
+            using (CodeDomProvider provider = new MonoCSharpCodeProvider())
             {
                 CompilerParameters parameters = new CompilerParameters(references, outputDll);
                 return provider.CompileAssemblyFromFile(parameters, Directory.GetFiles(sourceFolder, "*.cs", SearchOption.AllDirectories));

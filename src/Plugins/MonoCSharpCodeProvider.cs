@@ -6,12 +6,12 @@ namespace ColossalFramework.Plugins
     using System.ComponentModel;
 
     [DesignerCategory("")]
-    internal class LanvoRix : CSharpCodeProvider
+    internal class MonoCSharpCodeProvider : CSharpCodeProvider
     {
         [Obsolete("Use CodeDomProvider class")]
         public override ICodeCompiler CreateCompiler()
         {
-            return new CalraTor();
+            return new MonoCSharpCompiler();
         }
     }
 }

@@ -6,9 +6,9 @@ namespace ColossalFramework.Plugins
     using System.Reflection;
 
     [Serializable]
-    internal class SolbeTec : CompilerResults
+    internal class SettableOutputCompilerResults : CompilerResults
     {
-        public SolbeTec(TempFileCollection tempFiles) : base(tempFiles)
+        public SettableOutputCompilerResults(TempFileCollection tempFiles) : base(tempFiles)
         {
         }
 

@@ -10,10 +10,10 @@ namespace ColossalFramework.Plugins
     using System.Text.RegularExpressions;
 
     /// <summary>
-    /// The C# compiler behind LanvoRix: runs the machine's Mono C# compiler (mcs) in a child process and
-    /// reads its messages back into a SolbeTec.
+    /// The C# compiler behind MonoCSharpCodeProvider: runs the machine's Mono C# compiler (mcs) in a child process and
+    /// reads its messages back into a SettableOutputCompilerResults.
     /// </summary>
-    internal class CalraTor : ICodeCompiler
+    internal class MonoCSharpCompiler : ICodeCompiler
     {
         static readonly Regex kMessage = new Regex(@"^(?<file>.*?)\((?<line>\d+),(?<column>\d+)\): (?<kind>error|warning) (?<number>\w+): (?<text>.*)$");
 
@@ -24,7 +24,7 @@ namespace ColossalFramework.Plugins
 
         public CompilerResults CompileAssemblyFromFileBatch(CompilerParameters options, string[] fileNames)
         {
-            SolbeTec results = new SolbeTec(options.TempFiles);
+            SettableOutputCompilerResults results = new SettableOutputCompilerResults(options.TempFiles);
             if (string.IsNullOrEmpty(options.OutputAssembly))
                 options.OutputAssembly = options.TempFiles.AddExtension(options.GenerateExecutable ? "exe" : "dll", !options.GenerateInMemory);
 
