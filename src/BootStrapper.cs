@@ -18,11 +18,11 @@ namespace ColossalFramework {
 		public static extern void Preload();
 
 		public static void Boot() {
-			BootStrapper.Boot((UnhandledExceptionEventHandler)null, InternalLogChannel.All, false);
+			BootStrapper.Boot(null, InternalLogChannel.All, false);
 		}
 
 		public static void Boot(InternalLogChannel channels, bool verbose) {
-			BootStrapper.Boot((UnhandledExceptionEventHandler)null, channels, verbose);
+			BootStrapper.Boot(null, channels, verbose);
 		}
 
 		private static void HandleLog(string message, string stackTrace, LogType type) {

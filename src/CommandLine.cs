@@ -18,8 +18,8 @@ namespace ColossalFramework
 		{
 			using (StringWriter stringWriter = new StringWriter())
 			{
-				stringWriter.WriteLine("Raw Command Line: {0}", (object)CommandLine.raw);
-				stringWriter.WriteLine("Arguments: {0}", (object)string.Join(", ", CommandLine.arguments));
+				stringWriter.WriteLine("Raw Command Line: {0}", CommandLine.raw);
+				stringWriter.WriteLine("Arguments: {0}", string.Join(", ", CommandLine.arguments));
 				return stringWriter.GetStringBuilder().ToString();
 			}
 		}
