@@ -284,18 +284,18 @@ namespace ColossalFramework.PlatformServices
                 // publish it only if no other thread has swapped the field in the meantime.
                 // Otherwise retry with the value that was found. Delegates are immutable, so a
                 // chain a raiser already holds is never changed underneath it.
-                PlatformService.PlatformServicesInitHandler platformServicesInitHandler = m_EventPlatformServiceInit;
-                PlatformService.PlatformServicesInitHandler platformServicesInitHandler2;
+                PlatformService.PlatformServicesInitHandler current = m_EventPlatformServiceInit;
+                PlatformService.PlatformServicesInitHandler previous;
                 do
                 {
-                    platformServicesInitHandler2 = platformServicesInitHandler;
-                    var value2 =
+                    previous = current;
+                    var updated =
                         (PlatformService.PlatformServicesInitHandler)
-                        Delegate.Combine(platformServicesInitHandler2, value);
-                    platformServicesInitHandler =
+                        Delegate.Combine(previous, value);
+                    current =
                         System.Threading.Interlocked.CompareExchange(ref m_EventPlatformServiceInit, 
-                            value2, platformServicesInitHandler2);
-                } while (platformServicesInitHandler != platformServicesInitHandler2);
+                            updated, previous);
+                } while (current != previous);
             }
             remove
             {
@@ -303,16 +303,16 @@ namespace ColossalFramework.PlatformServices
                 // only, so a handler added twice needs two removes. Removing a handler that is
                 // absent leaves the chain unchanged. Removing the last handler sets the field back
                 // to null.
-                PlatformService.PlatformServicesInitHandler platformServicesInitHandler = m_EventPlatformServiceInit;
-                PlatformService.PlatformServicesInitHandler platformServicesInitHandler2;
+                PlatformService.PlatformServicesInitHandler current = m_EventPlatformServiceInit;
+                PlatformService.PlatformServicesInitHandler previous;
                 do
                 {
-                    platformServicesInitHandler2 = platformServicesInitHandler;
-                    var value2 = (PlatformService.PlatformServicesInitHandler)Delegate.Remove(
-                        platformServicesInitHandler2, value);
-                    platformServicesInitHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventPlatformServiceInit, value2, platformServicesInitHandler2);
-                } while (platformServicesInitHandler != platformServicesInitHandler2);
+                    previous = current;
+                    var updated = (PlatformService.PlatformServicesInitHandler)Delegate.Remove(
+                        previous, value);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventPlatformServiceInit, updated, previous);
+                } while (current != previous);
             }
         }
 
@@ -320,31 +320,31 @@ namespace ColossalFramework.PlatformServices
         {
             add
             {
-                PlatformService.PlatformServicesShutdownHandler platformServicesShutdownHandler = m_EventPlatformServiceShutdown;
-                PlatformService.PlatformServicesShutdownHandler platformServicesShutdownHandler2;
+                PlatformService.PlatformServicesShutdownHandler current = m_EventPlatformServiceShutdown;
+                PlatformService.PlatformServicesShutdownHandler previous;
                 do
                 {
-                    platformServicesShutdownHandler2 = platformServicesShutdownHandler;
-                    var value2 = (PlatformService.PlatformServicesShutdownHandler)Delegate.Combine(
-                        platformServicesShutdownHandler2, value);
-                    platformServicesShutdownHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventPlatformServiceShutdown, value2,
-                            platformServicesShutdownHandler2);
-                } while (platformServicesShutdownHandler != platformServicesShutdownHandler2);
+                    previous = current;
+                    var updated = (PlatformService.PlatformServicesShutdownHandler)Delegate.Combine(
+                        previous, value);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventPlatformServiceShutdown, updated,
+                            previous);
+                } while (current != previous);
             }
             remove
             {
-                PlatformService.PlatformServicesShutdownHandler platformServicesShutdownHandler = m_EventPlatformServiceShutdown;
-                PlatformService.PlatformServicesShutdownHandler platformServicesShutdownHandler2;
+                PlatformService.PlatformServicesShutdownHandler current = m_EventPlatformServiceShutdown;
+                PlatformService.PlatformServicesShutdownHandler previous;
                 do
                 {
-                    platformServicesShutdownHandler2 = platformServicesShutdownHandler;
-                    var value2 = (PlatformService.PlatformServicesShutdownHandler)Delegate.Remove(
-                        platformServicesShutdownHandler2, value);
-                    platformServicesShutdownHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventPlatformServiceShutdown, value2,
-                            platformServicesShutdownHandler2);
-                } while (platformServicesShutdownHandler != platformServicesShutdownHandler2);
+                    previous = current;
+                    var updated = (PlatformService.PlatformServicesShutdownHandler)Delegate.Remove(
+                        previous, value);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventPlatformServiceShutdown, updated,
+                            previous);
+                } while (current != previous);
             }
         }
 
@@ -352,29 +352,29 @@ namespace ColossalFramework.PlatformServices
         {
             add
             {
-                PlatformService.PersonaStateChangeHandler personaStateChangeHandler = m_EventPersonaStateChange;
-                PlatformService.PersonaStateChangeHandler personaStateChangeHandler2;
+                PlatformService.PersonaStateChangeHandler current = m_EventPersonaStateChange;
+                PlatformService.PersonaStateChangeHandler previous;
                 do
                 {
-                    personaStateChangeHandler2 = personaStateChangeHandler;
-                    var value2 =
-                        (PlatformService.PersonaStateChangeHandler)Delegate.Combine(personaStateChangeHandler2, value);
-                    personaStateChangeHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventPersonaStateChange, value2, personaStateChangeHandler2);
-                } while (personaStateChangeHandler != personaStateChangeHandler2);
+                    previous = current;
+                    var updated =
+                        (PlatformService.PersonaStateChangeHandler)Delegate.Combine(previous, value);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventPersonaStateChange, updated, previous);
+                } while (current != previous);
             }
             remove
             {
-                PlatformService.PersonaStateChangeHandler personaStateChangeHandler = m_EventPersonaStateChange;
-                PlatformService.PersonaStateChangeHandler personaStateChangeHandler2;
+                PlatformService.PersonaStateChangeHandler current = m_EventPersonaStateChange;
+                PlatformService.PersonaStateChangeHandler previous;
                 do
                 {
-                    personaStateChangeHandler2 = personaStateChangeHandler;
-                    var value2 =
-                        (PlatformService.PersonaStateChangeHandler)Delegate.Remove(personaStateChangeHandler2, value);
-                    personaStateChangeHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventPersonaStateChange, value2, personaStateChangeHandler2);
-                } while (personaStateChangeHandler != personaStateChangeHandler2);
+                    previous = current;
+                    var updated =
+                        (PlatformService.PersonaStateChangeHandler)Delegate.Remove(previous, value);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventPersonaStateChange, updated, previous);
+                } while (current != previous);
             }
         }
 
@@ -382,30 +382,30 @@ namespace ColossalFramework.PlatformServices
         {
             add
             {
-                PlatformService.AuthTicketReceivedHandler authTicketReceivedHandler = m_EventAuthTicketReceived;
-                PlatformService.AuthTicketReceivedHandler authTicketReceivedHandler2;
+                PlatformService.AuthTicketReceivedHandler current = m_EventAuthTicketReceived;
+                PlatformService.AuthTicketReceivedHandler previous;
                 do
                 {
-                    authTicketReceivedHandler2 = authTicketReceivedHandler;
-                    var value2 =
-                        (PlatformService.AuthTicketReceivedHandler)Delegate.Combine(authTicketReceivedHandler2,
+                    previous = current;
+                    var updated =
+                        (PlatformService.AuthTicketReceivedHandler)Delegate.Combine(previous,
                             value);
-                    authTicketReceivedHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventAuthTicketReceived, value2, authTicketReceivedHandler2);
-                } while (authTicketReceivedHandler != authTicketReceivedHandler2);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventAuthTicketReceived, updated, previous);
+                } while (current != previous);
             }
             remove
             {
-                PlatformService.AuthTicketReceivedHandler authTicketReceivedHandler = m_EventAuthTicketReceived;
-                PlatformService.AuthTicketReceivedHandler authTicketReceivedHandler2;
+                PlatformService.AuthTicketReceivedHandler current = m_EventAuthTicketReceived;
+                PlatformService.AuthTicketReceivedHandler previous;
                 do
                 {
-                    authTicketReceivedHandler2 = authTicketReceivedHandler;
-                    var value2 =
-                        (PlatformService.AuthTicketReceivedHandler)Delegate.Remove(authTicketReceivedHandler2, value);
-                    authTicketReceivedHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventAuthTicketReceived, value2, authTicketReceivedHandler2);
-                } while (authTicketReceivedHandler != authTicketReceivedHandler2);
+                    previous = current;
+                    var updated =
+                        (PlatformService.AuthTicketReceivedHandler)Delegate.Remove(previous, value);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventAuthTicketReceived, updated, previous);
+                } while (current != previous);
             }
         }
 
@@ -413,31 +413,31 @@ namespace ColossalFramework.PlatformServices
         {
             add
             {
-                PlatformService.GameOverlayActivatedHandler gameOverlayActivatedHandler = m_EventGameOverlayActivated;
-                PlatformService.GameOverlayActivatedHandler gameOverlayActivatedHandler2;
+                PlatformService.GameOverlayActivatedHandler current = m_EventGameOverlayActivated;
+                PlatformService.GameOverlayActivatedHandler previous;
                 do
                 {
-                    gameOverlayActivatedHandler2 = gameOverlayActivatedHandler;
-                    var value2 =
-                        (PlatformService.GameOverlayActivatedHandler)Delegate.Combine(gameOverlayActivatedHandler2,
+                    previous = current;
+                    var updated =
+                        (PlatformService.GameOverlayActivatedHandler)Delegate.Combine(previous,
                             value);
-                    gameOverlayActivatedHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventGameOverlayActivated, value2, gameOverlayActivatedHandler2);
-                } while (gameOverlayActivatedHandler != gameOverlayActivatedHandler2);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventGameOverlayActivated, updated, previous);
+                } while (current != previous);
             }
             remove
             {
-                PlatformService.GameOverlayActivatedHandler gameOverlayActivatedHandler = m_EventGameOverlayActivated;
-                PlatformService.GameOverlayActivatedHandler gameOverlayActivatedHandler2;
+                PlatformService.GameOverlayActivatedHandler current = m_EventGameOverlayActivated;
+                PlatformService.GameOverlayActivatedHandler previous;
                 do
                 {
-                    gameOverlayActivatedHandler2 = gameOverlayActivatedHandler;
-                    var value2 =
-                        (PlatformService.GameOverlayActivatedHandler)Delegate.Remove(gameOverlayActivatedHandler2,
+                    previous = current;
+                    var updated =
+                        (PlatformService.GameOverlayActivatedHandler)Delegate.Remove(previous,
                             value);
-                    gameOverlayActivatedHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventGameOverlayActivated, value2, gameOverlayActivatedHandler2);
-                } while (gameOverlayActivatedHandler != gameOverlayActivatedHandler2);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventGameOverlayActivated, updated, previous);
+                } while (current != previous);
             }
         }
 
@@ -445,31 +445,31 @@ namespace ColossalFramework.PlatformServices
         {
             add
             {
-                PlatformService.GameServerChangeRequestedHandler gameServerChangeRequestedHandler = m_EventGameServerChangeRequested;
-                PlatformService.GameServerChangeRequestedHandler gameServerChangeRequestedHandler2;
+                PlatformService.GameServerChangeRequestedHandler current = m_EventGameServerChangeRequested;
+                PlatformService.GameServerChangeRequestedHandler previous;
                 do
                 {
-                    gameServerChangeRequestedHandler2 = gameServerChangeRequestedHandler;
-                    var value2 =
+                    previous = current;
+                    var updated =
                         (PlatformService.GameServerChangeRequestedHandler)Delegate.Combine(
-                            gameServerChangeRequestedHandler2, value);
-                    gameServerChangeRequestedHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventGameServerChangeRequested, value2, gameServerChangeRequestedHandler2);
-                } while (gameServerChangeRequestedHandler != gameServerChangeRequestedHandler2);
+                            previous, value);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventGameServerChangeRequested, updated, previous);
+                } while (current != previous);
             }
             remove
             {
-                PlatformService.GameServerChangeRequestedHandler gameServerChangeRequestedHandler = m_EventGameServerChangeRequested;
-                PlatformService.GameServerChangeRequestedHandler gameServerChangeRequestedHandler2;
+                PlatformService.GameServerChangeRequestedHandler current = m_EventGameServerChangeRequested;
+                PlatformService.GameServerChangeRequestedHandler previous;
                 do
                 {
-                    gameServerChangeRequestedHandler2 = gameServerChangeRequestedHandler;
-                    var value2 =
-                        (PlatformService.GameServerChangeRequestedHandler)Delegate.Remove(gameServerChangeRequestedHandler2,
+                    previous = current;
+                    var updated =
+                        (PlatformService.GameServerChangeRequestedHandler)Delegate.Remove(previous,
                             value);
-                    gameServerChangeRequestedHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventGameServerChangeRequested, value2, gameServerChangeRequestedHandler2);
-                } while (gameServerChangeRequestedHandler != gameServerChangeRequestedHandler2);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventGameServerChangeRequested, updated, previous);
+                } while (current != previous);
             }
         }
 
@@ -477,31 +477,31 @@ namespace ColossalFramework.PlatformServices
         {
             add
             {
-                PlatformService.GameLobbyJoinRequestedHandler gameLobbyJoinRequestedHandler = m_EventGameLobbyJoinRequested;
-                PlatformService.GameLobbyJoinRequestedHandler gameLobbyJoinRequestedHandler2;
+                PlatformService.GameLobbyJoinRequestedHandler current = m_EventGameLobbyJoinRequested;
+                PlatformService.GameLobbyJoinRequestedHandler previous;
                 do
                 {
-                    gameLobbyJoinRequestedHandler2 = gameLobbyJoinRequestedHandler;
-                    var value2 =
+                    previous = current;
+                    var updated =
                         (PlatformService.GameLobbyJoinRequestedHandler)Delegate.Combine(
-                            gameLobbyJoinRequestedHandler2, value);
-                    gameLobbyJoinRequestedHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventGameLobbyJoinRequested, value2, gameLobbyJoinRequestedHandler2);
-                } while (gameLobbyJoinRequestedHandler != gameLobbyJoinRequestedHandler2);
+                            previous, value);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventGameLobbyJoinRequested, updated, previous);
+                } while (current != previous);
             }
             remove
             {
-                PlatformService.GameLobbyJoinRequestedHandler gameLobbyJoinRequestedHandler = m_EventGameLobbyJoinRequested;
-                PlatformService.GameLobbyJoinRequestedHandler gameLobbyJoinRequestedHandler2;
+                PlatformService.GameLobbyJoinRequestedHandler current = m_EventGameLobbyJoinRequested;
+                PlatformService.GameLobbyJoinRequestedHandler previous;
                 do
                 {
-                    gameLobbyJoinRequestedHandler2 = gameLobbyJoinRequestedHandler;
-                    var value2 =
-                        (PlatformService.GameLobbyJoinRequestedHandler)Delegate.Remove(gameLobbyJoinRequestedHandler2,
+                    previous = current;
+                    var updated =
+                        (PlatformService.GameLobbyJoinRequestedHandler)Delegate.Remove(previous,
                             value);
-                    gameLobbyJoinRequestedHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventGameLobbyJoinRequested, value2, gameLobbyJoinRequestedHandler2);
-                } while (gameLobbyJoinRequestedHandler != gameLobbyJoinRequestedHandler2);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventGameLobbyJoinRequested, updated, previous);
+                } while (current != previous);
             }
         }
 
@@ -692,31 +692,31 @@ namespace ColossalFramework.PlatformServices
         {
             add
             {
-                PlatformService.SteamGamepadInputDismissedHandler steamGamepadInputDismissedHandler = m_EventSteamGamepadInputDismissed;
-                PlatformService.SteamGamepadInputDismissedHandler steamGamepadInputDismissedHandler2;
+                PlatformService.SteamGamepadInputDismissedHandler current = m_EventSteamGamepadInputDismissed;
+                PlatformService.SteamGamepadInputDismissedHandler previous;
                 do
                 {
-                    steamGamepadInputDismissedHandler2 = steamGamepadInputDismissedHandler;
-                    var value2 =
+                    previous = current;
+                    var updated =
                         (PlatformService.SteamGamepadInputDismissedHandler)Delegate.Combine(
-                            steamGamepadInputDismissedHandler2, value);
-                    steamGamepadInputDismissedHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventSteamGamepadInputDismissed, value2, steamGamepadInputDismissedHandler2);
-                } while (steamGamepadInputDismissedHandler != steamGamepadInputDismissedHandler2);
+                            previous, value);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventSteamGamepadInputDismissed, updated, previous);
+                } while (current != previous);
             }
             remove
             {
-                PlatformService.SteamGamepadInputDismissedHandler steamGamepadInputDismissedHandler = m_EventSteamGamepadInputDismissed;
-                PlatformService.SteamGamepadInputDismissedHandler steamGamepadInputDismissedHandler2;
+                PlatformService.SteamGamepadInputDismissedHandler current = m_EventSteamGamepadInputDismissed;
+                PlatformService.SteamGamepadInputDismissedHandler previous;
                 do
                 {
-                    steamGamepadInputDismissedHandler2 = steamGamepadInputDismissedHandler;
-                    var value2 =
-                        (PlatformService.SteamGamepadInputDismissedHandler)Delegate.Remove(steamGamepadInputDismissedHandler2,
+                    previous = current;
+                    var updated =
+                        (PlatformService.SteamGamepadInputDismissedHandler)Delegate.Remove(previous,
                             value);
-                    steamGamepadInputDismissedHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventSteamGamepadInputDismissed, value2, steamGamepadInputDismissedHandler2);
-                } while (steamGamepadInputDismissedHandler != steamGamepadInputDismissedHandler2);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventSteamGamepadInputDismissed, updated, previous);
+                } while (current != previous);
             }
         }
 
@@ -736,30 +736,30 @@ namespace ColossalFramework.PlatformServices
         {
             add
             {
-                PlatformService.SteamControllerInitHandler steamControllerInitHandler = m_EventSteamControllerInit;
-                PlatformService.SteamControllerInitHandler steamControllerInitHandler2;
+                PlatformService.SteamControllerInitHandler current = m_EventSteamControllerInit;
+                PlatformService.SteamControllerInitHandler previous;
                 do
                 {
-                    steamControllerInitHandler2 = steamControllerInitHandler;
-                    var value2 =
-                        (PlatformService.SteamControllerInitHandler)Delegate.Combine(steamControllerInitHandler2,
+                    previous = current;
+                    var updated =
+                        (PlatformService.SteamControllerInitHandler)Delegate.Combine(previous,
                             value);
-                    steamControllerInitHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventSteamControllerInit, value2, steamControllerInitHandler2);
-                } while (steamControllerInitHandler != steamControllerInitHandler2);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventSteamControllerInit, updated, previous);
+                } while (current != previous);
             }
             remove
             {
-                PlatformService.SteamControllerInitHandler steamControllerInitHandler = m_EventSteamControllerInit;
-                PlatformService.SteamControllerInitHandler steamControllerInitHandler2;
+                PlatformService.SteamControllerInitHandler current = m_EventSteamControllerInit;
+                PlatformService.SteamControllerInitHandler previous;
                 do
                 {
-                    steamControllerInitHandler2 = steamControllerInitHandler;
-                    var value2 =
-                        (PlatformService.SteamControllerInitHandler)Delegate.Remove(steamControllerInitHandler2, value);
-                    steamControllerInitHandler =
-                        System.Threading.Interlocked.CompareExchange(ref m_EventSteamControllerInit, value2, steamControllerInitHandler2);
-                } while (steamControllerInitHandler != steamControllerInitHandler2);
+                    previous = current;
+                    var updated =
+                        (PlatformService.SteamControllerInitHandler)Delegate.Remove(previous, value);
+                    current =
+                        System.Threading.Interlocked.CompareExchange(ref m_EventSteamControllerInit, updated, previous);
+                } while (current != previous);
             }
         }
 
