@@ -270,9 +270,7 @@ namespace ColossalFramework.PlatformServices
         {
             get
             {
-                var userID = PlatformService.userID;
-                var friend = new Friend(userID);
-                return friend;
+                return new Friend(PlatformService.userID);
             }
         }
 
