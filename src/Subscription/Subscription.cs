@@ -20,7 +20,7 @@ namespace ColossalFramework.Subscription
 		}
 		public string title {
 			get {
-				string text = string.Empty;
+				string defaultValue = string.Empty;
 				// Without a settings file name, getters return their defaults and setters discard
 				// the value.
 				if (!string.IsNullOrEmpty (PackageManager.assetStateSettingsFile)) {
@@ -28,7 +28,7 @@ namespace ColossalFramework.Subscription
 					SavedString v = new SavedString (checksum + ".title", PackageManager.assetStateSettingsFile, m_PublishedFileId.AsUInt64 .ToString ());
 					return v.value;
 				}
-				return text;
+				return defaultValue;
 			}
 			set {
 				if (!string.IsNullOrEmpty (PackageManager.assetStateSettingsFile)) {
@@ -39,12 +39,12 @@ namespace ColossalFramework.Subscription
 		}
 		public string authorName {
 			get {
-				string text = string.Empty;
+				string defaultValue = string.Empty;
 				if (!string.IsNullOrEmpty (PackageManager.assetStateSettingsFile)) {
-					SavedString v = new SavedString (checksum + ".author", PackageManager.assetStateSettingsFile, text);
+					SavedString v = new SavedString (checksum + ".author", PackageManager.assetStateSettingsFile, defaultValue);
 					return v.value;
 				}
-				return text;
+				return defaultValue;
 			}
 			set {
 				if (!string.IsNullOrEmpty (PackageManager.assetStateSettingsFile)) {
@@ -56,20 +56,20 @@ namespace ColossalFramework.Subscription
 		}
 		public ulong authorID {
 			get {
-				ulong num = 0u;
+				ulong defaultValue = 0u;
 				if (!string.IsNullOrEmpty (PackageManager.assetStateSettingsFile)) {
-					SavedString v = new SavedString (checksum + ".authorID", PackageManager.assetStateSettingsFile, num.ToString ());
+					SavedString v = new SavedString (checksum + ".authorID", PackageManager.assetStateSettingsFile, defaultValue.ToString ());
 					ulong result;
 					// A stored value that is not a decimal ulong reads as 0.
 					if (ulong.TryParse (v.value, out result))
 						return result;
 				}
-				return num;
+				return defaultValue;
 			}
 			set {
 				if (!string.IsNullOrEmpty (PackageManager.assetStateSettingsFile)) {
-					ulong num = 0u;
-					SavedString savedString = new SavedString (checksum + ".authorID", PackageManager.assetStateSettingsFile, num.ToString ());
+					ulong defaultValue = 0u;
+					SavedString savedString = new SavedString (checksum + ".authorID", PackageManager.assetStateSettingsFile, defaultValue.ToString ());
 					savedString.value = value .ToString ();
 				}
 			}
