@@ -66,7 +66,7 @@ namespace ColossalFramework.Threading
 		/// Initializes a new instance of the <see cref="T:ColossalFramework.Threading.Task`1" /> class.
 		/// </summary>
 		/// <param name="enumerator">The enumerator.</param>
-		public Task(IEnumerator enumerator) : this((Task t) => (T)((object)enumerator))
+		public Task(IEnumerator enumerator) : this((Task t) => (T)enumerator)
 		{
 		}
 
@@ -85,7 +85,7 @@ namespace ColossalFramework.Threading
 			{
 				throw new ArgumentException("No method match.", "methodName");
 			}
-			this.m_Function = ((Task t) => (T)((object)method.Invoke(null, args)));
+			this.m_Function = ((Task t) => (T)method.Invoke(null, args));
 		}
 
 		/// <summary>
@@ -103,7 +103,7 @@ namespace ColossalFramework.Threading
 			{
 				throw new ArgumentException("No method match.", "methodName");
 			}
-			this.m_Function = ((Task t) => (T)((object)method.Invoke(obj, args)));
+			this.m_Function = ((Task t) => (T)method.Invoke(obj, args));
 		}
 
 		protected override IEnumerator Execute()
@@ -113,7 +113,7 @@ namespace ColossalFramework.Threading
 			// other result ends execution here.
 			if (this.m_Result is IEnumerator)
 			{
-				return (IEnumerator)(object)this.m_Result;
+				return (IEnumerator)this.m_Result;
 			}
 			return null;
 		}
