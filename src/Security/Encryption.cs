@@ -16,62 +16,62 @@ namespace ColossalFramework.Security
 		}
 		public static void EncryptFile(string inputFilename, string outputFilename, string key)
 		{
-			using (var fileStream = new FileStream(inputFilename, FileMode.Open, FileAccess.Read))
+			using (var inputStream = new FileStream(inputFilename, FileMode.Open, FileAccess.Read))
 			{
-				using (var fileStream2 = new FileStream(outputFilename, FileMode.Create, FileAccess.Write))
+				using (var outputStream = new FileStream(outputFilename, FileMode.Create, FileAccess.Write))
 				{
-					DESCryptoServiceProvider DESCryptoServiceProvider = new DESCryptoServiceProvider();
-					DESCryptoServiceProvider.Key = Convert.FromBase64String(key);
-					DESCryptoServiceProvider.IV = Convert.FromBase64String(key);
-					ICryptoTransform cryptoTransform = DESCryptoServiceProvider.CreateEncryptor();
-					using (var cryptoStream = new CryptoStream(fileStream2, cryptoTransform, CryptoStreamMode.Write))
+					DESCryptoServiceProvider des = new DESCryptoServiceProvider();
+					des.Key = Convert.FromBase64String(key);
+					des.IV = Convert.FromBase64String(key);
+					ICryptoTransform cryptoTransform = des.CreateEncryptor();
+					using (var cryptoStream = new CryptoStream(outputStream, cryptoTransform, CryptoStreamMode.Write))
 					{
-						byte[] array = new byte[fileStream.Length];
-						fileStream.Read(array, 0, array.Length);
-						cryptoStream.Write(array, 0, array.Length);
+						byte[] buffer = new byte[inputStream.Length];
+						inputStream.Read(buffer, 0, buffer.Length);
+						cryptoStream.Write(buffer, 0, buffer.Length);
 					}
 				}
 			}
 		}
 		public static void DecryptFile(string inputFilename, string outputFilename, string key)
 		{
-			DESCryptoServiceProvider DESCryptoServiceProvider = new DESCryptoServiceProvider();
-			DESCryptoServiceProvider.Key = Convert.FromBase64String(key);
-			DESCryptoServiceProvider.IV = Convert.FromBase64String(key);
-			using (var fileStream = new FileStream(inputFilename, FileMode.Open, FileAccess.Read))
+			DESCryptoServiceProvider des = new DESCryptoServiceProvider();
+			des.Key = Convert.FromBase64String(key);
+			des.IV = Convert.FromBase64String(key);
+			using (var inputStream = new FileStream(inputFilename, FileMode.Open, FileAccess.Read))
 			{
-				ICryptoTransform cryptoTransform = DESCryptoServiceProvider.CreateDecryptor();
-				using (var cryptoStream = new CryptoStream(fileStream, cryptoTransform, CryptoStreamMode.Read))
+				ICryptoTransform cryptoTransform = des.CreateDecryptor();
+				using (var cryptoStream = new CryptoStream(inputStream, cryptoTransform, CryptoStreamMode.Read))
 				{
-					using (var fileStream2 = new FileStream(outputFilename, FileMode.Create, FileAccess.Write))
+					using (var outputStream = new FileStream(outputFilename, FileMode.Create, FileAccess.Write))
 					{
-						cryptoStream.CopyTo(fileStream2);
+						cryptoStream.CopyTo(outputStream);
 					}
 				}
 			}
 		}
 		private static byte[] ReadFully(Stream input)
 		{
-			byte[] array = new byte[16384];
+			byte[] buffer = new byte[16384];
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
 				int count;
-				while ((count = input.Read(array, 0, array.Length)) > 0)
+				while ((count = input.Read(buffer, 0, buffer.Length)) > 0)
 				{
-					memoryStream.Write(array, 0, count);
+					memoryStream.Write(buffer, 0, count);
 				}
 				return memoryStream.ToArray();
 			}
 		}
 		public static byte[] DecryptFile(string inputFilename, string key)
 		{
-			DESCryptoServiceProvider DESCryptoServiceProvider = new DESCryptoServiceProvider();
-			DESCryptoServiceProvider.Key = Convert.FromBase64String(key);
-			DESCryptoServiceProvider.IV = Convert.FromBase64String(key);
-			using (var fileStream = new FileStream(inputFilename, FileMode.Open, FileAccess.Read))
+			DESCryptoServiceProvider des = new DESCryptoServiceProvider();
+			des.Key = Convert.FromBase64String(key);
+			des.IV = Convert.FromBase64String(key);
+			using (var inputStream = new FileStream(inputFilename, FileMode.Open, FileAccess.Read))
 			{
-				ICryptoTransform cryptoTransform = DESCryptoServiceProvider.CreateDecryptor();
-				using (var cryptoStream = new CryptoStream(fileStream, cryptoTransform, CryptoStreamMode.Read))
+				ICryptoTransform cryptoTransform = des.CreateDecryptor();
+				using (var cryptoStream = new CryptoStream(inputStream, cryptoTransform, CryptoStreamMode.Read))
 				{
 					return ReadFully(cryptoStream);
 				}
@@ -79,12 +79,12 @@ namespace ColossalFramework.Security
 		}
 		public static byte[] DecryptFile(byte[] file, string key)
 		{
-			DESCryptoServiceProvider DESCryptoServiceProvider = new DESCryptoServiceProvider();
-			DESCryptoServiceProvider.Key = Convert.FromBase64String(key);
-			DESCryptoServiceProvider.IV = Convert.FromBase64String(key);
+			DESCryptoServiceProvider des = new DESCryptoServiceProvider();
+			des.Key = Convert.FromBase64String(key);
+			des.IV = Convert.FromBase64String(key);
 			using (var memoryStream = new MemoryStream(file))
 			{
-				ICryptoTransform cryptoTransform = DESCryptoServiceProvider.CreateDecryptor();
+				ICryptoTransform cryptoTransform = des.CreateDecryptor();
 				using (var cryptoStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Read))
 				{
 					return ReadFully(cryptoStream);
