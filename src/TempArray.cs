@@ -20,17 +20,17 @@ internal class TempArray<T>
 			int i;
 			for (i = 0; i < TempArray<T>.sCache.Count; i++)
 			{
-				T[] array = TempArray<T>.sCache[i];
+				T[] cached = TempArray<T>.sCache[i];
 				// Only an exact length matches. The returned array stays in the cache, so its old
 				// contents remain and it is given to anyone who asks for the same length.
-				if (array.Length == length)
+				if (cached.Length == length)
 				{
 					if (i > 0)
 					{
 						TempArray<T>.sCache.RemoveAt(i);
-						TempArray<T>.sCache.Insert(0, array);
+						TempArray<T>.sCache.Insert(0, cached);
 					}
-					return array;
+					return cached;
 				}
 			}
 			// When full, the least recently used array is dropped. The limit comes from the
@@ -39,9 +39,9 @@ internal class TempArray<T>
 			{
 				TempArray<T>.sCache.RemoveAt(TempArray<T>.sCache.Count - 1);
 			}
-			T[] array2 = new T[length];
-			TempArray<T>.sCache.Insert(0, array2);
-			return array2;
+			T[] newArray = new T[length];
+			TempArray<T>.sCache.Insert(0, newArray);
+			return newArray;
 		}
 	}
 
