@@ -47,9 +47,9 @@ namespace Example
 			Debug.Log(string.Format("UIView: {0} draw calls, {1} triangles, {2} components rendered",
 				view.totalDrawCalls, view.totalTriangles, view.renderedComponentsCount));
 			UIButton button = view.FindUIComponent<UIButton>("Button");
-			int text = System.Array.IndexOf(view.GetComponent<MeshRenderer>().sharedMaterials, button.font.material);
+			int fontSubmesh = System.Array.IndexOf(view.GetComponent<MeshRenderer>().sharedMaterials, button.font.material);
 			Debug.Log(string.Format("Button label \"{0}\": {1} glyph quads", button.text,
-				text < 0 ? 0 : view.GetComponent<MeshFilter>().sharedMesh.GetTriangles(text).Length / 6));
+				fontSubmesh < 0 ? 0 : view.GetComponent<MeshFilter>().sharedMesh.GetTriangles(fontSubmesh).Length / 6));
 			Application.Quit();
 			return 0;
 		}
