@@ -198,11 +198,11 @@ namespace ColossalFramework.Plugins
         /// </summary>
         public object GetImplementation(Type t)
         {
-            var types = GetImplementations(t);
-            if(types != null && types.Count > 0)
+            var implementations = GetImplementations(t);
+            if(implementations != null && implementations.Count > 0)
             {
                 // The first entry may be null even when a later implementation was created.
-                return types[0];
+                return implementations[0];
             }
 
             return null;
@@ -210,10 +210,10 @@ namespace ColossalFramework.Plugins
 
         public object GetImplementation(Type t, string path)
         {
-            var types = GetImplementations(t, path);
-            if (types != null && types.Count > 0)
+            var implementations = GetImplementations(t, path);
+            if (implementations != null && implementations.Count > 0)
             {
-                return types[0];
+                return implementations[0];
             }
 
             return null;
