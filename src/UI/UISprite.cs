@@ -25,14 +25,14 @@ namespace ColossalFramework.UI {
 		
 		#region Events
 		
-		PropertyChangedEventHandler<string> fn;
+		PropertyChangedEventHandler<string> spriteNameChangedHandler;
 		public event PropertyChangedEventHandler<string> eventSpriteNameChanged {
-			add { fn = (PropertyChangedEventHandler<string>)Delegate.Combine(fn, value); }
-			remove { fn = (PropertyChangedEventHandler<string>)Delegate.Remove(fn, value); }
+			add { spriteNameChangedHandler = (PropertyChangedEventHandler<string>)Delegate.Combine(spriteNameChangedHandler, value); }
+			remove { spriteNameChangedHandler = (PropertyChangedEventHandler<string>)Delegate.Remove(spriteNameChangedHandler, value); }
 		}
 		
 		protected internal virtual void OnSpriteNameChanged(string value) {
-			if (fn != null) fn(this, value);
+			if (spriteNameChangedHandler != null) spriteNameChangedHandler(this, value);
 			Invoke("OnSpriteNameChanged", value);
 		}
 		
